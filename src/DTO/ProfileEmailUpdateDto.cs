@@ -1,0 +1,13 @@
+using Microsoft.Build.Framework;
+
+namespace syreren.DTO
+{
+    /// <summary>
+    /// The new address is sent alone here; the password and code steps use separate shapes.
+    /// </summary>
+    public class ProfileEmailUpdateDto
+    {
+        [Required]
+        public string Email { get; set; }
+    }
+}

@@ -1,0 +1,15 @@
+using Microsoft.Build.Framework;
+using System;
+
+namespace syreren.DTO.Sales
+{
+    /// <summary>
+    /// Selects the pipeline whose deals are listed for import.
+    /// </summary>
+    public class DealImportDealListRequest
+    {
+        [Required]
+        public Guid PipelineId { get; set; }
+      
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace syreren.DTO.Sales.ProductDto
+{
+    public class ViewPipelineDTO
+    {
+        public Guid Id { get; set; }
+        public string Name { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Represents the email service implementation.
+/// </summary>
+public partial class EmailService
+{
+}

@@ -1,0 +1,20 @@
+using syreren.Utils.Enums;
+
+namespace syreren.Models
+{
+    /// <summary>
+    /// Record shape carrying file details and sharing lists for contacts. UserIds and TeamIds start
+    /// null.
+    /// </summary>
+    public class ContactRecord : BaseModel
+    {
+        public Guid? OrganizationId { get; set; }
+        public string? FileUrl { get; set; }
+        public DocTypeEnum FileExtension { get; set; }
+        public List<Guid> UserIds { get; set; }
+        public List<Guid> TeamIds { get; set; }
+        public bool IsCompleted { get; set; }
+        public Guid UserId { get; set; }
+
+    }
+}

@@ -1,0 +1,13 @@
+namespace syreren.Models
+{
+    /// <summary>
+    /// Join row that shares a contact with a user.
+    /// </summary>
+    public class ContactUser : BaseModel
+    {
+        public Guid ContactId { get; set; }
+        public Guid UserId { get; set; }
+        public Contact? Contact { get; set; }
+        public User? User { get; set; }
+    }
+}

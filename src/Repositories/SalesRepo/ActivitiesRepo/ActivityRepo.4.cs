@@ -1,0 +1,161 @@
+using syreren.Configurations;
+using syreren.DTO.Admin;
+using syreren.DTO.Admin.UserDto;
+using syreren.DTO.Admin.UserGroupDto;
+using syreren.DTO.Sales.ActivityDtos;
+using syreren.DTO.Sales.ActivityTypeDto;
+using syreren.DTO.Sales.ActivityStatusDtos;
+using syreren.DTO.Sales.CustomerDto;
+using syreren.DTO.Sales.CustomFieldSectionDto;
+using syreren.DTO.Sales.DealsDto.DealDdlDto;
+using syreren.DTO.Sales.DealsDto.DealsDtos;
+using syreren.DTO.Sales.ItemDtos;
+using syreren.DTO.Sales.CalendarDtos;
+using syreren.Models;
+using syreren.Utils;
+using syreren.Utils.TokenClaims;
+using Microsoft.EntityFrameworkCore;
+using syreren.DTO.Sales.PipelineDto;
+using syreren.Repositories.AdminRepo.UserGroupsRepo;
+using syreren.DTO.Sales.WorkflowsDTOs;
+using syreren.Utils.ResponseTypes;
+using syreren.DTO.Sales.TeamDto;
+
+namespace syreren.Repositories.SalesRepo.ActivitiesRepo
+{
+    public partial class ActivityRepo : IActivitiesRepo
+    {
+        private async Task<List<PipelineDealsDto>> FetchPipelinesForChildUser(Guid userId)
+        {
+            // Get the correct Parent ID for this user
+            var helper = new Helper.ExtractParentId(ehp);
+            var parentId = await helper.GetParentIdAsync(userId);
+
+            var teamIds = await ehp.UserTeams
+            .Where(x => x.UserId == userId)
+            .Select(x => x.TeamId)
+            .ToListAsync();
+
+            var pipelines = await ehp.Pipelines
+           .AsNoTracking()
+           .Include(p => p.Boards)
+               .ThenInclude(b => b.Deals)
+               .ThenInclude(d => d.DealUsers)
+           .Include(p => p.Boards)
+               .ThenInclude(b => b.Deals)
+               .ThenInclude(d => d.DealTeams)
+           .Include(p => p.Children)
+               .ThenInclude(c => c.Boards)
+               .ThenInclude(b => b.Deals)
+               .ThenInclude(d => d.DealUsers)
+           .Include(p => p.Children)
+               .ThenInclude(c => c.Boards)
+               .ThenInclude(b => b.Deals)
+               .ThenInclude(d => d.DealTeams)
+           .Include(p => p.Children)
+               .ThenInclude(c => c.PipelineUsers)
+           .Include(p => p.Children)
+               .ThenInclude(c => c.PipelineTeams)
+           .Include(p => p.PipelineUsers)
+           .Include(p => p.PipelineTeams)
+           .AsSplitQuery()
+           .OrderByDescending(p => p.Children.Any())
+           .ThenBy(p => p.Name)
+           .Where(p =>
+               p.UserId == parentId && p.ParentId == null &&  // Ensure correct hierarchy
+               (p.PipelineTeams.Any(pt => teamIds.Contains(pt.TeamId)) ||
+                p.PipelineUsers.Any(pu => pu.UserId == userId)))
+           .ToListAsync();
+
+
+            List<PipelineDealsDto> dtoPipelines = new List<PipelineDealsDto>();
+
+            dtoPipelines = pipelines
+            .Where(p => !p.ParentId.HasValue && (
+                        p.Children.Any() ?
+                        p.Children.Any(child =>
+                            child.PipelineTeams.Any(ct => teamIds.Contains(ct.TeamId)) ||
+                            child.PipelineUsers.Any(cu => cu.UserId == userId)) :
+                        // If no children, check parent itself
+                        (p.PipelineTeams.Any(pt => teamIds.Contains(pt.TeamId)) ||
+                         p.PipelineUsers.Any(pu => pu.UserId == userId))))
+            .Select(p => new PipelineDealsDto
+            {
+                Id = p.Id,
+                Label = p.Name,
+                ChildPipelines = p.Children
+                    .Where(c => c.PipelineTeams.Any(pt => teamIds.Contains(pt.TeamId)) ||
+                                c.PipelineUsers.Any(pu => pu.UserId == userId))
+                    .Select(cp => new ChildPipelineDto
+                    {
+                        Id = cp.Id,
+                        Label = cp.Name,
+                        Deals = cp.Boards
+                            .SelectMany(b => b.Deals)
+                            .Where(d => d.DealUsers.Any(du => du.UserId == userId) ||
+                                        d.DealTeams.Any(dt => teamIds.Contains(dt.TeamId)))
+                            .Select(d => new DealInPipelineDto
+                            {
+                                Id = d.Id,
+                                Label = d.Name
+                            })
+                            .ToList()
+                    })
+                    .ToList(),
+                Deals = p.Boards.SelectMany(b => b.Deals)
+                                .Where(d => d.DealUsers.Any(du => du.UserId == userId) ||
+                                            d.DealTeams.Any(dt => teamIds.Contains(dt.TeamId)))
+                                .Select(d => new DealInPipelineDto
+                                {
+                                    Id = d.Id,
+                                    Label = d.Name
+                                })
+                                .ToList()
+            })
+            .ToList();
+
+            return dtoPipelines;
+        }
+
+        public async Task<ResponseType> UpdateStatus(Guid Id, Guid statusId)
+        {
+            try
+            {
+                Guid authUserId = ehq.ExtractUserId();
+
+                Activity? activity = await ehp.Activities.FindAsync(Id);
+
+                if (activity == null)
+                {
+                    return new ResponseType
+                    {
+                        StatusCode = 404,
+                        Message = "No activity found"
+                    };
+                }
+
+                activity.ActivityStatusId = statusId == Guid.Empty ? null : statusId;
+
+                ehp.Activities.Update(activity);
+                await ehp.SaveChangesAsync();
+
+                await ehr.CreateActivityLog(authUserId, activity.Id, $"<div><div>Activity status updated</div><div style='font-weight: 600;'>{System.Net.WebUtility.HtmlEncode(activity.Name)}</div></div>");
+
+                return new ResponseType
+                {
+                    StatusCode = 200,
+                    Message = "Status has been changed successfully"
+                };
+            }
+            catch (Exception ex)
+            {
+                return new ResponseType
+                {
+                    StatusCode = 500,
+                    Message = ex.InnerException?.Message ?? ex.Message
+                };
+            }
+        }
+    }
+
+}
