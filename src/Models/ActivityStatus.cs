@@ -15,7 +15,7 @@ namespace syreren.Models
         /// StatusType is stored as nvarchar(100), so renaming an enum member changes what matches
         /// stored rows.
         /// </summary>
-        [Column(TypeName = "nvarchar(100)")]
+        [Column(TypeName = "varchar(100)")]
         public ActivityStatusType StatusType { get; set; }
         public Guid UserId { get; set; }
         public User? User { get; set; }

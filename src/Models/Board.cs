@@ -20,7 +20,7 @@ namespace syreren.Models
         /// <summary>
         /// BoardType is stored as text, so enum names must stay stable. It defaults to Other.
         /// </summary>
-        [Column(TypeName = "nvarchar(100)")]
+        [Column(TypeName = "varchar(100)")]
         public BoardType BoardType { get; set; } = BoardType.Other;
         public Guid PipelineId { get; set; }
         public Pipeline? Pipeline { get; set; }

@@ -41,12 +41,12 @@ namespace syreren.Models
         /// from the BoardId relation.
         /// </summary>
         public Guid? MovedFromId { get; set; }
-        [ForeignKey("MovedFromId")]
+        [ForeignKey("MovedFromId"), InverseProperty("MovedDeals")]
         public Board? MovedFrom { get; set; }
         /// <summary>
-        /// The explicit foreign keys keep EF from confusing the two Board navigations.
+        /// The explicit foreign keys and inverse properties keep EF from confusing the two Board navigations.
         /// </summary>
-        [ForeignKey("BoardId")]
+        [ForeignKey("BoardId"), InverseProperty("Deals")]
         public Board? Board { get; set; }
         public Guid? DealTypeId { get; set; }
         [ForeignKey("DealTypeId")]

@@ -19,10 +19,10 @@ namespace syreren.Models
         /// <summary>
         /// Enum values sit in nvarchar(100) columns.
         /// </summary>
-        [Column(TypeName = "nvarchar(100)")]
+        [Column(TypeName = "varchar(100)")]
         public OtpTargetType Target { get; set; }
 
-        [Column(TypeName = "nvarchar(100)")]
+        [Column(TypeName = "varchar(100)")]
         public OtpType Type { get; set; }
 
         public DateTime CreatedAt { get; set; } = DateTime.UtcNow;

@@ -1,0 +1,10 @@
+namespace syreren.Models
+{
+    public class NoteTemplateTeam : BaseModel
+    {
+        public Guid NoteTemplateId { get; set; }
+        public Guid TeamId { get; set; }
+        public NoteTemplate? NoteTemplate { get; set; }
+        public Team? Team { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace syreren.Models
+{
+    public class ReasonRemark : BaseModel
+    {
+        public string Remarks { get; set; }
+    }
+}

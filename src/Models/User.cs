@@ -1,0 +1,69 @@
+namespace syreren.Models
+{
+    public class User : BaseModel
+    {
+        public string? CountryCode { get; set; }
+        public string? Designation { get; set; }
+        public string Email { get; set; }
+        public DateTime? EmailOTPTime { get; set; }
+        public string? EmailOtp { get; set; }
+        public string? FacebookLink { get; set; }
+        public bool IsEmailEnable { get; set; }
+        public bool IsFirstLogin { get; set; }
+        public bool IsPhoneEnable { get; set; }
+        public string? LinkedinLink { get; set; }
+        public string Name { get; set; }
+        public string? Otp { get; set; }
+        public Guid? ParentId { get; set; }
+        public string? Password { get; set; }
+        public string? Phone { get; set; }
+        public string? PhoneOTP { get; set; }
+        public DateTime? PhoneOTPTime { get; set; }
+        public string? ProfileImage { get; set; }
+        public Guid? RoleId { get; set; }
+        public string Status { get; set; }
+        public string? TwitterLink { get; set; }
+        public string? WebsiteLink { get; set; }
+        public User? Parent { get; set; }
+        public Role? Role { get; set; }
+        public ICollection<Activity>? Activities { get; set; }
+        public ICollection<ActivityLog>? ActivityLogs { get; set; }
+        public ICollection<ActivityStatus>? ActivityStatuses { get; set; }
+        public ICollection<ActivityType>? ActivityTypes { get; set; }
+        public ICollection<ActivityUser>? ActivityUsers { get; set; }
+        public ICollection<AssignLicense>? AssignLicenses { get; set; }
+        public ICollection<Attachment>? Attachments { get; set; }
+        public ICollection<Contact>? Contacts { get; set; }
+        public ICollection<ContactDisplayField>? ContactDisplayFields { get; set; }
+        public ICollection<ContactLog>? ContactLogs { get; set; }
+        public ICollection<ContactUser>? ContactUsers { get; set; }
+        public ICollection<CustomFieldContact>? ContactCustomFields { get; set; }
+        public ICollection<CustomFieldDeal>? DealCustomFields { get; set; }
+        public ICollection<CustomFieldOrganization>? OrganizationCustomFields { get; set; }
+        public ICollection<CustomFieldProduct>? ProductCustomFields { get; set; }
+        public ICollection<Deal>? Deals { get; set; }
+        public ICollection<DealDisplayField>? DealDisplayFields { get; set; }
+        public ICollection<DealLog>? DealLogs { get; set; }
+        public ICollection<DealType>? DealTypes { get; set; }
+        public ICollection<DealUser>? DealUsers { get; set; }
+        public ICollection<EmailTemplate>? EmailTemplates { get; set; }
+        public ICollection<EmailTemplateCategory>? EmailTemplateCategories { get; set; }
+        public ICollection<Note>? Notes { get; set; }
+        public ICollection<NoteCategory>? NoteCategories { get; set; }
+        public ICollection<NoteTemplate>? NoteTemplates { get; set; }
+        public ICollection<Organization>? Organizations { get; set; }
+        public ICollection<OrganizationDisplayField>? OrganizationDisplayFields { get; set; }
+        public ICollection<OrganizationLog>? OrganizationLogs { get; set; }
+        public ICollection<Pipeline>? Pipelines { get; set; }
+        public ICollection<PipelineUser>? PipelineUsers { get; set; }
+        public ICollection<ProductLog>? ProductLogs { get; set; }
+        public ICollection<Reason>? Reasons { get; set; }
+        public ICollection<RequestedReport>? RequestedReports { get; set; }
+        public ICollection<Role>? Roles { get; set; }
+        public ICollection<Tag>? Tags { get; set; }
+        public ICollection<Team>? Teams { get; set; }
+        public ICollection<User>? Users { get; set; }
+        public UserSetting? Setting { get; set; }
+        public ICollection<UserTeam>? UserTeams { get; set; }
+    }
+}

@@ -1,0 +1,4 @@
+namespace syreren.Utils.Enums.RoleEnums
+{
+    public enum VisibilityLevel { All, Organization, Team, Private }
+}

@@ -1,0 +1,7 @@
+namespace syreren.Utils.Mails
+{
+    public interface IMailSender
+    {
+        Task<bool> SendEmail(string email, string subject, string htmlMessage);
+    }
+}
