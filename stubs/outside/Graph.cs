@@ -1,0 +1,6 @@
+public static class Graph
+{
+    public static void MapIdentityAndGraph(this WebApplication app, string[] args)
+    {
+    }
+}

@@ -1,0 +1,6 @@
+public static class Storage
+{
+    public static void MapStorage(this WebApplication app)
+    {
+    }
+}
