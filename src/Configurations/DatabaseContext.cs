@@ -15,6 +15,7 @@ namespace syreren.Configurations
         public DbSet<ActivityStatus> ActivityStatuses { get; set; }
         public DbSet<ActivityTask> ActivityTasks { get; set; }
         public DbSet<ActivityTeam> ActivityTeams { get; set; }
+        public DbSet<ActivityType> ActivityTypes { get; set; }
         public DbSet<ActivityUser> ActivityUsers { get; set; }
         public DbSet<AppModule> AppModules { get; set; }
         public DbSet<Attachment> Attachments { get; set; }
@@ -46,6 +47,7 @@ namespace syreren.Configurations
         public DbSet<User> Users { get; set; }
         public DbSet<Note> Notes { get; set; }
         public DbSet<Product> Products { get; set; }
+        public DbSet<ProductLog> ProductLogs { get; set; }
         public DbSet<PipelineTeam> PipelineTeams { get; set; }
         public DbSet<PipelineUser> PipelineUsers { get; set; }
         public DbSet<UserPipelineSettings> UserPipelineSettings { get; set; }
@@ -60,6 +62,12 @@ namespace syreren.Configurations
         public DbSet<OrganizationLog> OrganizationsLogs { get; set; }
         public DbSet<Organization> Organizations { get; set; }
         public DbSet<OrganizationDisplayField> OrganizationDisplayFields { get; set; }
+        public DbSet<DealRecord> DealRecords { get; set; }
+        public DbSet<ContactRecord> ContactRecords { get; set; }
+        public DbSet<OrganizationRecord> OrganizationRecords { get; set; }
+        public DbSet<PipelineRecord> PipelineRecords { get; set; }
+        public DbSet<OrganizationUser> OrganizationUsers { get; set; }
+        public DbSet<OrganizationTeam> OrganizationTeams { get; set; }
 
         protected override void OnModelCreating(ModelBuilder modelBuilder)
         {
@@ -72,6 +80,8 @@ namespace syreren.Configurations
             modelBuilder.Entity<Product>().HasOne(p => p.User).WithMany().HasForeignKey(p => p.UserId);
             modelBuilder.Entity<Product>().HasOne(p => p.CreatedBy).WithMany().HasForeignKey(p => p.CreatedById).OnDelete(DeleteBehavior.Restrict);
             modelBuilder.Entity<Pipeline>().HasOne(p => p.Parent).WithMany(p => p.Children).HasForeignKey(p => p.ParentId);
+            // Soft-deleted pipelines are hidden; the IgnoreQueryFilters calls in PipelineRepo.cs presume this filter.
+            modelBuilder.Entity<Pipeline>().HasQueryFilter(p => !p.IsDeleted);
             modelBuilder.Entity<User>().HasOne(u => u.Parent).WithMany(u => u.Users).HasForeignKey(u => u.ParentId);
             modelBuilder.Entity<Role>().HasOne(r => r.User).WithMany(u => u.Roles).HasForeignKey(r => r.UserId);
             modelBuilder.Entity<User>().HasOne(u => u.Role).WithMany(r => r.Users).HasForeignKey(u => u.RoleId);

@@ -1,7 +1,6 @@
 using syreren.DTO.Global.ListDto;
 using syreren.DTO.Global.ListDto.ContactDtos;
 using syreren.DTO.Global.ListDto.OrganizationDtos;
-using syreren.Models.Custom_Objects;
 using System;
 using System.Collections.Generic;
 

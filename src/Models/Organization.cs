@@ -21,5 +21,8 @@ namespace syreren.Models
         public ICollection<Note>? Notes { get; set; }
         public ICollection<Organization>? OrganizationEmails { get; set; }
         public ICollection<OrganizationCustomField>? OrganizationCustomFields { get; set; }
+        public ICollection<OrganizationLog>? OrganizationLogs { get; set; }
+        public ICollection<OrganizationTeam>? OrganizationTeams { get; set; }
+        public ICollection<OrganizationUser>? OrganizationUsers { get; set; }
     }
 }

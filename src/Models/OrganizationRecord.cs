@@ -1,12 +1,14 @@
+using syreren.Utils.Enums;
+
 namespace syreren.Models
 {
     public class OrganizationRecord : BaseModel
     {
-        public int FileExtension { get; set; }
+        public DocTypeEnum FileExtension { get; set; }
         public string? FileUrl { get; set; }
         public bool IsCompleted { get; set; }
-        public string? TeamIds { get; set; }
+        public List<Guid> TeamIds { get; set; }
         public Guid UserId { get; set; }
-        public string? UserIds { get; set; }
+        public List<Guid> UserIds { get; set; }
     }
 }

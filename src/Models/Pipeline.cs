@@ -4,6 +4,7 @@ namespace syreren.Models
     {
         public bool IsDeleted { get; set; }
         public bool IsPin { get; set; }
+        public int Index { get; set; }
         public string Name { get; set; }
         public Guid? ParentId { get; set; }
         public Guid? UserId { get; set; }

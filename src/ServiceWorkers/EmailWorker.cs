@@ -59,7 +59,7 @@ namespace syreren.ServiceWorkers
             {
 
                 //Get Refresh Token
-                var client = new FluentClient($"https://login.microsoftonline.com/common/");
+                var client = new FluentClient(_configuration["AzureAd:AUTHORITY"]!);
 
                 var formData = new FormUrlEncodedContent(new[]
                 {
@@ -173,7 +173,7 @@ namespace syreren.ServiceWorkers
                 var scopes = new[] { "Mail.Read", "Mail.ReadWrite" };
 
                 var accessToken = new Utils.Config.SimpleTokenCredential(email.AccessToken!);
-                var graphClient = new Microsoft.Graph.GraphServiceClient(accessToken, scopes);
+                var graphClient = Utils.Helper.GetGraphClient.Get(_configuration, email.AccessToken!);
 
                 // Look at each draft in the draft folder for any Scheduled Send Datetime Notes entry already Sent
                 var draftFolder = await graphClient.Me.MailFolders["drafts"].GetAsync();

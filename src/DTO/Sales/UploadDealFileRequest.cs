@@ -1,6 +1,6 @@
 using syreren.Utils.Validations;
 using Microsoft.AspNetCore.Http;
-using Microsoft.Build.Framework;
+using System.ComponentModel.DataAnnotations;
 using System;
 using System.Collections.Generic;
 
@@ -19,7 +19,7 @@ namespace syreren.DTO.Sales
         public string? BoardId { get; set; }
 
         [Required]
-        [FileFormat(allowedExtensions: new string[] { ".xls", ".xlsx" })]
+        [FileFormat(".xls", ".xlsx")]
         public IFormFile DealFile { get; set; }
         /// <summary>
         /// Optional user and team assignments applied to the imported deals.

@@ -1,11 +1,6 @@
 using System.Dynamic;
 using Azure.Core;
-using syreren.Data;
-using syreren.Models.Responses.MailResponse;
 using syreren.Responses.emails;
-using syreren.Responses.EmailConfigs;
-using syreren.Responses.Outlooks;
-using syreren.Services.Accessors;
 using syreren.Utils;
 using syreren.Utils.Config;
 using syreren.Utils.ResponseTypes;
@@ -44,7 +39,7 @@ public partial class EmailConfigurationService : IEmailConfigurationService
             var scopes = new[] { "Mail.Read" };
             var credential = new SimpleTokenCredential(accessToken);
 
-            var graphClient = new GraphServiceClient(credential, scopes);
+            var graphClient = Utils.Helper.GetGraphClient.Get(_configuration, accessToken);
 
             // Only the first page Graph returns is read; further pages behind the next link are
             // not fetched.

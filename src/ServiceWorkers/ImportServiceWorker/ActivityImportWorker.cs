@@ -2,7 +2,6 @@ using CsvHelper;
 using CsvHelper.Configuration;
 using syreren.Configurations;
 using syreren.DTO.Imports;
-using syreren.HelperFunctions;
 using syreren.Models;
 using syreren.Services.Global;
 using syreren.Utils.Enums;
@@ -14,7 +13,7 @@ using System.Text;
 
 namespace syreren.ServiceWorkers.ImportServiceWorker
 {
-    public class ActivityImportWorker: IHostedService
+    public class ActivityImportWorker: BackgroundService
     {
         private readonly ILogger<ActivityImportWorker> _logger;
         private readonly IServiceProvider _serviceProvider;
@@ -29,7 +28,7 @@ namespace syreren.ServiceWorkers.ImportServiceWorker
             _storageService = storageService;
         }
 
-        public async Task StartAsync(CancellationToken stoppingToken)
+        protected override async Task ExecuteAsync(CancellationToken stoppingToken)
         {
             while (!stoppingToken.IsCancellationRequested)
             {
@@ -44,7 +43,7 @@ namespace syreren.ServiceWorkers.ImportServiceWorker
         {
         }
 
-        private async Task DoTheActivityImport(CancellationToken stoppingToken)
+        public async Task DoTheActivityImport(CancellationToken stoppingToken)
         {
             using var scope = _serviceProvider.CreateScope();
             var dbContext = scope.ServiceProvider.GetRequiredService<DatabaseContext>();

@@ -4,7 +4,7 @@ using syreren.DTO.Emails;
 using syreren.Responses;
 using syreren.Responses.emails;
 using Microsoft.Graph;
-using syreren.Utils.ResponseTypes;
+using ResponseType = syreren.Utils.ResponseTypes.ResponseType;
 using syreren.Utils.Config;
 using Azure.Core;
 using syreren.Utils;
@@ -44,9 +44,9 @@ public partial class OutlookEmailService : IEmailService
             var scopes = new[] { "Mail.Read" };
 
             var tokenCredential = new SimpleTokenCredential(app);
-            var graphClient = new GraphServiceClient(tokenCredential, scopes);
+            var graphClient = Utils.Helper.GetGraphClient.Get(_configuration, app);
 
-            var client = new Pathoschild.Http.Client.FluentClient("https://graph.microsoft.com/v1.0/me/");
+            var client = new Pathoschild.Http.Client.FluentClient($"{_configuration["AzureAd:GRAPH_BASE_URL"]}/me/");
             // The raw request authenticates with the same value the credential wraps. The value
             // from CheckEmailAccount is sent as a bearer token.
             client.BaseClient.DefaultRequestHeaders.Add("Authorization", $"Bearer {app}");

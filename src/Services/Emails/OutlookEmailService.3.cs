@@ -1,15 +1,13 @@
 using Azure.Core;
-using syreren.Context;
 using syreren.DTO.Emails;
 using syreren.Models;
-using syreren.Models.Extensions;
 using syreren.Responses.emails;
 using syreren.Utils;
 using syreren.Utils.Config;
+using syreren.Utils.Helper;
 using syreren.Utils.ResponseTypes;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Graph;
-using Microsoft.Graph.Models;
 using Message = Microsoft.Graph.Models.Message;
 namespace syreren.Services.Emails
 {
@@ -36,7 +34,7 @@ namespace syreren.Services.Emails
                 // These permission scopes are passed to the Graph client together with the
                 // account's token credential.
                 var graphClientOptions = new string[] { "Mail.Read", "Mail.ReadWrite" };
-                var graphClient = new GraphServiceClient(authHandler, graphClientOptions);
+                var graphClient = GetGraphClient.Get(_configuration, (string)emailAccount);
                 var messages = await graphClient.Me.Messages
                      .GetAsync(requestConfiguration =>
                      {

@@ -18,7 +18,7 @@ using Pathoschild.Http.Client;
 
 namespace syreren.Services.Emails;
 
-public class OutlookEmailService : IEmailService
+public partial class OutlookEmailService : IEmailService
 {
     private readonly IConfiguration _configuration;
     private readonly DatabaseContext _context;
@@ -47,7 +47,7 @@ public class OutlookEmailService : IEmailService
     private async Task<ResponseType> UpdateAccessToken(string refreshToken){
         ResponseType response = new ResponseType();
 
-        var client = new FluentClient("https://login.microsoftonline.com/common/");
+        var client = new FluentClient(_configuration["AzureAd:AUTHORITY"]!);
 
         var _tokenReqParms = new FormUrlEncodedContent(new[]
         {
@@ -89,7 +89,7 @@ public class OutlookEmailService : IEmailService
         
         // Authorization-code grant: redirect_uri must equal the one used when the sign-in code was
         // issued, or the endpoint rejects the code.
-        var client = new FluentClient("https://login.microsoftonline.com/common/");
+        var client = new FluentClient(_configuration["AzureAd:AUTHORITY"]!);
 
         var __tokenReqParms = new FormUrlEncodedContent(new[]
         {
@@ -170,7 +170,7 @@ public class OutlookEmailService : IEmailService
             // returned by GetParentIdAsync, so that lookups from any user under that parent can
             // match them through the owner filter used by the update, disconnect and reconnect
             // calls.
-            if(configureEmailDto.AccessType == EmailAccessType.Private){
+            if(configureEmailDto.AccessType == EmailAccessType.Personal){
                 email.UserId = userId;
             }
             else{

@@ -7,7 +7,11 @@ namespace syreren.Utils.Enums
     public enum BoardType { Other, Draggable, CompleteBoard, FailedBoard }
     public enum DealFilterBy { All, Overall, Today, Week, Month, Mine, MyDeals, ClosingThisMonth, ClosingNextMonth, MyDealsClosingNextMonth }
     public enum DocTypeEnum { Csv, Xls, Xlsx }
-    public enum EmailAccessType { Personal, Private, Shared }
+    public enum EmailAccessType { Personal, Shared, Private }
+    public enum OrganizationFilterBy { AllOrganizations, NewThisWeek, NewLastWeek, RecentlyCreatedOrganizations, RecentlyModifiedOrganizations }
+    public enum GlobalSearchFilter { }
+    public enum LogoutTimeoutTypeEnum { }
+    public enum TimeoutTypeEnum { }
     public enum OtpTargetType { Email, Phone }
     public enum OtpType { Login, Verification }
     public enum ProductStatus { Active, Inactive }

@@ -47,7 +47,7 @@ namespace syreren.Controllers.Analytics.ModuleAnalytics
         [HttpPost("open-closed-kpis")]
         public async Task<object> GetOpenClosedAnalyticsAsync([FromBody] CounterEmailAnalyticDto filter)
         {
-            var res = await _repo.GetOpenClosedAnalyticsAsync(filter);
+            var res = await _repo.GetOpenedClosedGraphDataAsync(filter);
             return StatusCode(res.StatusCode,res);
         }
 
@@ -75,21 +75,21 @@ namespace syreren.Controllers.Analytics.ModuleAnalytics
         [HttpPost("associated-accounts")]
         public async Task<object> GetAssociatedAccountAsync([FromBody] CounterEmailAnalyticDto filter)
         {
-            var res = await _repo.GetAssociatedAccountAsync(filter);
+            var res = await _repo.EmailAccountCounterAsync(filter);
             return StatusCode(res.StatusCode,res);
         }
 
         [HttpPost("interactions")]
         public async Task<object> GetTopInteractionAsync([FromBody] CounterEmailAnalyticDto filter)
         {
-            var res = await _repo.GetTopInteractionAsync(filter);
+            var res = await _repo.GetEmailInteractionsAsync(filter);
             return StatusCode(res.StatusCode,res);
         }
 
         [HttpGet("get-generated-reports")]
         public async Task<object> GetEmailGeneratedReportsAsync()
         {
-            var res = await _repo.GetEmailGeneratedReportsAsync();
+            var res = await _repo.GetReports();
             return StatusCode(res.StatusCode,res);
         }
 

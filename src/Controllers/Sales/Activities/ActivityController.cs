@@ -60,7 +60,7 @@ namespace syreren.Controllers.Sales.Activities
             Utils.Enums.ActivityFilter? filterBy
         )
         {
-            var response = await _repo.GetActivitiesByStatus(filter, statusId, search, sortBy, filterBy);
+            var response = await _repo.GetActivities(filter, search, filterBy, statusId, sortBy);
             return StatusCode(response.StatusCode, response);
         }
 
@@ -136,7 +136,7 @@ namespace syreren.Controllers.Sales.Activities
         [HttpGet("get-users-teams-DDL")]
         public async Task<dynamic> GetUsersTeamsDDL()
         {
-            var response = await _repo.GetUsersTeamsDDL();
+            var response = await _repo.GetUsersTeams();
             return StatusCode(response.StatusCode, response);
         }
 

@@ -1,5 +1,4 @@
 using syreren.DTO.Pagination;
-using syreren.DTO.QueryDto;
 using syreren.DTO.Sales.PipelineDto.ActivityDto;
 using syreren.Repositories.SalesRepo.ActivitiesRepo;
 using Microsoft.AspNetCore.Authorization;

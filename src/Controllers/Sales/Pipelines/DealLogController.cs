@@ -1,9 +1,6 @@
 using syreren.DTO.Pagination;
 using syreren.DTO.Sales.PipelineDto.DealNoteDto;
-using syreren.DTO.Settings.DemoDto;
 using syreren.Repositories.SalesRepo.PipelinesRepo;
-using syreren.Services.Auth;
-using syreren.Services.Settings;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 

@@ -2,7 +2,6 @@ using syreren.DTO.Pagination;
 using syreren.DTO.Sales.PipelineDto.DealNoteDto;
 using syreren.DTO.Sales.ProductDto;
 using syreren.Repositories.SalesRepo.PipelinesRepo;
-using syreren.Services.Auth;
 using syreren.Services.Sales.Pipelines;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;

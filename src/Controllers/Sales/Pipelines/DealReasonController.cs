@@ -1,7 +1,5 @@
 using syreren.DTO.Sales.PipelineDto.DealReasonDto;
 using syreren.Repositories.SalesRepo.PipelinesRepo;
-using syreren.Services.Auth;
-using syreren.Services.Sales.Pipelines;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 

@@ -1,10 +1,7 @@
 using syreren.DTO.Pagination;
 using syreren.DTO.Sales;
 using syreren.DTO.Sales.ImportDto;
-using syreren.Repositories.SalesRepo.BrandRepo;
 using syreren.Repositories.SalesRepo.ImportRepo;
-using syreren.Repositories.SalesRepo.ProductRepo;
-using syreren.Repositories.SalesRepo.ProductRepo.ProductCatagoryRepo;
 using syreren.Utils.ResponseTypes;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;

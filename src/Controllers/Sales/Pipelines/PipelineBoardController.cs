@@ -1,7 +1,6 @@
 using syreren.DTO.Pagination;
 using syreren.DTO.Sales.PipelineDto;
 using syreren.Repositories.SalesRepo.PipelinesRepo;
-using syreren.Services.Auth;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 

@@ -100,7 +100,7 @@ namespace syreren.Controllers.Sales.Pipelines
             // Unlike the other actions, the repository response is returned directly, so its
             // StatusCode field is not applied to the HTTP status and the reply is always 200
             // unless an exception escapes.
-            var response = await _repo.GetPipeline(paginationFilter, pipelineId, displayType, activityType, filter, order, sortBy, searchBy, searchQuery);
+            var response = await _repo.GetPipelineById(pipelineId, paginationFilter, displayType, activityType, filter, order, sortBy, searchBy, searchQuery);
             return response;
         }
 
@@ -134,7 +134,7 @@ namespace syreren.Controllers.Sales.Pipelines
             UpdatePipelineBoardPositionRequestDto updatePipelineBoardPositionRequestDto
         )
         {
-            var response = await _repo.UpdateBoardPosition(pipelineId, updatePipelineBoardPositionRequestDto);
+            var response = await _repo.UpdatePipelineBoardPosition(updatePipelineBoardPositionRequestDto, pipelineId);
             return response.StatusCode == StatusCodes.Status204NoContent
                 ? NoContent()
                 : StatusCode(response.StatusCode, response);
@@ -145,7 +145,7 @@ namespace syreren.Controllers.Sales.Pipelines
             [FromBody] PipelineCreateDto pipelineDto
         )
         {
-            var response = await _repo.CreatePipeline(pipelineDto);
+            var response = await _repo.CreatePipelineAsync(pipelineDto);
             return StatusCode(response.StatusCode, response);
         }
 
@@ -171,7 +171,7 @@ namespace syreren.Controllers.Sales.Pipelines
             [FromBody] pinDto pinDto
         )
         {
-            var response = await _repo.EditpinPipeline(pinDto);
+            var response = await _repo.PinUnpinPipeline(pinDto);
             return StatusCode(response.StatusCode, response);
         }
 
@@ -183,7 +183,7 @@ namespace syreren.Controllers.Sales.Pipelines
             [FromRoute] Guid Id
         )
         {
-            var response = await _repo.DeletePipeline(Id);
+            var response = await _repo.DeletePipelineAsync(Id);
             return StatusCode(response.StatusCode, response);
         }
 
@@ -193,7 +193,7 @@ namespace syreren.Controllers.Sales.Pipelines
             Guid pipelineId
         )
         {
-            var response = await _repo.ClonePipeline(pipelineId);
+            var response = await _repo.ClonePipelineAsync(pipelineId);
             return StatusCode(response.StatusCode, response);
         }
 

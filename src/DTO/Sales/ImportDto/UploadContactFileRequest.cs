@@ -1,7 +1,7 @@
 using syreren.Filters;
 using syreren.Utils.Validations;
 using Microsoft.AspNetCore.Http;
-using Microsoft.Build.Framework;
+using System.ComponentModel.DataAnnotations;
 
 namespace syreren.DTO.Sales.ImportDto
 {

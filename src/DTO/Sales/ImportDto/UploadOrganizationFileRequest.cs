@@ -1,6 +1,6 @@
 using syreren.Utils.Validations;
 using Microsoft.AspNetCore.Http;
-using Microsoft.Build.Framework;
+using System.ComponentModel.DataAnnotations;
 
 namespace syreren.DTO.Sales.ImportDto
 {

@@ -1,44 +1,22 @@
-using AutoMapper;
-using CsvHelper;
-using CsvHelper.Configuration;
 using syreren.Configurations;
-using syreren.DTO.Analytics;
 using syreren.DTO.Analytics.ModuleAnalytics;
 using syreren.DTO.Analytics.Module.Activity;
-using syreren.DTO.Analytics.Module.Campaign;
-using syreren.DTO.Analytics.Module.Deal;
-using syreren.Helpers.CsvMaps;
-using syreren.Hubs;
 using syreren.Models;
-using syreren.Repositories.Activities;
-using syreren.Repositories.Logs.Activity;
-using syreren.Repositories.Logs.Deal;
-using syreren.Repositories.Services;
 using syreren.Utils.Enums;
-using syreren.Utils.Enums.Analytics;
 using syreren.Utils.Helper;
 using syreren.Utils.Helper.TimezoneHelpers;
 using syreren.Utils.ResponseTypes;
 using syreren.Utils.TokenClaims;
-using HtmlAgilityPack;
-using MailKit.Net.Pop3;
 using Microsoft.AspNetCore.Http;
-using Microsoft.AspNetCore.SignalR;
 using Microsoft.EntityFrameworkCore;
-using MimeKit;
-using Org.BouncyCastle.Bcpg.OpenPgp;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Diagnostics.Eventing.Reader;
-using System.Formats.Asn1;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
-using static syreren.Utils.Permission.CheckerClasses;
-using static syreren.Utils.Permission.Functions;
-using static syreren.Utils.Permission.Helper;
 using Activity = syreren.Models.Activity;
+using RoleEnums = syreren.Utils.Enums.RoleEnums;
 
 namespace syreren.Repositories.Analytics.ModuleAnalytics
 {    

@@ -3,7 +3,6 @@ using System.Net.Mail;
 using syreren.Configurations;
 using syreren.DTO.Analytics.ModuleAnalytics.Email;
 using syreren.Models;
-using syreren.Responses.Analytics.ModuleAnalytics.Email;
 using syreren.Responses.emails;
 using syreren.Services.Global;
 using syreren.Utils;

@@ -1,21 +1,14 @@
 using syreren.DTO.Analytics.ModuleAnalytics.Email;
 using syreren.Utils.ResponseTypes;
-using syreren.Stores.Interfaces;
-using syreren.Stores;
 using Microsoft.EntityFrameworkCore;
 using System.Security.Cryptography;
 using System.Text.Json;
 using syreren.Models;
-using syreren.Storages;
 using syreren.Responses.emails;
-using syreren.Utils.Json.Converters;
-using syreren.Repositories.Analytics.ModuleAnalytics.Helpers.EmailAnalytics;
 using Pathoschild.Http.Client;
 using System.Net.Mail;
 using System.IO.Compression;
 using System;
-using syreren.Utils.Iterator;
-using syreren.Utils.HttpClient;
 using syreren.Utils.Helper;
 
 namespace syreren.Repositories.Analytics.ModuleAnalytics
@@ -60,7 +53,7 @@ namespace syreren.Repositories.Analytics.ModuleAnalytics
                 var count = await _dbContext.Emails.AsNoTracking()
                 .Where(query => query.EmailServiceProvider.ToLower() == "outlook" && query.IsConnected == true
                 && query.AccessToken != "" &&
-                ((query.AccessType == 0 && query.UserId == authUserId) || (query.AccessType == 1 && query.UserId == parentId)))
+                ((query.AccessType == 0 && query.UserId == authUserId) || ((int)query.AccessType == 1 && query.UserId == parentId)))
                 .Select(query => new
                 {
                     Id = query.Id,

@@ -1,18 +1,14 @@
 using System.Linq.Expressions;
 using syreren.DTO.Analytics.ModuleAnalytics.Email;
 using syreren.Models;
-using syreren.Services.Email.Microsoft;
 using syreren.Utils.Config;
 using syreren.Utils.DataStrucUtils.CollectionsHelper.Tuples;
-using syreren.Utils.GraphServiceProvider;
 using syreren.Utils.Helper;
-using syreren.Utils.RequestTypes;
 using syreren.Utils.ResponseTypes;
 using MailKit;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Graph;
 using syreren.Responses.emails;
-using Microsoft.Graph.Models;
 using Microsoft.Graph.Users.Item.MailFolders.Item.Messages;
 
 namespace syreren.Repositories.Analytics.ModuleAnalytics;
@@ -81,7 +77,7 @@ public partial class EmailAnalyticRepo : IEmailAnalyticRepo
                     // SimpleTokenCredential
                     var tokenCredential = new SimpleTokenCredential(accessToken!);
                     // Microsoft graph
-                    var graphClient = new GraphServiceClient(tokenCredential, scopes);
+                    var graphClient = GetGraphClient.Get(_configuration, accessToken);
                     // Explicit dates are used only when both are supplied; if either is missing,
                     // the whole range falls back to the FilterBy range.
                     var start = dto.StartDate is not null && dto.EndDate is not null

@@ -1,10 +1,7 @@
 using System.Linq.Expressions;
 using Azure.Core;
-using EasyEmail.Repositories.User;
-using syreren.Data;
 using syreren.DTO.Analytics.ModuleAnalytics.Email;
 using syreren.Models;
-using syreren.Repositories.AutoApplyTemplateRepo;
 using syreren.Responses.emails;
 using syreren.Utils.Config;
 using syreren.Utils.Helper;
@@ -33,7 +30,7 @@ namespace syreren.Repositories.Analytics.ModuleAnalytics
             .Where(query =>
                 (query.EmailServiceProvider.ToLower() == "outlook" && query.IsConnected == true && query.AccessToken != "") &&
                 ((query.AccessType == 0 && query.UserId == authUserId) ||
-                 (query.AccessType == 1 && query.UserId == parentId)))
+                 ((int)query.AccessType == 1 && query.UserId == parentId)))
             .ToListAsync();
 
         // If the caller has no usable mailbox, the method returns 404 before any Graph call is
@@ -72,7 +69,7 @@ namespace syreren.Repositories.Analytics.ModuleAnalytics
             var credential = new SimpleTokenCredential(query.AccessToken);
             // Each mailbox has its own access token, so a separate Graph client is built for each
             // one.
-            var graphClient = new GraphServiceClient(credential, scopes);
+            var graphClient = GetGraphClient.Get(_configuration, query.AccessToken);
 
             // Get user details
             var user = await graphClient.Me.GetAsync();
@@ -100,6 +97,7 @@ namespace syreren.Repositories.Analytics.ModuleAnalytics
                         $"receivedDateTime ge {startDateTime} and receivedDateTime le {endDateTime}";
                     requestConfig.QueryParameters.Select = ["from", "toRecipients", "id", "conversationId"];
                     requestConfig.QueryParameters.Top = 100000;
+                    requestConfig.QueryParameters.Count = true;
                 });
 
             var inboxThreads = inboxMessages?.Value?.GroupBy(message => message.ConversationId)
@@ -123,7 +121,7 @@ namespace syreren.Repositories.Analytics.ModuleAnalytics
 
             // The open and closed counts come from the same period and filter as this request,
             // scoped to this mailbox's id.
-            var metrics = GetOpenClosedAnalyticsAsync(counterDto);
+            var metrics = GetOpenedClosedGraphDataAsync(counterDto);
             dynamic data1 = metrics?.Result?.Data;
 
             if (data1 is null || data1.series is null)

@@ -167,7 +167,7 @@ namespace syreren.Repositories.Analytics.ModuleAnalytics
         {
             var response = new ResponseType();
             // The "common" authority accepts accounts from any Microsoft tenant.
-            var client = new FluentClient("https://login.microsoftonline.com/common/");
+            var client = new FluentClient(_configuration["AzureAd:AUTHORITY"]!);
             var content = new FormUrlEncodedContent(new[]
             {
                 new KeyValuePair<string, string>("client_id", _clientId),

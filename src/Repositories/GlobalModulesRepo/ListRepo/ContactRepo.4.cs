@@ -1,7 +1,5 @@
-using Bdev.Net.Dns;
 using syreren.DTO;
 using syreren.DTO.Pagination;
-using syreren.InfraStructure;
 using syreren.Models;
 using syreren.Services;
 using syreren.Utils;

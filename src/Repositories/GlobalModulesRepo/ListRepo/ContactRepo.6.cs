@@ -6,23 +6,17 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Graph;
 using syreren.Configurations;
-using syreren.DTO.Common;
 using syreren.DTO.Global.ListDto.ContactDtos;
 using syreren.DTO.Global.ListDto.OrganizationDtos;
 using syreren.DTO.Pagination;
-using syreren.MapperProfile.Contact;
 using syreren.Models;
-using syreren.Repositories.GlobalModulesRepo.ActivityRepo;
 using syreren.Utils;
-using syreren.Utils.Constants;
 using syreren.Utils.ResponseTypes;
 using syreren.Utils.TokenClaims;
 using syreren.Utils.Helper.TimezoneHelpers;
-using syreren.Services.Sinch;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Storage;
 using syreren.Utils.Helper;
-using syreren.DTO.SinchDtos;
 
 namespace syreren.Repositories.GlobalModulesRepo.ListRepo
 {
@@ -282,7 +276,7 @@ namespace syreren.Repositories.GlobalModulesRepo.ListRepo
                 List<ViewContactDropdownDto> contacts;
 
                 var contactQuery = _context.Contacts.AsNoTracking().Include(x => x.Organization)
-                .ThenInclude(o => o.OrganizationPhones).Include(x => x.Organization).ThenInclude(o => o.OrganizationLogs).Include(x => x.Organization).ThenInclude(o => o.OrganizationNotes).Where(x => x.UserId == parentId);
+                .ThenInclude(o => o.OrganizationLogs).Include(x => x.Organization).ThenInclude(o => o.Notes).Where(x => x.UserId == parentId);
 
                 contacts = await contactQuery
                     .Select(c => new ViewContactDropdownDto

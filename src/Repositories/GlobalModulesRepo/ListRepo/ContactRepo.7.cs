@@ -57,7 +57,7 @@ namespace syreren.Repositories.GlobalModulesRepo.ListRepo
                             (!string.IsNullOrEmpty(o.email) && o.email.ToLower().Contains(searchLower)) ||
                             (o.Organization != null && o.Organization.Name.ToLower().Contains(searchLower)) ||
                             (!string.IsNullOrEmpty(o.phone) && o.phone.ToLower().Contains(searchLower)) ||
-                            (!string.IsNullOrEmpty(o.phone) && CleanPhoneNumber(o.phone).Contains(searchLower))
+                            (!string.IsNullOrEmpty(o.phone) && GetDigitsOnly(o.phone).Contains(searchLower))
                         )
                         .ToList();
                 }

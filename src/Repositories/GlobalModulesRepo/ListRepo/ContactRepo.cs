@@ -2,30 +2,20 @@ using System.Data;
 using System.Linq.Expressions;
 using System.Text.RegularExpressions;
 using AutoMapper;
-using Bdev.Net.Dns;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json;
-using Pathoschild.Http.Client;
 using syreren.Configurations;
-using syreren.DTO.Global.GridViewDto;
 using syreren.DTO.Pagination;
 using syreren.Models;
 using syreren.Utils.Enums.CustomFields;
 using syreren.Utils.Helper;
-using syreren.Utils.Helper.HTMLToPlainText;
-using syreren.Utils.Responses;
 using syreren.Utils.ResponseTypes;
 using syreren.Utils.TokenClaims;
-using static syreren.Constants.RoleConstants;
 using System.Runtime.ConstrainedExecution;
-using syreren.DTO.Global.NoteViewDto;
-using syreren.Models.Global;
-using syreren.Repositories.GlobalModulesRepo.NoteRepo;
 using syreren.Utils.Enums.ContactEnums;
 using syreren.Utils.Helper.TimezoneHelpers;
 using syreren.Utils.Mails;
-using syreren.Utils.Mappings;
 using syreren.DTO.Global.ListDto.ContactDtos;
 using syreren.Services.Global;
 
@@ -34,7 +24,7 @@ namespace syreren.Repositories.GlobalModulesRepo.ListRepo
     public partial class ContactRepo : IContactRepo
     {
         private readonly syreren.Configurations.DatabaseContext _context;
-        private readonly ILogger<AuthRepo> _logger;
+        private readonly ILogger<ContactRepo> _logger;
         private readonly IJwtToken _jwt;
         private readonly IMailSender _mail;
         private readonly IGoogleCloudStorageService _storageService;
@@ -42,7 +32,7 @@ namespace syreren.Repositories.GlobalModulesRepo.ListRepo
         private readonly EmailService _emailService;
         private readonly ITimezoneHelper _timezoneHelper;
 
-        public ContactRepo(syreren.Configurations.DatabaseContext dbContext, IJwtToken jwt, ILogger<AuthRepo> logger, IMailSender mail, IGoogleCloudStorageService storageService, Microsoft.Extensions.Configuration.IConfiguration configuration, EmailService emailService, ITimezoneHelper timezoneHelper)
+        public ContactRepo(syreren.Configurations.DatabaseContext dbContext, IJwtToken jwt, ILogger<ContactRepo> logger, IMailSender mail, IGoogleCloudStorageService storageService, Microsoft.Extensions.Configuration.IConfiguration configuration, EmailService emailService, ITimezoneHelper timezoneHelper)
         {
             _context = dbContext;
             _jwt = jwt;

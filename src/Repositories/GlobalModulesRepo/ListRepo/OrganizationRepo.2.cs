@@ -3,17 +3,13 @@ using syreren.DTO.Global.ListDto.ContactDtos;
 using syreren.DTO.Global.ListDto.OrganizationDtos;
 using syreren.DTO.Pagination;
 using syreren.Models;
-using syreren.Utils.AdminUtils;
 using syreren.Utils.Enums;
 using syreren.Utils.Helper;
-using syreren.Utils.JWT;
 using syreren.Utils.ResponseTypes;
-using syreren.Utils.StorageUtils;
 using Microsoft.EntityFrameworkCore;
 using System.Linq.Expressions;
-using static syreren.Utils.Enums.MasterEnums;
-using static syreren.Utils.Enums.OrganizationEnums;
-using static syreren.Utils.Enums.RoleEnums;
+using syreren.Utils.Enums.RoleEnums;
+using syreren.Utils.Helper.TimezoneHelpers;
 
 namespace syreren.Repositories.GlobalModulesRepo.ListRepo
 {
@@ -63,7 +59,7 @@ namespace syreren.Repositories.GlobalModulesRepo.ListRepo
                             (!string.IsNullOrEmpty(o.Email) && o.Email.ToLower().Contains(searchLower)) ||
                             (!string.IsNullOrEmpty(o.Website) && o.Website.ToLower().Contains(searchLower)) ||
                             (!string.IsNullOrEmpty(o.PhoneNumber) && o.PhoneNumber.ToLower().Contains(searchLower)) ||
-                            (!string.IsNullOrEmpty(o.PhoneNumber) && NormalizePhoneNumber(o.PhoneNumber!).Contains(searchLower))
+                            (!string.IsNullOrEmpty(o.PhoneNumber) && ContactRepo.GetDigitsOnly(o.PhoneNumber!).Contains(searchLower))
                         ).ToList();
                 }
                 // Sorting happens only when order is set and is not "none". Any order other than
@@ -165,6 +161,69 @@ namespace syreren.Repositories.GlobalModulesRepo.ListRepo
                 response.Message = ex.InnerException?.Message ?? ex.Message;
                 return response;
             }
+        }
+
+        /// <summary>
+        /// Organizations owned by the account (UserId equals parentId), ordered by name.
+        /// </summary>
+        private async Task<List<ViewOrganizationListDto>> GetAllOrganizations(Guid parentId)
+        {
+            return await MapOrganizations(_context.Organizations.Where(o => o.UserId == parentId && !o.IsDeleted));
+        }
+
+        /// <summary>
+        /// With Team visibility: organizations linked to one of the user's teams or to the user;
+        /// any other level: only those linked to the user.
+        /// </summary>
+        private async Task<List<ViewOrganizationListDto>> GetAllOrganizationsForTeamsorSelf(Guid authUserId, VisibilityLevel visibility)
+        {
+            var teamIds = visibility == VisibilityLevel.Team
+                ? await _context.UserTeams.Where(x => x.UserId == authUserId).Select(x => x.TeamId).ToListAsync()
+                : new List<Guid>();
+            return await MapOrganizations(_context.Organizations.Where(o => !o.IsDeleted &&
+                (o.OrganizationTeams.Any(ot => teamIds.Contains(ot.TeamId)) || o.OrganizationUsers.Any(ou => ou.UserId == authUserId))));
+        }
+
+        private async Task<List<ViewOrganizationListDto>> MapOrganizations(IQueryable<Organization> query)
+        {
+            var organizations = await query.AsNoTracking().Include(o => o.CreatedBy).Include(o => o.OrganizationTeams)
+                .Include(o => o.OrganizationUsers).OrderBy(o => o.Name).ToListAsync();
+            organizations.ConvertDatesToLocalTime(_timezoneHelper, _jwt.ExtractTimezone(), _jwt.ExtractDateFormat(), _jwt.ExtractTimeFormat());
+            return organizations.Select(o => new ViewOrganizationListDto
+            {
+                Id = o.Id,
+                OrganizationName = o.Name,
+                Email = o.Email,
+                Website = o.Website,
+                PhoneNumber = o.PhoneNumber,
+                CountryCode = o.CountryCode,
+                Address = o.Address,
+                CreatedByName = o.CreatedBy?.Name,
+                CreatedAt = o.CreatedAt,
+                UpdatedAt = o.UpdatedAt,
+                FormattedCreatedAt = o.FormattedCreatedAt,
+                FormattedUpdatedAt = o.FormattedUpdatedAt,
+                teamIds = o.OrganizationTeams?.Select(x => x.TeamId).ToList(),
+                userIds = o.OrganizationUsers?.Select(x => x.UserId).ToList()
+            }).ToList();
+        }
+
+        /// <summary>
+        /// Filters the mapped list in memory; weeks start on Monday (server date), as for contacts.
+        /// </summary>
+        private Task<List<ViewOrganizationListDto>> ApplyFiltersOnOrganizations(OrganizationFilterBy? filter, List<ViewOrganizationListDto> organizations)
+        {
+            var now = DateTime.Today;
+            var startOfThisWeek = now.AddDays(-(int)now.DayOfWeek + (now.DayOfWeek == DayOfWeek.Sunday ? -6 : 1));
+            var result = filter switch
+            {
+                OrganizationFilterBy.NewThisWeek => organizations.Where(x => x.CreatedAt.Date >= startOfThisWeek).ToList(),
+                OrganizationFilterBy.NewLastWeek => organizations.Where(x => x.CreatedAt.Date >= startOfThisWeek.AddDays(-7) && x.CreatedAt.Date < startOfThisWeek).ToList(),
+                OrganizationFilterBy.RecentlyCreatedOrganizations => organizations.Where(x => x.CreatedAt.Date >= now).ToList(),
+                OrganizationFilterBy.RecentlyModifiedOrganizations => organizations.Where(x => x.UpdatedAt.Date >= now).ToList(),
+                _ => organizations
+            };
+            return Task.FromResult(result);
         }
     }
 }

@@ -5,20 +5,18 @@ using Microsoft.EntityFrameworkCore.Storage;
 using Microsoft.Graph.Models.IdentityGovernance;
 using Microsoft.IdentityModel.Tokens;
 using syreren.Configurations;
-using syreren.DTO.Global.ListDto;
+using ContactDtos = syreren.DTO.Global.ListDto.ContactDtos;
 using syreren.DTO.Global.ListDto.OrganizationDtos;
 using syreren.Models;
 using syreren.Services.Global;
 using syreren.Utils.Helper.TimezoneHelpers;
 using syreren.Utils.ResponseTypes;
-using syreren.Utils.Serializer;
 using syreren.Utils.TokenClaims;
 using System.Linq;
-using static syreren.Utils.Enums.EnumLibrary;
 
 namespace syreren.Repositories.GlobalModulesRepo.ListRepo
 {
-    public partial class OrganizationRepo : IOrganizationRepo
+    public partial class OrganizationRepo(DatabaseContext _context, IJwtToken _jwt, ITimezoneHelper _timezoneHelper, IGoogleCloudStorageService _storageService, IConfiguration _configuration) : IOrganizationRepo
     {
         public async Task<ResponseType> AddAttachment(AddOrganizationAttachmentDto dto)
         {

@@ -1,8 +1,7 @@
 using syreren.Configurations;
-using syreren.DTO.Global.SettingDto.ProfileDtos;
 using syreren.DTO.Global.SettingDto.RoleDtos;
 using syreren.Models;
-using syreren.Utils.Enums;
+using RoleEnums = syreren.Utils.Enums.RoleEnums;
 using syreren.Utils.Helper;
 using syreren.Utils.Helper.TimezoneHelpers;
 using syreren.Utils.ResponseTypes;

@@ -6,17 +6,9 @@ using System.Net.Mail;
 using System.Threading.Tasks;
 using AutoMapper;
 using Azure.Core;
-using syreren.Context.EzcrmDbContext;
 using syreren.Models;
-using syreren.Repositories.AdministrationRepo.UserRepo;
-using syreren.Utils.Constants;
-using syreren.Utils.DataStructures;
 using syreren.Utils.Helper;
-using syreren.Utils.MsAuth;
 using syreren.Utils.ResponseTypes;
-using syreren.ViewModels.SalesViewModel.LeadsManagementViewModel;
-using syreren.ViewModels.SalesViewModel.SalesOpportunityViewModel;
-using syreren.Websocket;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Graph;
 using Microsoft.IdentityModel.Tokens;
@@ -43,7 +35,7 @@ namespace syreren.Repositories.SalesRepo.ActivitiesRepo
                 if (userId == parentId)
                 {
                     users= await _context.Users
-                        .Where(u => u.ParentId == parentId && u.Status == 0)
+                        .Where(u => u.ParentId == parentId && u.Status == "Active")
                         .Select(u => new
                         {
                             Id = u.Id,
@@ -77,7 +69,7 @@ namespace syreren.Repositories.SalesRepo.ActivitiesRepo
                     // being a member of these teams.
                     users = await _context.UserTeams
                         .Include(x => x.User)
-                        .Where(x => teamIds.Contains(x.TeamId) && x.User.Status == 0)
+                        .Where(x => teamIds.Contains(x.TeamId) && x.User.Status == "Active")
                         .Select(x => new { Id = x.UserId, Name = x.User.Name })
                         .Distinct()
                         .OrderBy(u => u.Name)

@@ -1,25 +1,10 @@
 using syreren.Configurations;
-using syreren.DTO.Admin;
-using syreren.DTO.Admin.UserDto;
-using syreren.DTO.Admin.UserGroupDto;
-using syreren.DTO.Sales.ActivityDtos;
-using syreren.DTO.Sales.ActivityTypeDto;
-using syreren.DTO.Sales.ActivityStatusDtos;
-using syreren.DTO.Sales.CustomerDto;
-using syreren.DTO.Sales.CustomFieldSectionDto;
-using syreren.DTO.Sales.DealsDto.DealDdlDto;
-using syreren.DTO.Sales.DealsDto.DealsDtos;
-using syreren.DTO.Sales.ItemDtos;
-using syreren.DTO.Sales.CalendarDtos;
 using syreren.Models;
 using syreren.Utils;
 using syreren.Utils.TokenClaims;
 using Microsoft.EntityFrameworkCore;
 using syreren.DTO.Sales.PipelineDto;
-using syreren.Repositories.AdminRepo.UserGroupsRepo;
-using syreren.DTO.Sales.WorkflowsDTOs;
 using syreren.Utils.ResponseTypes;
-using syreren.DTO.Sales.TeamDto;
 
 namespace syreren.Repositories.SalesRepo.ActivitiesRepo
 {
@@ -28,7 +13,7 @@ namespace syreren.Repositories.SalesRepo.ActivitiesRepo
         private async Task<List<PipelineDealsDto>> FetchPipelinesForChildUser(Guid userId)
         {
             // Get the correct Parent ID for this user
-            var helper = new Helper.ExtractParentId(ehp);
+            var helper = new Utils.Helper.ExtractParentId(ehp);
             var parentId = await helper.GetParentIdAsync(userId);
 
             var teamIds = await ehp.UserTeams

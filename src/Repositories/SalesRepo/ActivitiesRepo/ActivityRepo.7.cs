@@ -1,7 +1,6 @@
 using AutoMapper;
 using Azure.Core;
 using syreren.Models;
-using syreren.Models.BoardModels;
 using syreren.DTO;
 using Microsoft.AspNetCore.Mvc.ViewFeatures.Infrastructure;
 using Microsoft.EntityFrameworkCore;
@@ -13,18 +12,13 @@ using System.Linq.Expressions;
 using System.Threading.Tasks;
 using Microsoft.IdentityModel.Tokens;
 using syreren.DTO.Pagination;
-using syreren.Utils.CustomQuery;
 using System.Globalization;
 using syreren.Utils.Helper.TimezoneHelpers;
-using syreren.ServiceResponse;
 using Microsoft.Extensions.Logging;
 using syreren.Utils.Enums;
 using syreren.Utils.Helper;
-using syreren.Repositories.SalesRepo.DealRepo;
 using Microsoft.IdentityModel.Protocols.OpenIdConnect;
-using syreren.Context;
-using syreren.Repositories.IRepositories;
-using static syreren.Utils.Enums.RoleEnums;
+using syreren.Utils.Enums.RoleEnums;
 
 namespace syreren.Repositories.SalesRepo.ActivitiesRepo
 {
@@ -35,7 +29,7 @@ namespace syreren.Repositories.SalesRepo.ActivitiesRepo
         /// applied. Dates, times and amounts come back as strings in the user's timezone, formats
         /// and currency.
         /// </summary>
-        public async Task<ActivityDisplayTypeResponse> FetchAll(PaginationFilter paginationFilter, Guid userId, Dictionary<string, string>? search, string? filterBy, string? sortBy, string? order)
+        public async Task<ActivityDisplayTypeResponse> FetchAll(PaginationFilter paginationFilter, Guid userId, string? search, ActivityFilter? filterBy, string? sortBy, string? order)
         {
             {
                 try

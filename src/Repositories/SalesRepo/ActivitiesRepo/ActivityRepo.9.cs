@@ -1,8 +1,7 @@
-using syreren.DBContext;
 using syreren.DTO;
+using syreren.DTO.Pagination;
 using syreren.Models;
 using syreren.Utils.Enums;
-using syreren.Utils.HelperClasses;
 using syreren.Utils.Helper;
 using syreren.Utils.ResponseTypes;
 using syreren.Utils.Extensions;
@@ -29,9 +28,9 @@ namespace syreren.Repositories.SalesRepo.ActivitiesRepo
         public async Task<DynamicResponseType<PaginatedResult<ActivitiesStatusDto>>> GetActivities(
             PaginationFilter filter,
             string? search = null,
-            string? filterBy = null,
+            ActivityFilter? filterBy = null,
             Guid statusId = new Guid(),
-            string? sortBy = null
+            int? sortBy = null
             )
         {
             var response = new DynamicResponseType<PaginatedResult<ActivitiesStatusDto>>();
@@ -60,7 +59,7 @@ namespace syreren.Repositories.SalesRepo.ActivitiesRepo
 
                 // A user whose parent id is their own id, or who has All visibility, sees every
                 // activity under parentId. Everyone else is narrowed to team or own activities.
-                if (parentId == userIdParsed || userVisibility == RoleEnums.VisibilityLevel.All)
+                if (parentId == userIdParsed || userVisibility == Utils.Enums.RoleEnums.VisibilityLevel.All)
                 {
                     activities = this.GetAllActivities(parentId);
                 }

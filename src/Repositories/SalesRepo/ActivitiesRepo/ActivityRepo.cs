@@ -1,4 +1,3 @@
-using syreren.Breadcrum;
 using syreren.Configurations;
 using syreren.DTO;
 using syreren.DTO.Pagination;
@@ -15,7 +14,7 @@ using Microsoft.EntityFrameworkCore;
 
 namespace syreren.Repositories.SalesRepo.ActivitiesRepo
 {
-    public class ActivityRepo : IActivitiesRepo
+    public partial class ActivityRepo : IActivitiesRepo
     {
         private readonly DatabaseContext dbContext;
         private readonly IJwtToken jwt;
@@ -25,6 +24,27 @@ namespace syreren.Repositories.SalesRepo.ActivitiesRepo
         private readonly IContactRepo contactRepo;
         private readonly IOrganizationRepo organizationRepo;
         private readonly ITimezoneHelper timezoneHelper;
+
+        // The other pieces reach the same dependencies under these names.
+        private DatabaseContext _context => dbContext;
+        private DatabaseContext ehp => dbContext;
+        private DatabaseContext context => dbContext;
+        private IJwtToken _jwtToken => jwt;
+        private IJwtToken ehq => jwt;
+        private IJwtToken _extractUserId => jwt;
+        private IJwtToken claimsHelper => jwt;
+        private IJwtToken httpContextAccessor => jwt;
+        private ITimezoneHelper _timezoneHelper => timezoneHelper;
+        private ITimezoneHelper timeZoneConvertor => timezoneHelper;
+        private IActivityLogsRepo _activityLogsRepo => activityLogsRepo;
+        private IActivityLogsRepo ehr => activityLogsRepo;
+        private IDealLogRepo _dealLogRepo => dealLogRepo;
+        private IContactRepo _contactRepo => contactRepo;
+        private IOrganizationRepo _organizationRepo => organizationRepo;
+
+        // The table listing under the name IActivitiesRepo gives it (ActivityDisplayService).
+        public Task<ActivityDisplayTypeResponse> GetAllActivitiesAsync(PaginationFilter paginationFilter, string? search, string? order, string? sortBy, ActivityFilter? filterBy) =>
+            FetchAll(paginationFilter, jwt.ExtractUserId(), search, filterBy, sortBy, order);
 
         public ActivityRepo(
                 DatabaseContext _dbContext,
@@ -141,7 +161,7 @@ namespace syreren.Repositories.SalesRepo.ActivitiesRepo
                         response.Data = await GenerateGridResponse(parentId);
                         break;
                     case "table":
-                        response.Data = await GenerateTableResponse(search, order, sortBy, filterBy, paginationFilter);
+                        response.Data = await FetchAll(paginationFilter, userId, search, filterBy, sortBy, order);
                         break;
                 }
 
@@ -311,52 +331,6 @@ namespace syreren.Repositories.SalesRepo.ActivitiesRepo
             };
         }
 
-        // Generate response for the "table" display type
-        private async Task<ActivityDisplayTypeResponse> GenerateTableResponse(
-        string search,
-        string order,
-        string sortBy,
-        ActivityFilter? filterBy,
-        PaginationFilter paginationFilter)
-        {
-            string userIdRaw = jwt.ExtractUserId();
-            Guid userId = Guid.Parse(userIdRaw);
-
-            // dynamically get parentId
-            var parentIdExtractor = new ExtractParentId(dbContext);
-            var parentId = await parentIdExtractor.GetParentIdAsync(userId);
-
-            // Step 1: Fetch Activities from db
-            var activitiesQuery = dbContext.Activities
-                .Where(a => a.IsCompleted == true)
-                .Include(a => a.ActivityStatus)
-                .Include(a => a.ActivityType)
-                .ThenInclude(at => at.User)
-                .Include(a => a.ActivityTasks)
-                .AsNoTracking()
-                .AsQueryable();
-
-            // Step 2: Apply Search, Sorting, and filtering
-            int totalRecords = await activitiesQuery.CountAsync(); // For Pagination
-
-            // Apply Search logic
-            activitiesQuery = ApplySearch(activitiesQuery, search);
-
-            // Apply sorting logic
-            activitiesQuery = ApplySorting(activitiesQuery, int.TryParse(sortBy, out var sortValue) ? sortValue : null);
-
-            // Step 3: Apply Pagination
-
-            int rowPerPage = paginationFilter.RowPerPage;
-            paginationFilter.RowPerPage = 3;
-            var PaginatedData = await ActivityPaginationHelper.Paginate(activitiesQuery, paginationFilter);
-            // Format the requested response type
-            return new ActivityDisplayTypeResponse
-            {
-                ResponseTable = PaginatedData,
-            };
-        }
-
         // Helpers
         // Search
         private IQueryable<Activity> ApplySearch(IQueryable<Activity> activitiesQuery, string? search)
@@ -385,123 +359,6 @@ namespace syreren.Repositories.SalesRepo.ActivitiesRepo
                 2 => activitiesQuery.OrderByDescending(a => a.Name),
                 _ => activitiesQuery,
             };
-        }
-
-        public async Task<DynamicResponseType<PaginatedResult<ActivitiesStatusDto>>> GetActivitiesByStatus(PaginationFilter filter, Guid statusId, string? search, int? sortBy, ActivityFilter? filterBy)
-        {
-            string userIdRaw = jwt.ExtractUserId();
-            Guid userId = Guid.Parse(userIdRaw);
-
-            var parentIdExtractor = new ExtractParentId(dbContext);
-            var parentId = await parentIdExtractor.GetParentIdAsync(userId);
-
-            var activityStatus = dbContext.ActivityStatuses.Find(statusId);
-
-            var activitiesQuery = dbContext.Activities
-                .Where(a => a.UserId == parentId && a.ActivityStatusId == statusId)
-                .Include(a => a.ActivityStatus)
-                .Include(a => a.ActivityType)
-                .ThenInclude(at => at.User)
-                .Include(a => a.Deal)
-                .ThenInclude(d => d.Board)
-                .AsQueryable();
-
-            // Filtering based on the date e.g: (Past week, two weeks, 1 month)
-            if (filterBy.HasValue)
-            {
-                var currentDate = DateTime.UtcNow;
-                var daysToSubtract = filterBy switch
-                {
-                    ActivityFilter.PastWeek => 7,
-                    ActivityFilter.PastTwoWeeks => 14,
-                    ActivityFilter.PastOneMonth => 30,
-                    _ => 0,
-                };
-
-                var startDate = currentDate.AddDays(-daysToSubtract);
-                activitiesQuery = activitiesQuery.Where(a => a.Date >= startDate && a.Date <= currentDate);
-            }
-
-            if (!string.IsNullOrWhiteSpace(search))
-            {
-                activitiesQuery = activitiesQuery.Where(a => a.Name.ToLower().Contains(search.ToLower()));
-            }
-
-            if (sortBy.HasValue)
-            {
-                switch (sortBy)
-                {
-                    case 1:
-                        activitiesQuery = activitiesQuery.OrderBy(a => a.Name);
-                        break;
-                    case 2:
-                        activitiesQuery = activitiesQuery.OrderByDescending(a => a.Name);
-                        break;
-                }
-            }
-
-            var responseActivities = await ActivityPaginationHelper.Paginate(activitiesQuery.Select(s => new ActivitiesStatusDto
-            {
-                AssignedTo = new AssignedTo
-                {
-                    EmailAddress = s.User.EmailAddress,
-                    FirstName = s.User.FirstName,
-                    LastName = s.User.LastName,
-                    UserId = s.User.Id
-                },
-                Date = s.Date,
-                Description = s.Description,
-                Id = s.Id,
-                IsCompleted = s.IsCompleted,
-                Name = s.Name,
-                Slug = s.Slug,
-                ActivityStatus = new ActivityStatusType
-                {
-                    Id = s.ActivityStatus.Id,
-                    Name = s.ActivityStatus.Name,
-                    Slug = s.ActivityStatus.Slug,
-                    IsDefault = s.ActivityStatus.IsDefault,
-                    Color = s.ActivityStatus.Color,
-                    StatusType = s.ActivityStatus.StatusType,
-                    Order = s.ActivityStatus.Order
-                },
-                ActivityType = new ActivityTypeColor
-                {
-                    Id = s.ActivityType.Id,
-                    Name = s.ActivityType.Name,
-                    Slug = s.ActivityType.Slug,
-                    Color = s.ActivityType.Color
-                },
-                Deal = s.Deal == null ? null : new LastDealWhileActivityDto
-                {
-                    DealExpectedCloseDate = s.Deal.ExpectedCloseDate,
-                    DealClosedCloseDate = s.Deal.ClosedDate,
-                    DealAmount = s.Deal.Value,
-                    Id = s.Deal.Id
-                },
-                CreatedAt = s.CreatedAt,
-                UpdatedAt = s.UpdatedAt,
-                Task = s.ActivityTasks.Select(t => new ActivityTaskDto
-                {
-                    Id = t.Id,
-                    Name = t.Name,
-                    LookUp = t.LookUp,
-                    taskMasterId = t.TaskMasterId,
-                    DependTaskId = t.DependTaskId,
-                    CreatedAt = t.CreatedAt,
-                    UpdatedAt = t.UpdatedAt
-
-                }).OrderByDescending(t => t.CreatedAt).FirstOrDefault(),
-            }), filter);
-
-            var responseData = new DynamicResponseType<PaginatedResult<ActivitiesStatusDto>>()
-            {
-                StatusCode = StatusCodes.Status200OK,
-                Message = "Activities Fetched Successfully",
-                Data = responseActivities
-            };
-
-            return responseData;
         }
     }
 }

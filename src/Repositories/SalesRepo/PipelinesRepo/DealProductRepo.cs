@@ -304,7 +304,7 @@ public class DealProductRepo : IDealProductRepo
                 Name = dto.name,
                 Price = dto.price,
                 ProductId = dto.productCode,
-                Status = Enums.ProductStatus.Active,
+                Status = Utils.Enums.ProductStatus.Active.ToString(),
                 CreatedById = userid,
                 UserId = parentId,
                 PipelineId = dto.pipelineId,
@@ -406,6 +406,7 @@ public class DealProductRepo : IDealProductRepo
 
             var dealProduct = await _context.DealProducts
                     .Include(dp => dp.Deal)
+                    .Include(dp => dp.Product)
                     .FirstOrDefaultAsync(dp => dp.Id == Id && dp.DealId == DealId && dp.Product.UserId == parentId);
 
             if (dealProduct == null)

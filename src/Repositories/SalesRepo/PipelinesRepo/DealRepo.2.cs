@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using AutoMapper;
 using Azure.Core;
-using EntityFrameworkCore.EncryptColumn.Interface;
 using syreren.Configurations;
 using syreren.Constants;
 using syreren.DTO;
@@ -12,35 +11,20 @@ using syreren.DTO.Pagination;
 using syreren.DTO.Sales.PipelineDto.DealDto.Request;
 using syreren.DTO.Sales.PipelineDto.DealDto.Response;
 using syreren.Models;
-using syreren.Notifications;
-using syreren.Services.Activity;
-using syreren.Services.Notifications;
-using syreren.Utils.Caching;
 using syreren.Utils.Helper;
-using syreren.Utils.Helper.DateFormateHelper;
 using syreren.Utils.Helper.TimezoneHelpers;
 using syreren.Utils.TokenClaims;
 using syreren.Utils.ResponseTypes;
-using Microsoft.Data.SqlClient;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using MimeKit.Encodings;
-using static QuestPDF.Helpers.Colors;
 using syreren.Utils.Enums;
-using DTO.Product;
 using Microsoft.Graph;
-using syreren.Enums;
-using DTO;
-using syreren.DTO.Sales.PipelineDto.DealDto.Response.DealResearchAi;
 using HtmlAgilityPack;
 using System.Runtime;
 using syreren.Utils.Extensions;
-using syreren.Utils.Constants;
 using syreren.Migrations;
 using Microsoft.AspNetCore.Http.HttpResults;
-using syreren.DTO.Sales.PipelineDto.DealDto.Response.AIFields;
-using syreren.Utils.Logging;
-using syreren.DTO.Sales.PipelineDto.DealDto.Response.PipelineForBearthdayFollowUps;
 using Microsoft.AspNetCore.Mvc;
 using System.Linq.Expressions;
 
@@ -243,7 +227,7 @@ public partial class DealRepo : IDealRepo
             return (noActivity, noActivityPriority);
         }
 
-        if (mostRecentActivity.ActivityStatus != null && mostRecentActivity.ActivityStatus.StatusType == StatusType.Completed)
+        if (mostRecentActivity.ActivityStatus != null && mostRecentActivity.ActivityStatus.StatusType == ActivityStatusType.Closed)
         {
             return (noActivity, noActivityPriority);
         }

@@ -1,32 +1,24 @@
 using System.Net;
-using syreren.DTO.Sales.Pipeline.DealDto.Request;
-using syreren.DTO.Sales.Pipeline.DealDto.Response;
-using syreren.DTO.Sales.Pipeline.DealFormsDto;
 using syreren.DTO.Sales.PipelineDto.DealDto.Request;
 using syreren.DTO.Sales.PipelineDto.DealDto.Response;
-using syreren.DTO.Sales.PipelineDto.DealFormsDto;
 using syreren.DTO.Sales.PipelineDto.DealReasonDto;
 using syreren.Models;
-using syreren.Utils.DatabaseContext;
 using syreren.Utils.Enums;
 using syreren.Utils.Enums.CustomFields;
-using syreren.Repositories.Common;
 using syreren.Services;
-using syreren.Services.Activity;
 using syreren.Utils.Helper;
 using syreren.Utils.Helper.TimezoneHelpers;
 using syreren.Utils.ResponseTypes;
 using Microsoft.EntityFrameworkCore;
 using Serilog;
 using syreren.DTO.Global.ListDto.OrganizationDtos;
-using syreren.DTO.Sales.Pipeline.DealHistoryDto.Response;
 using syreren.DTO.Global;
 
 namespace syreren.Repositories.SalesRepo.PipelinesRepo
 {
     public partial class DealRepo : IDealRepo
     {
-        public async Task<ResponseType> AddDeal(CreateDealRequestDto dealDto)
+        public async Task<object> AddDeal(CreateDealRequestDto dealDto)
         {
             if (dealDto.teamIds != null && dealDto.teamIds.Any() && dealDto.userIds != null && dealDto.userIds.Any())
             {
@@ -65,7 +57,7 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                 var parentId = await extractor.GetParentIdAsync(userId);
                 var timezone = _lorrafenHelper.ExtractTimezone();
                 var maxIndexInBoard = await _lorrafenContext.Deals.Where(deal => deal.UserId == parentId)
-                    .Where(deal => deal.BoardId == dealDto.boardId).MaxAsync(deal => deal.Index) ?? -1;
+                    .Where(deal => deal.BoardId == dealDto.boardId).MaxAsync(deal => (int?)deal.Index) ?? -1;
                 Deal deal = new Deal
                 {
                     Name = dealDto.name,

@@ -2,31 +2,19 @@ using System.Net;
 using AutoMapper;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
-using syreren.DTO.General.CompanyDto;
 using syreren.DTO.Sales.PipelineDto;
 using syreren.DTO.Sales.PipelineDto.DealDto.Response;
-using syreren.IRepositories.SalesIRepo.PipelinesIRepo;
 using syreren.Models;
-using syreren.Models.Enums;
-using syreren.Services.Integrations.MailKit;
 using syreren.Utils.Enums;
-using syreren.Utils.Exceptions.CustomException;
+using RoleEnums = syreren.Utils.Enums.RoleEnums;
 using syreren.Utils.Extensions;
 using syreren.Utils.Helper;
-using syreren.Utils.Helper.ActivityLogService;
 using syreren.Utils.Helper.TimezoneHelpers;
-using syreren.Utils.QueryFilter;
 using syreren.Utils.ResponseTypes;
 using syreren.Utils.TokenClaims;
 using Azure.Core;
-using static syreren.Utils.ResponseTypes.DynamicResponseType;
-using AutomationService = syreren.Services.LeadRouting.AutomationService;
-using MergeService = syreren.Services.Sales.MergeService;
 using Microsoft.Extensions.Logging;
-using syreren.Models.BusinessProcessFlow;
 using syreren.Services.Sales;
-using syreren.Utils.Constant;
-using syreren.Utils.Enums.Background;
 
 namespace syreren.Repositories.SalesRepo.PipelinesRepo;
 
@@ -149,7 +137,7 @@ public partial class DealRepo : IDealRepo
 
             // The filterBy narrowing is applied on top of the visibility rules, never instead of
             // them.
-            query = await ApplyDealFilterBy(query, filterBy, authUserId, parentId);
+            query = await ApplyDealFilterBy(query, Enum.Parse<DealFilterBy>(filterBy), authUserId, parentId);
 
             switch (activityType)
             {

@@ -1,31 +1,22 @@
 using System;
 using System.Threading.Tasks;
 using AutoMapper;
-using syreren.Abstraction.Sales.PipelineAbstraction;
 using syreren.DTO.Global.ListDto.OrganizationDtos;
 using syreren.DTO.Sales.PipelineDto;
 using syreren.DTO.Sales.PipelineDto.DealDto.Request;
 using syreren.DTO.Sales.PipelineDto.DealDto.Response;
 using syreren.Models;
 using syreren.Utils;
-using syreren.Utils.DbContext;
 using syreren.Utils.ResponseTypes;
 using Microsoft.EntityFrameworkCore;
 using static syreren.Utils.ResponseTypes.DynamicResponseType<object>;
 using syreren.Utils.Helper;
 using syreren.DTO.Sales.PipelineDto.BoardsDto.Request;
 using syreren.Utils.Extensions;
-using syreren.DTO.Sales.PipelineDto.DealDto.Request.Bulk;
 using CsvHelper;
 using System.Linq;
 using ExcelDataReader;
-using NPOI.SS.UserModel;
-using CsvHelper.Configuration;
-using syreren.Kafka;
-using syreren.Repositories.SalesRepo.Client;
-using syreren.Configs;
 using syreren.DTO.Sales.PipelineDto.DealReasonDto;
-using syreren.DTO.Sales.ClientDto.ClientResponseDto;
 using Google.Cloud.Storage.V1;
 
 namespace syreren.Repositories.SalesRepo.PipelinesRepo

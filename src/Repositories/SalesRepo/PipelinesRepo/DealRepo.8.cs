@@ -12,7 +12,7 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
 {
     public partial class DealRepo : IDealRepo
     {
-        public async Task<ResponseType> UpdateDeal(Guid dealId, UpdateDealRequestDto dealDto)
+        public async Task<object> UpdateDeal(Guid dealId, UpdateDealRequestDto dealDto)
         {
             ResponseType response = new ();
             // Assignment goes either to teams or to users. Either list may be null or empty, and
@@ -506,11 +506,11 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
             }
 
             // Remove existing team and user associations
-            foreach (var dealTeam in existingDeal.DealTeams)
+            foreach (var dealTeam in existingDeal.DealTeams.ToList())
             {
                 existingDeal.DealTeams.Remove(dealTeam);
             }
-            foreach (var dealUser in existingDeal.DealUsers)
+            foreach (var dealUser in existingDeal.DealUsers.ToList())
             {
                 existingDeal.DealUsers.Remove(dealUser);
             }

@@ -1,9 +1,5 @@
 using AutoMapper;
-using syreren.Data;
-using syreren.DTO.Sales.BoardDto;
 using syreren.DTO.Sales.PipelineDto;
-using syreren.Interfaces.Sales;
-using syreren.Interfaces.UserInterfaces;
 using syreren.Models;
 using syreren.Utils.Helper;
 using syreren.Utils.ResponseTypes;

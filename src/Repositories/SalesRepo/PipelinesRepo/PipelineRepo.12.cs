@@ -1,7 +1,5 @@
 #region using
 using AutoMapper;
-using syreren.Context;
-using syreren._JWT;
 using syreren.DTO.Sales.PipelineDto;
 using syreren.Models;
 using syreren.Utils.Helper;

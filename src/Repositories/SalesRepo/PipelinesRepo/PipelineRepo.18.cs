@@ -1,5 +1,4 @@
 using AutoMapper;
-using syreren.Context;
 using syreren.DTO.Sales.PipelineDto;
 using syreren.DTO.Sales.PipelineDto.BoardsDto.Request;
 using syreren.DTO.Sales.PipelineDto.BoardsDto.Response;
@@ -28,7 +27,7 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                 // An empty Boards list makes First() throw, which the catch turns into a 500. Only
                 // the first board is checked here, and only against the caller's ParentId. A miss
                 // gives 404, while a later miss in the loop gives 409.
-                var exicting = await _context.Boards.Where(query => query.Id == updatePipelineBoardPositionRequestDto.Boards.First().BoardId && query.ParentId == parentId).FirstOrDefaultAsync();
+                var exicting = await _context.Boards.Where(query => query.Id == updatePipelineBoardPositionRequestDto.Boards.First().BoardId && query.Pipeline.UserId == parentId).FirstOrDefaultAsync();
                 if(exicting == null)
                 {
                     responseData.StatusCode = 404;
@@ -40,7 +39,7 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
 
                     // Every board must belong to both this pipeline and the caller's ParentId. One
                     // miss rolls back the whole request, so no index changes are saved.
-                    var existingBoard = await _context.Boards.FirstOrDefaultAsync(query => query.Id == board.BoardId && query.PipelineId == pipelineId && query.ParentId == parentId);
+                    var existingBoard = await _context.Boards.FirstOrDefaultAsync(query => query.Id == board.BoardId && query.PipelineId == pipelineId && query.Pipeline.UserId == parentId);
                     if (existingBoard == null)
                     {
                         await transaction.RollbackAsync();
@@ -76,80 +75,5 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
             }
         }
 
-
-        public async Task<ResponseType> UpdatePipeline (UpdatePipelineDto updatePipelineDto)
-        {
-            var responseData = new ResponseType();
-            var transaction = await _context.Database.BeginTransactionAsync();
-            try
-            {
-                var userId = _jwt.ExtractUserId();
-                var _extractParentId = new ExtractParentId(_context);
-                var parentId = await _extractParentId.GetParentIdAsync(userId);
-                Pipeline existingPipeline = await _context.Pipelines.FirstOrDefaultAsync(query => query.Id == updatePipelineDto.PipelineId && query.ParentId == parentId);
-                if (existingPipeline == null)
-                {
-                    responseData.StatusCode = 404;
-                    responseData.Message = "No such saved pipeline found!";
-                    return responseData;
-                }
-                // The pipeline is tracked, so this rename is saved by the single SaveChangesAsync
-                // below.
-                existingPipeline.Name = updatePipelineDto.Name;
-                foreach (var pipelineBoard in updatePipelineDto.Boards)
-                {
-                    // Each board in the request must already exist in this pipeline for the
-                    // caller. Otherwise the rename is abandoned with a 404.
-                    var existingBoard = await _context.Boards.FirstOrDefaultAsync(query => query.Id == pipelineBoard.BoardId && query.PipelineId == existingPipeline.Id && query.ParentId == parentId);
-                    if (existingBoard == null)
-                    {
-                        await transaction.RollbackAsync();
-                        responseData.StatusCode = 404;
-                        responseData.Message = "There are conflicts with the provided board IDs; some of the provided board IDs are not in the current pipeline.";
-                        return responseData;
-                    }
-                    existingBoard.Name = pipelineBoard.BoardName;
-                }
-                List<Guid> existingBoardIds = await _context.Boards.Where(query => query.PipelineId == existingPipeline.Id).Select(query => query.Id).ToListAsync();
-
-                foreach (var board in updatePipelineDto.Boards)
-                {
-                    if (board.BoardId.Value == Guid.Empty)
-                    {
-                        await _context.Boards.AddAsync(new Board()
-                        {
-                            ParentId = parentId,
-                            PipelineId = existingPipeline.Id,
-                            Name = board.BoardName,
-                        });
-                    }
-                    else if (!existingBoardIds.Contains(board.BoardId.Value))
-                    {
-                        var boardFromDb = await _context.Boards.SingleOrDefaultAsync(query => query.Id == board.BoardId.Value && query.ParentId == parentId);
-
-                        boardFromDb.Name = board.BoardName;
-                        _context.Boards.Update(boardFromDb);
-                    }
-                }
-
-                // The pipeline name and all board names are written together in one save.
-                await _context.SaveChangesAsync();
-                await transaction.CommitAsync();
-                responseData.StatusCode = 204;
-                responseData.Message = "Pipeline updated successfully!";
-                return responseData;
-            }
-            catch (Exception ex)
-            {
-                await transaction.RollbackAsync();
-                responseData.StatusCode = 500;
-                responseData.Message = ex.InnerException?.Message ?? ex.Message;
-                return responseData;
-            }
-            finally
-            {
-                await transaction.DisposeAsync();
-            }
-        }
     }
 }

@@ -1,22 +1,13 @@
 using AutoMapper;
-using syreren.Data;
 using syreren.DTO.Pagination;
 using syreren.DTO.Sales.PipelineDto;
-using syreren.DTO.Sales.PipelineDto.ActivityDto.Response;
-using syreren.DTO.Sales.PipelineDto.BoardDto.Response;
 using syreren.DTO.Sales.PipelineDto.DealDto.Response;
-using syreren.DTO.Obmevia.LeadsDto.LeadsActivityDto.Response;
-using syreren.DTO.Obmevia.LeadsDto.LeadsDataDto.Response;
 using syreren.Filters;
 using syreren.Models;
-using syreren.Repositories.SalesRepo.ActivityRepo;
-using syreren.Repositories.SalesRepo.ReasonsRepo;
-using syreren.Utils.Auth;
 using syreren.Utils.Enums;
 using syreren.Utils.Helper;
 using syreren.Utils.Helper.TimezoneHelpers;
 using Microsoft.EntityFrameworkCore;
-using ActivityType = syreren.Utils.Enums.ActivityType;
 using VisibilityLevel = syreren.Utils.Enums.RoleEnums.VisibilityLevel;
 
 namespace syreren.Repositories.SalesRepo.PipelinesRepo;
@@ -222,7 +213,7 @@ public partial class PipelineRepo : IPipelineRepo{
             ClosingDate = _timezoneHelper.ConvertToLocalTime(deal.ClosingDate, userTimezone).ToString(userDateFormat),
             CreatedAt = deal.CreatedAt,
             UpdatedAt = deal.UpdatedAt,
-            FormattedCreatedAt = deal.FormattedUpdatedAt,
+            FormattedCreatedAt = deal.FormattedCreatedAt,
             FormattedUpdatedAt = deal.FormattedUpdatedAt,
             Index = deal.Index,
             BoardId = deal.BoardId,

@@ -5,7 +5,7 @@ using syreren.Models;
 using syreren.Utils.Enums;
 using syreren.Utils.Helper;
 using syreren.Utils.Helper.TimezoneHelpers;
-using syreren.Utils.Validation;
+using RoleEnums = syreren.Utils.Enums.RoleEnums;
 using Microsoft.EntityFrameworkCore;
 
 namespace syreren.Repositories.SalesRepo.PipelinesRepo;

@@ -1,6 +1,5 @@
 using syreren.Configurations;
 using syreren.Models;
-using syreren.Models.DTO;
 using Microsoft.EntityFrameworkCore;
 
 namespace syreren.Repositories.SalesRepo.PipelinesRepo

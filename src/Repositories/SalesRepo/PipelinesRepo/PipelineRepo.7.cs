@@ -1,8 +1,6 @@
 using syreren.Configurations;
 using syreren.DTO.Sales.PipelineDto;
 using syreren.DTO.Sales.PipelineDto.BoardsDto.Request;
-using syreren.DTO.Sales.PipelineDto.Request.AddPipeline;
-using syreren.DTO.Sales.PipelineDto.Request.UpdateProductRequest;
 using syreren.DTO.Sales.PipelineDto.Response;
 using syreren.Models;
 using syreren.Utils.Enums;
@@ -11,8 +9,7 @@ using syreren.Utils.Helper.TimezoneHelpers;
 using syreren.Utils.ResponseTypes;
 using syreren.Utils.TokenClaims;
 using Microsoft.EntityFrameworkCore;
-using static syreren.DTO.Sales.PipelineDto.Request.UpdateProductRequest.UpdateProductsRequest;
-using static syreren.Utils.Enums.RoleEnums;
+using syreren.Utils.Enums.RoleEnums;
 
 namespace syreren.Repositories.SalesRepo.PipelinesRepo;
 
@@ -310,44 +307,6 @@ public partial class PipelineRepo : IPipelineRepo
         }
     }
 
-    /// <summary>
-    /// to clone the board
-    /// </summary>
-    public async Task<ResponseType> CloneBoard(CloneBoardDto dto)
-    {
-        ResponseType response = new ResponseType();
-        try
-        {
-            var board = await _context.Boards
-                .Where(p => p.Id == dto.selectedBoardId)
-                .FirstOrDefaultAsync();
-
-            string cloneName = await GetBoardCloneName(board.Name, dto.pipelineId);
-
-            var clonedBoard = new Board
-            {
-                Name = cloneName,
-                Color = board.Color,
-                Index = board.Index + 1,
-                PipelineId = board.PipelineId
-            };
-            _context.Boards.Add(clonedBoard);
-
-            await _context.SaveChangesAsync();
-
-            response.Data = clonedBoard;
-            response.StatusCode = 200;
-            response.Message = "Board Cloned successfully.";
-            return response;
-
-        }
-        catch (Exception ex)
-        {
-            response.StatusCode = 500;
-            response.Message = ex.InnerException?.Message ?? ex.Message;
-            return response;
-        }
-    }
 
     public async Task<ResponseType> GetActivitiesCountAsync(Guid pipelineId,DealFilterBy? filter)
     {
@@ -462,10 +421,10 @@ public partial class PipelineRepo : IPipelineRepo
 
 
             var teamData = await (from pt in _context.PipelineTeams
-                                  join user in _context.Users
+                                  join user in _context.UserTeams
                                   on pt.TeamId equals user.TeamId
-                                  where pt.IsActive == true && pt.PipelineId == pipelineId &&
-                                  (user.Id == Guid_authUserId ? true : user.ParentId == Guid_parentId)
+                                  where pt.PipelineId == pipelineId &&
+                                  (user.UserId == Guid_authUserId ? true : user.User.ParentId == Guid_parentId)
                                   group new { user, pt } by new { pt.TeamId, pt.Team.Name } into groupedTeams
                                   select new PipelineTeamDropDown()
                                   {

@@ -23,7 +23,7 @@ public class GetDealTableResponseDto
     /// </summary>
     public string Amount { get; set; }
     public string Description { get; set; }
-    public int BoardId { get; set; }
+    public Guid BoardId { get; set; }
     public BoardDealViewResponseDto Board { get; set; }
     public List<DealContactResponseDto> ContactsList { get; set; }
     public List<GetDealTeamResponseDto> TeamsList { get; set; }

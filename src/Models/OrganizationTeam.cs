@@ -1,0 +1,10 @@
+namespace syreren.Models
+{
+    public class OrganizationTeam : BaseModel
+    {
+        public Guid OrganizationId { get; set; }
+        public Guid TeamId { get; set; }
+        public Organization? Organization { get; set; }
+        public Team? Team { get; set; }
+    }
+}

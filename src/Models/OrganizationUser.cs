@@ -1,0 +1,10 @@
+namespace syreren.Models
+{
+    public class OrganizationUser : BaseModel
+    {
+        public Guid OrganizationId { get; set; }
+        public Guid UserId { get; set; }
+        public Organization? Organization { get; set; }
+        public User? User { get; set; }
+    }
+}

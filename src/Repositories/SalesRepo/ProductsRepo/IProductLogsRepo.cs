@@ -1,0 +1,7 @@
+namespace syreren.Repositories.SalesRepo.ProductsRepo
+{
+    public interface IProductLogsRepo
+    {
+        Task CreateProductLog(Guid userId, Guid productId, string text);
+    }
+}

@@ -1,0 +1,4 @@
+namespace syreren.Utils.Enums.Dashboard
+{
+    public enum DashboardFilterBy { Week, Month, Year }
+}
