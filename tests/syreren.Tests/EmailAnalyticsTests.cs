@@ -106,7 +106,8 @@ public class EmailAnalyticsTests(ApiFactory factory)
     {
         var client = factory.SignedClient(out var userId);
         AddMailbox(userId, "ava.sales@standin.local", "ava-access-1", connected: false);
-        var other = AddMailbox(factory.Use(ctx => ctx.Users.First(u => u.Id != userId).Id), "ben.support@standin.local", "ben-access-1");
+        factory.SignedClient(out var otherUserId);
+        var other = AddMailbox(otherUserId, "ben.support@standin.local", "ben-access-1");
 
         Assert.Equal(HttpStatusCode.NotFound, (await client.PostAsJsonAsync("email-analytics/counts", Period)).StatusCode);
         Assert.Equal(HttpStatusCode.NotFound, (await client.PostAsJsonAsync("email-analytics/open-closed-kpis", new { AccountId = other })).StatusCode);
@@ -139,14 +140,16 @@ public class EmailAnalyticsTests(ApiFactory factory)
     public async Task Workers_renew_tokens_and_send_due_drafts()
     {
         var configuration = factory.Services.GetRequiredService<IConfiguration>();
-        var userId = factory.Use(ctx => ctx.Users.First().Id);
-        var ben = AddMailbox(userId, "ben.support@standin.local", "stale-token", "ben-refresh-1");
+        factory.SignedClient(out var userId);
+        // Not connected, so the scheduled worker leaves it alone until the refresh connects it.
+        var ben = AddMailbox(userId, "ben.support@standin.local", "stale-token", "ben-refresh-1", connected: false);
         AddMailbox(userId, "ava.sales@standin.local", "ava-access-1", "ava-refresh-1");
 
         await Pass(new EmailWorker(NullLogger<EmailWorker>.Instance, factory.Services, configuration), "RefreshToken");
         var renewed = factory.Use(ctx => ctx.Emails.Single(e => e.Id == ben));
         Assert.NotEqual("stale-token", renewed.AccessToken);
         Assert.NotEqual("ben-refresh-1", renewed.RefreshToken);
+        Assert.True(renewed.IsConnected);
 
         using var graph = new HttpClient();
         graph.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", renewed.AccessToken);

@@ -137,7 +137,7 @@ public class PipelineTests(ApiFactory factory)
     }
 
     [Fact]
-    public async Task ConflictsAndForeignBoardsAreRefusedAndTeamsDropDownListsSharedTeams()
+    public async Task ConflictsAndForeignBoardsAreRefusedAndSharedTeamsAreListedByTeamId()
     {
         var client = factory.SignedClient(out var userId);
         var name = $"Team {Guid.NewGuid():N}";
@@ -162,5 +162,7 @@ public class PipelineTests(ApiFactory factory)
 
         var ddl = (await (await client.GetAsync($"pipelines/pipeline-teams-DDL/{id}")).Body()).GetProperty("data");
         Assert.Equal(name, Assert.Single(ddl.EnumerateArray()).GetProperty("teamName").GetString());
+        var listed = (await List(client)).Single(p => p.GetProperty("id").GetGuid() == id);
+        Assert.Equal(teamId, Assert.Single(listed.GetProperty("teams").EnumerateArray()).GetProperty("teamId").GetGuid());
     }
 }

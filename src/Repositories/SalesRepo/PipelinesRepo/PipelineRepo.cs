@@ -87,14 +87,14 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                             Teams = pipeline.PipelineTeams != null
                                   ? pipeline.PipelineTeams.Select(pt => new PipelineTeamDto
                                   {
-                                      TeamId = pt.Id,
+                                      TeamId = pt.TeamId,
                                       Name = pt.Team.Name
                                   }).ToList()
                                   : null,
                             Users = pipeline.PipelineUsers != null
                                   ? pipeline.PipelineUsers.Select(pu => new PipelineUserDto
                                   {
-                                      UserId = pu.Id,
+                                      UserId = pu.UserId,
                                       Name = pu.User.Name
                                   }).ToList()
                                   : null,
@@ -109,12 +109,12 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                                 ParentId = child.ParentId,
                                 Teams = child.PipelineTeams.Select(pt => new PipelineTeamDto
                                 {
-                                    TeamId = pt.Id,
+                                    TeamId = pt.TeamId,
                                     Name = pt.Team.Name
                                 }).ToList(),
                                 Users = child.PipelineUsers.Select(pt => new PipelineUserDto
                                 {
-                                    UserId = pt.Id,
+                                    UserId = pt.UserId,
                                     Name = pt.User.Name
 
                                 }).ToList()
@@ -231,14 +231,14 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                         Teams = pipeline.PipelineTeams != null
                               ? pipeline.PipelineTeams.Select(pt => new PipelineTeamDto
                               {
-                                  TeamId = pt.Id,
+                                  TeamId = pt.TeamId,
                                   Name = pt.Team.Name
                               }).ToList()
                               : null,
                         Users = pipeline.PipelineUsers != null
                               ? pipeline.PipelineUsers.Select(pu => new PipelineUserDto
                               {
-                                  UserId = pu.Id,
+                                  UserId = pu.UserId,
                                   Name = pu.User.Name
                               }).ToList()
                               : null,
@@ -253,12 +253,12 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                             ParentId = child.ParentId,
                             Teams = child.PipelineTeams.Select(pt => new PipelineTeamDto
                             {
-                                TeamId = pt.Id,
+                                TeamId = pt.TeamId,
                                 Name = pt.Team.Name
                             }).ToList(),
                             Users = child.PipelineUsers.Select(pt => new PipelineUserDto
                             {
-                                UserId = pt.Id,
+                                UserId = pt.UserId,
                                 Name = pt.User.Name
 
                             }).ToList()
@@ -355,14 +355,14 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                       Teams = pipeline.PipelineTeams != null
                             ? pipeline.PipelineTeams.Select(pt => new PipelineTeamDto
                             {
-                                TeamId = pt.Id,
+                                TeamId = pt.TeamId,
                                 Name = pt.Team.Name
                             }).ToList()
                             : null,
                       Users = pipeline.PipelineUsers != null
                             ? pipeline.PipelineUsers.Select(pu => new PipelineUserDto
                             {
-                                UserId = pu.Id,
+                                UserId = pu.UserId,
                                 Name = pu.User.Name
                             }).ToList()
                             : null,
@@ -377,12 +377,12 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                           ParentId = child.ParentId,
                           Teams = child.PipelineTeams.Select(pt => new PipelineTeamDto
                           {
-                              TeamId = pt.Id,
+                              TeamId = pt.TeamId,
                               Name = pt.Team.Name
                           }).ToList(),
                           Users = child.PipelineUsers.Select(pt => new PipelineUserDto
                           {
-                              UserId = pt.Id,
+                              UserId = pt.UserId,
                               Name = pt.User.Name
 
                           }).ToList()

@@ -40,4 +40,11 @@ namespace syreren.DTO.Global.ListDto.OrganizationDtos
         public bool IsDisplayed { get; set; }
         public int Index { get; set; }
     }
+
+    /// <summary>
+    /// Custom field values sent with a product create/update request; no code reads their members.
+    /// </summary>
+    public class CustomFields
+    {
+    }
 }
