@@ -16,5 +16,4 @@ namespace syreren.Utils.Enums
     public enum OtpType { Login, Verification }
     public enum ProductStatus { Active, Inactive }
     public enum ReasonType { Won, Lost }
-    public enum StatusType { Pending, Completed }
 }
