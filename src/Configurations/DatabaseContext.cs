@@ -80,8 +80,16 @@ namespace syreren.Configurations
             modelBuilder.Entity<Product>().HasOne(p => p.User).WithMany().HasForeignKey(p => p.UserId);
             modelBuilder.Entity<Product>().HasOne(p => p.CreatedBy).WithMany().HasForeignKey(p => p.CreatedById).OnDelete(DeleteBehavior.Restrict);
             modelBuilder.Entity<Pipeline>().HasOne(p => p.Parent).WithMany(p => p.Children).HasForeignKey(p => p.ParentId);
-            // Soft-deleted pipelines are hidden; the IgnoreQueryFilters calls in PipelineRepo.cs presume this filter.
+            // Soft-deleted rows are hidden; the IgnoreQueryFilters calls in PipelineRepo.cs presume these filters.
             modelBuilder.Entity<Pipeline>().HasQueryFilter(p => !p.IsDeleted);
+            modelBuilder.Entity<Board>().HasQueryFilter(b => !b.IsDeleted);
+            modelBuilder.Entity<Deal>().HasQueryFilter(d => !d.IsDeleted);
+            modelBuilder.Entity<Activity>().HasQueryFilter(a => !a.IsDeleted);
+            modelBuilder.Entity<Product>().HasQueryFilter(p => !p.IsDeleted);
+            modelBuilder.Entity<Contact>().HasQueryFilter(c => !c.IsDeleted);
+            // A removed board keeps its deals, as the model snapshot has it.
+            modelBuilder.Entity<Deal>().HasOne(d => d.Board).WithMany(b => b.Deals).HasForeignKey(d => d.BoardId).OnDelete(DeleteBehavior.Restrict);
+            modelBuilder.Entity<Deal>().HasOne(d => d.MovedFrom).WithMany(b => b.MovedDeals).HasForeignKey(d => d.MovedFromId).OnDelete(DeleteBehavior.Restrict);
             modelBuilder.Entity<User>().HasOne(u => u.Parent).WithMany(u => u.Users).HasForeignKey(u => u.ParentId);
             modelBuilder.Entity<Role>().HasOne(r => r.User).WithMany(u => u.Roles).HasForeignKey(r => r.UserId);
             modelBuilder.Entity<User>().HasOne(u => u.Role).WithMany(r => r.Users).HasForeignKey(u => u.RoleId);

@@ -81,6 +81,11 @@ public class ActivityTests(ApiFactory factory)
 
         var log = (await (await client.GetAsync($"activity/log/{alpha}")).Body()).GetProperty("data");
         Assert.Contains("Alpha call", Assert.Single(log.EnumerateArray()).GetProperty("text").GetString());
+
+        // The activities of a deleted pipeline are listed no more.
+        Assert.Equal(HttpStatusCode.OK, (await client.DeleteAsync($"pipelines/{s.PipelineId}")).StatusCode);
+        table = (await (await client.GetAsync("activity?displayType=table")).Body()).GetProperty("data").GetProperty("responseTable");
+        Assert.Equal(0, table.GetProperty("totalCount").GetInt32());
     }
 
     [Fact]

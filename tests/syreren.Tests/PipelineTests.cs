@@ -62,7 +62,7 @@ public class PipelineTests(ApiFactory factory)
     [Fact]
     public async Task PipelineIsUpdatedPinnedOrderedClonedAndDeleted()
     {
-        var client = factory.SignedClient();
+        var client = factory.SignedClient(out var userId);
         var name = $"Ops {Guid.NewGuid():N}";
         var id = await Create(client, name);
         var boards = Boards(id);
@@ -77,6 +77,11 @@ public class PipelineTests(ApiFactory factory)
         });
         Assert.Equal(HttpStatusCode.OK, res.StatusCode);
         Assert.Equal(new[] { "Lead", "Offer" }, Boards(id).Select(b => b.Name));
+        // A board that holds a deal is not dropped, and the deal stands.
+        var deal = AddDeal(userId, Boards(id)[1].Id);
+        var drop = await client.PutAsJsonAsync($"pipelines/{id}", new { PipelineId = id, Name = name + "x", Boards = new object[] { new { boards[0].Id, Name = "Lead", index = 1, Color = "blue" } }, TeamIds = Array.Empty<Guid>(), UserIds = Array.Empty<Guid>() });
+        Assert.Equal(HttpStatusCode.InternalServerError, drop.StatusCode);
+        Assert.Equal(Boards(id)[1].Id, factory.Use(ctx => ctx.Deals.Single(d => d.Id == deal).BoardId));
 
         Assert.Equal(HttpStatusCode.OK, (await client.PutAsJsonAsync("pipelines/edit-pin", new { PipelineId = id, IsPin = true })).StatusCode);
         Assert.Equal(HttpStatusCode.OK, (await client.PutAsync($"pipelines/update-pipeline-index?pipelineId={id}&index=7", null)).StatusCode);
@@ -123,11 +128,14 @@ public class PipelineTests(ApiFactory factory)
     [Fact]
     public async Task PipelineBoardsAreListedReadRenamedAndDeleted()
     {
-        var client = factory.SignedClient();
+        var client = factory.SignedClient(out var userId);
         var id = await Create(client, $"PB {Guid.NewGuid():N}");
         var list = (await (await client.GetAsync($"pipeline-boards/{id}")).Body()).GetProperty("data");
         Assert.Equal(2, list.GetArrayLength());
         var board = list[0].GetProperty("id").GetGuid();
+        var deal = AddDeal(userId, list[1].GetProperty("id").GetGuid());
+        Assert.Equal(HttpStatusCode.InternalServerError, (await client.DeleteAsync($"pipeline-boards/{list[1].GetProperty("id").GetGuid()}")).StatusCode);
+        Assert.True(factory.Use(ctx => ctx.Deals.Any(d => d.Id == deal)));
 
         Assert.Equal(HttpStatusCode.OK, (await client.PutAsJsonAsync($"pipeline-boards/{board}", new { Id = board, Name = "Qualified" })).StatusCode);
         var one = await (await client.GetAsync($"pipeline-boards/get-board/{board}")).Body();
