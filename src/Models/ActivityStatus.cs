@@ -12,7 +12,7 @@ namespace syreren.Models
         public string Name { get; set; }
         public string Color { get; set; }
         /// <summary>
-        /// StatusType is stored as nvarchar(100), so renaming an enum member changes what matches
+        /// StatusType is stored as varchar(100), so renaming an enum member changes what matches
         /// stored rows.
         /// </summary>
         [Column(TypeName = "varchar(100)")]

@@ -17,7 +17,7 @@ namespace syreren.Models
         public string Code { get; set; } = string.Empty;
 
         /// <summary>
-        /// Enum values sit in nvarchar(100) columns.
+        /// Enum values sit in varchar(100) columns.
         /// </summary>
         [Column(TypeName = "varchar(100)")]
         public OtpTargetType Target { get; set; }

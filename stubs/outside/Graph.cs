@@ -1,10 +1,9 @@
 // Stand-in for the Microsoft identity token endpoint (login.microsoftonline.com/common/oauth2/v2.0/token:
-// refresh_token and authorization_code grants) and for the Microsoft Graph mail calls the program
-// makes (/v1.0/me, mail folders, messages with $filter, $select, $expand, $orderby, $top and $count,
-// send). Mailboxes come from the JSON data file given at start (see mailboxes.json: each mailbox
-// has an address, its first access and refresh tokens, an authorization code, and its messages by
-// folder); they are kept in memory and changed by what the program sends. Every token issued stays
-// valid until the server stops.
+// the refresh_token grant) and for the Microsoft Graph mail calls the program makes (/v1.0/me, mail
+// folders, messages with $filter, $select, $expand, $orderby, $top and $count, send). Mailboxes come
+// from the JSON data file given at start (see mailboxes.json: each mailbox has an address, its
+// first access and refresh tokens, and its messages by folder); they are kept in memory and
+// changed by what the program sends. Every token issued stays valid until the server stops.
 using System.Globalization;
 using System.Text;
 using System.Text.Json;
@@ -21,7 +20,7 @@ public static class Graph
     }
 
     private static readonly object Gate = new();
-    private static readonly Dictionary<string, Mailbox> AccessTokens = new(), RefreshTokens = new(), Codes = new();
+    private static readonly Dictionary<string, Mailbox> AccessTokens = new(), RefreshTokens = new();
 
     public static void MapIdentityAndGraph(this WebApplication app, string[] args)
     {
@@ -36,7 +35,6 @@ public static class Graph
             lock (Gate)
             {
                 if (form["grant_type"] == "refresh_token") RefreshTokens.TryGetValue(form["refresh_token"].ToString(), out mailbox);
-                else if (form["grant_type"] == "authorization_code") Codes.TryGetValue(form["code"].ToString(), out mailbox);
                 if (mailbox == null)
                     return Results.Json(new { error = "invalid_grant", error_description = "The grant is unknown or of an unsupported type." }, statusCode: 400);
                 var accessToken = NewToken("at");
@@ -67,11 +65,6 @@ public static class Graph
             List(request, mailbox.Messages.Where(m => (string?)m["parentFolderId"] == FolderId(folder)))));
 
         me.MapGet("/messages", (HttpRequest request) => WithMailbox(request, mailbox => List(request, mailbox.Messages)));
-
-        me.MapGet("/messages/{id}", (HttpRequest request, string id) => WithMailbox(request, mailbox =>
-            mailbox.Messages.FirstOrDefault(m => (string?)m["id"] == id) is { } message
-                ? Results.Text(Shape(request, message).ToJsonString(), "application/json")
-                : Error(404, "ErrorItemNotFound", "The specified object was not found in the store.")));
 
         me.MapPost("/messages/{id}/send", (HttpRequest request, string id) => WithMailbox(request, mailbox =>
         {
@@ -107,8 +100,6 @@ public static class Graph
             }
             AccessTokens[(string)node["accessToken"]!] = mailbox;
             RefreshTokens[(string)node["refreshToken"]!] = mailbox;
-            if (node["authorizationCode"] is { } code)
-                Codes[(string)code!] = mailbox;
         }
     }
 

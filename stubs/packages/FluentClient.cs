@@ -6,7 +6,7 @@ using System.Runtime.CompilerServices;
 
 namespace Pathoschild.Http.Client
 {
-    public class FluentClient : IDisposable
+    public class FluentClient
     {
         public HttpClient BaseClient { get; }
 
@@ -18,8 +18,6 @@ namespace Pathoschild.Http.Client
         public IRequest GetAsync(string resource) => new Request(BaseClient, new HttpRequestMessage(HttpMethod.Get, resource));
 
         public IRequest PostAsync(string resource, HttpContent body) => new Request(BaseClient, new HttpRequestMessage(HttpMethod.Post, resource) { Content = body });
-
-        public void Dispose() => BaseClient.Dispose();
     }
 
     public interface IRequest
@@ -30,7 +28,6 @@ namespace Pathoschild.Http.Client
 
     public interface IResponse
     {
-        HttpResponseMessage Message { get; }
         Task<string> AsString();
     }
 
@@ -56,8 +53,6 @@ namespace Pathoschild.Http.Client
 
     internal class Response(HttpResponseMessage message) : IResponse
     {
-        public HttpResponseMessage Message { get; } = message;
-
-        public Task<string> AsString() => Message.Content.ReadAsStringAsync();
+        public Task<string> AsString() => message.Content.ReadAsStringAsync();
     }
 }

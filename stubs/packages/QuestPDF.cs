@@ -10,7 +10,7 @@ using QuestPDF.Infrastructure;
 
 namespace QuestPDF.Infrastructure
 {
-    public enum Unit { Point, Centimetre, Millimetre, Inch }
+    public enum Unit { Centimetre }
 
     public interface IContainer { }
 
@@ -33,13 +33,7 @@ namespace QuestPDF.Infrastructure
 
     internal static class Units
     {
-        public static float ToPoints(this float value, Unit unit) => unit switch
-        {
-            Unit.Centimetre => value * 72f / 2.54f,
-            Unit.Millimetre => value * 72f / 25.4f,
-            Unit.Inch => value * 72f,
-            _ => value
-        };
+        public static float ToPoints(this float value, Unit unit) => value * 72f / 2.54f;
     }
 }
 
@@ -125,9 +119,8 @@ namespace QuestPDF.Fluent
         public static IContainer Element(this IContainer container, Func<IContainer, IContainer> style) => style(container);
         public static IContainer Border(this IContainer container, float width) { Box(container).BorderWidth = width; return container; }
         public static IContainer BorderColor(this IContainer container, string color) { Box(container).BorderColor = color; return container; }
-        public static IContainer Padding(this IContainer container, float value, Unit unit = Unit.Point) => container.PaddingVertical(value, unit).PaddingHorizontal(value, unit);
-        public static IContainer PaddingVertical(this IContainer container, float value, Unit unit = Unit.Point) { Box(container).Top += value.ToPoints(unit); Box(container).Bottom += value.ToPoints(unit); return container; }
-        public static IContainer PaddingHorizontal(this IContainer container, float value, Unit unit = Unit.Point) { Box(container).Left += value.ToPoints(unit); Box(container).Right += value.ToPoints(unit); return container; }
+        public static IContainer Padding(this IContainer container, float points) { var box = Box(container); box.Top += points; box.Bottom += points; box.Left += points; box.Right += points; return container; }
+        public static IContainer PaddingVertical(this IContainer container, float value, Unit unit) { Box(container).Top += value.ToPoints(unit); Box(container).Bottom += value.ToPoints(unit); return container; }
         public static IContainer AlignCenter(this IContainer container) { Box(container).Horizontal = XStringAlignment.Center; return container; }
         public static IContainer AlignMiddle(this IContainer container) { Box(container).Vertical = XLineAlignment.Center; return container; }
 
@@ -165,7 +158,7 @@ namespace QuestPDF.Fluent
         internal readonly Container HeaderBox = new(), ContentBox = new(), FooterBox = new();
 
         public void Size(PageSize size) => PageSize = size;
-        public void Margin(float value, Unit unit = Unit.Point) => MarginPoints = value.ToPoints(unit);
+        public void Margin(float value, Unit unit) => MarginPoints = value.ToPoints(unit);
         public void PageColor(string color) => Background = color;
         public void DefaultTextStyle(Func<TextStyle, TextStyle> style) => DefaultStyle = style(new TextStyle());
         public IContainer Header() => HeaderBox;

@@ -99,6 +99,8 @@ public class EmailAnalyticsTests(ApiFactory factory)
         Assert.Equal(("3", "3", "6", "1", "2"), (avaRow.GetProperty("sentEmailCount").GetString(), avaRow.GetProperty("receivedEmailCount").GetString(), avaRow.GetProperty("totalEmailCount").GetString(),
             avaRow.GetProperty("closedEmailCount").GetString(), avaRow.GetProperty("openEmailCount").GetString()));
         Assert.Equal(("2", "2", "4"), (benRow.GetProperty("sentEmailCount").GetString(), benRow.GetProperty("receivedEmailCount").GetString(), benRow.GetProperty("totalEmailCount").GetString()));
+        // Replies count within a conversation: a-c2 and b-c1 end on the owner's unanswered message.
+        Assert.Equal(("21:00:00", "00:00:00"), (avaRow.GetProperty("emailResponseTime").GetString(), benRow.GetProperty("emailResponseTime").GetString()));
     }
 
     [Fact]

@@ -166,7 +166,7 @@ public partial class OutlookEmailService : IEmailService
 
             };
 
-            // Private accounts are owned by the caller. Shared accounts are owned by the parent
+            // Personal accounts are owned by the caller. Shared accounts are owned by the parent
             // returned by GetParentIdAsync, so that lookups from any user under that parent can
             // match them through the owner filter used by the update, disconnect and reconnect
             // calls.

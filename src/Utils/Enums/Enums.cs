@@ -7,7 +7,7 @@ namespace syreren.Utils.Enums
     public enum BoardType { Other, Draggable, CompleteBoard, FailedBoard }
     public enum DealFilterBy { All, Overall, Today, Week, Month, Mine, MyDeals, ClosingThisMonth, ClosingNextMonth, MyDealsClosingNextMonth }
     public enum DocTypeEnum { Csv, Xls, Xlsx }
-    public enum EmailAccessType { Personal, Shared, Private }
+    public enum EmailAccessType { Personal, Shared }
     public enum OrganizationFilterBy { AllOrganizations, NewThisWeek, NewLastWeek, RecentlyCreatedOrganizations, RecentlyModifiedOrganizations }
     public enum GlobalSearchFilter { }
     public enum LogoutTimeoutTypeEnum { }

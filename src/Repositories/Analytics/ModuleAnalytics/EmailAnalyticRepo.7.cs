@@ -140,10 +140,10 @@ namespace syreren.Repositories.Analytics.ModuleAnalytics
             // Calculate average response time
             var responseTimes = TimeSpan.Zero;
             var responseCount = 0;
-            DateTime? originalMessageTime = null;
 
             foreach (var group in inboxThreads)
             {
+                DateTime? originalMessageTime = null;
                 var allMessages = await graphClient.Me.Messages
                     .GetAsync(config =>
                     {

@@ -50,7 +50,7 @@ namespace syreren.Repositories.GlobalModulesRepo.ListRepo
                 if (!string.IsNullOrEmpty(name))
                 {
                     // The search is a case-insensitive substring match. The phone number is
-                    // checked both as stored and after NormalizePhoneNumber, so a search in either
+                    // checked both as stored and after ContactRepo.GetDigitsOnly, so a search in either
                     // form can match.
                     var searchLower = name.Trim().ToLower();
                     accessUserIds = accessUserIds
