@@ -59,17 +59,15 @@ namespace syreren.Repositories.Analytics.ModuleAnalytics
                 // preset) is used.
                 if (dto.StartDate != null && dto.EndDate != null)
                 {
-                    var now = DateTime.Now;
-                    // The start keeps the picked day but takes the current wall-clock time; only
-                    // its date part reaches the queries, so the time has no effect on which rows
-                    // match.
+                    // The start keeps the picked day at local midnight, so the start bound does
+                    // not depend on the time of the request.
                     filterStartDate = new DateTime(
                         dto.StartDate.Value.Year,
                         dto.StartDate.Value.Month,
                         dto.StartDate.Value.Day,
-                        now.Hour,
-                        now.Minute,
-                        now.Second
+                        0,
+                        0,
+                        0
                     );
                     // End of the chosen day, one tick before midnight: EndDate 2024-03-10 gives
                     // 2024-03-10 23:59:59.9999999, so the whole last day is included.
