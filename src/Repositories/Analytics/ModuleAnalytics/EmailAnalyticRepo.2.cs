@@ -189,7 +189,7 @@ public partial class EmailAnalyticRepo : IEmailAnalyticRepo
         {
             case AnalyticsFilterBy.Today:
                 fromDate = utcNow.Date; // Start of today
-                toDate = _timezoneHelper.ConvertToLocalTime(utcNow, userTimezone); // Current time
+                toDate = utcNow; // Current time
                 break;
             case AnalyticsFilterBy.Yesterday:
                 fromDate = utcNow.Date.AddDays(-1);
@@ -204,7 +204,7 @@ public partial class EmailAnalyticRepo : IEmailAnalyticRepo
                 break;
             case AnalyticsFilterBy.Month:
                 fromDate = new DateTime(utcNow.Year, utcNow.Month, 1, 0, 0, 0, DateTimeKind.Utc); // Start of current month
-                toDate = _timezoneHelper.ConvertToLocalTime(utcNow, userTimezone); // Current time
+                toDate = utcNow; // Current time
                 break;
             case AnalyticsFilterBy.LastMonth:
                 fromDate = new DateTime(utcNow.Year, utcNow.Month, 1, 0, 0, 0, DateTimeKind.Utc).AddMonths(-1); // Start of last month
@@ -212,7 +212,7 @@ public partial class EmailAnalyticRepo : IEmailAnalyticRepo
                 break;
             case AnalyticsFilterBy.Quarter:
                 fromDate = new DateTime(utcNow.Year, ((utcNow.Month - 1) / 3) * 3 + 1, 1, 0, 0, 0, DateTimeKind.Utc); // Start of current quarter
-                toDate = _timezoneHelper.ConvertToLocalTime(utcNow, userTimezone); // Current time
+                toDate = utcNow; // Current time
                 break;
             case AnalyticsFilterBy.LastQuarter:
                 fromDate = new DateTime(utcNow.Year, ((utcNow.Month - 1) / 3) * 3 + 1, 1, 0, 0, 0, DateTimeKind.Utc).AddMonths(-3); // Start of last quarter
@@ -220,7 +220,7 @@ public partial class EmailAnalyticRepo : IEmailAnalyticRepo
                 break;
             default:
                 fromDate = utcNow.AddHours(-72); // Last 3 days default;
-                toDate = _timezoneHelper.ConvertToLocalTime(utcNow, userTimezone); // Current time
+                toDate = utcNow; // Current time
                 break;
         }
 

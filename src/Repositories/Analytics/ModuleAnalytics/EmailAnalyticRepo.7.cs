@@ -52,8 +52,8 @@ namespace syreren.Repositories.Analytics.ModuleAnalytics
             string startDateTime;
             string endDateTime;
 
-            // Explicit dates are used only when both are given; otherwise the FilterBy range,
-            // computed in the caller's time zone, applies to every mailbox.
+            // Explicit dates are used only when both are given; otherwise the FilterBy range
+            // applies to every mailbox.
             if (dto.StartDate != null && dto.EndDate != null)
             {
                 startDateTime = new DateTimeOffset((DateTime)dto.StartDate).ToString("o");
