@@ -53,15 +53,13 @@ namespace syreren.Repositories.Analytics.ModuleAnalytics
 
             foreach (var email in emails)
             {
-                // The read check scans the markers of emails already added in this call, joined
-                // with line breaks, so the first email of a run never matches here and results
-                // depend on query order.
-                string emailHtml = string.Join("<br />", emailList.Select(e => e.HtmlText?.OpenOrReadedMail));
+                // The read check scans this email's own markers for the sender.
+                var emailHtml = email.HtmlText;
 
                 var emailReadRes = StaticUtils.IsOpenedMailFormat(emailHtml, email.SenderId.ToString());
                 var emailOpenRes = StaticUtils.IsOpenedMailFormat(email.HtmlText, email.ReceiverId.ToString()!);
 
-                // A match among earlier markers takes precedence over this email's own result and
+                // A read match for the sender takes precedence over the receiver result and
                 // is flagged as opened.
                 if (emailReadRes != null)
                 {
