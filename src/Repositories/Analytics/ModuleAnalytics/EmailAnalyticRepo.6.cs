@@ -101,10 +101,17 @@ public partial class EmailAnalyticRepo : IEmailAnalyticRepo
                                 {
                                     "singleValueExtendedProperties($filter=id eq 'String {0cc3f229-a48b-4c7f-b5f9-75579741eba0} Name IsOpenedClosed')"
                                 };
-                            // The large page size asks Graph for as many messages as it will
-                            // return in a single page; no further pages are requested.
-                            requestConfiguration.QueryParameters.Top = 8000000;
+                            // The page size asks Graph for as many messages as it allows in one
+                            // page; further pages are followed below.
+                            requestConfiguration.QueryParameters.Top = 1000;
                         });
+                    while (messages?.OdataNextLink != null)
+                    {
+                        var nextPage = await graphClient.Me.MailFolders["inbox"].Messages
+                            .WithUrl(messages.OdataNextLink).GetAsync();
+                        messages.Value!.AddRange(nextPage?.Value ?? new List<Microsoft.Graph.Models.Message>());
+                        messages.OdataNextLink = nextPage?.OdataNextLink;
+                    }
                     // Group by conversation id
                     var groupedMessages = messages?.Value!.GroupBy(message => message.ConversationId)
                         .Select(thread => new ConversationThread<string, List<Microsoft.Graph.Models.Message>>(thread.Key,
