@@ -237,6 +237,14 @@ namespace syreren.Repositories.Analytics.ModuleAnalytics
 
                     if (result.StatusCode == StatusCodes.Status200OK)
                     {
+                        dynamic tokens = result.Data;
+                        emailAccount.AccessToken = tokens.access_token?.ToString();
+                        if (tokens.refresh_token != null)
+                        {
+                            emailAccount.RefreshToken = tokens.refresh_token.ToString();
+                        }
+                        await _dbContext.SaveChangesAsync();
+
                         // The row is read again only after a refresh reports 200. The account
                         // counts as authorised only if that row now holds an access token.
                         emailAccount = await _dbContext.Emails
