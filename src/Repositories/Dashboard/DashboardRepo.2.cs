@@ -33,7 +33,7 @@ namespace syreren.Repositories.Dashboard
             else if (end == Utils.Enums.RoleEnums.VisibilityLevel.Team)
             {
                 var TeamIds = await _context.UserTeams.Where(x => x.UserId == authUserId).Select(x => x.TeamId).ToListAsync();
-                deals = await _context.Deals.AsNoTracking().Include(d => d.DealTeams).Include(d => d.Board).AsNoTracking().Where(d => d.Board.Name == "Won" && (d.DealTeams.Any(dt => TeamIds.Contains(dt.TeamId)) || d.DealUsers.Any(dt => dt.UserId == authUserId))).ToListAsync();
+                deals = await _context.Deals.AsNoTracking().Include(d => d.DealTeams).Include(d => d.DealUsers).Include(d => d.Board).AsNoTracking().Where(d => d.Board.Name == "Won" && (d.DealTeams.Any(dt => TeamIds.Contains(dt.TeamId)) || d.DealUsers.Any(dt => dt.UserId == authUserId))).ToListAsync();
             }
             else
             {
@@ -111,11 +111,10 @@ namespace syreren.Repositories.Dashboard
                 // An explicit start and end override any dates set by FilterBy above.
                 if (dto.StartDate.HasValue && dto.EndDate.HasValue)
                 {
-                    var time = DateTime.Now;
                     // Moves the end to the last tick of that day so the whole end date is
                     // included, e.g. 2:00 on a date becomes 23:59:59.9999999 of it.
                     var inclusiveEndDate = dto.EndDate.Value.Date.AddDays(1).AddTicks(-1);
-                    var Enddate = new DateTime(dto.StartDate.Value.Year, dto.StartDate.Value.Month, dto.StartDate.Value.Day, time.Hour, time.Minute, time.Second);
+                    var Enddate = new DateTime(dto.StartDate.Value.Year, dto.StartDate.Value.Month, dto.StartDate.Value.Day, 0, 0, 0);
                     currentStartDate = _timezoneHelper.ConvertToUtc(Enddate, userTimezone);
                     currentEndDate = _timezoneHelper.ConvertToUtc(inclusiveEndDate, userTimezone);
                 }
@@ -130,8 +129,11 @@ namespace syreren.Repositories.Dashboard
                 }
                 if (dto.StartDate.HasValue && dto.EndDate.HasValue)
                 {
-                    currentStartDate = _timezoneHelper.ConvertToLocalTime(currentStartDate, userTimezone);
-                    currentEndDate = _timezoneHelper.ConvertToLocalTime(currentEndDate, userTimezone);
+                    if (!dto.FilterBy.HasValue)
+                    {
+                        currentStartDate = _timezoneHelper.ConvertToLocalTime(currentStartDate, userTimezone);
+                        currentEndDate = _timezoneHelper.ConvertToLocalTime(currentEndDate, userTimezone);
+                    }
                     categories = GenerateCategoriesByDateRange(currentStartDate, currentEndDate);
                     // Duration is only set for an explicit range; with FilterBy alone it stays 0
                     // when passed to the grouping.
