@@ -66,9 +66,9 @@ namespace syreren.Repositories.Emails
                             res.BodyContent = message1.BodyContent;
                             res.HasAttachment = message1.HasAttachment;
                             res.BodyPreview = message1.BodyPreview;
-                            // True only when the sender equals the account's own address, compared
-                            // exactly, so a difference in letter case gives false.
-                            res.IsIncoming = userEmail == message1.FromEmailAddress;
+                            // True when the sender differs from the account's own address,
+                            // compared exactly, so a difference in letter case gives true.
+                            res.IsIncoming = userEmail != message1.FromEmailAddress;
                             res.MyEmail = message.Email.UserEmail;
                             // Messages threads
                             if (threadRes.StatusCode == 200)
@@ -90,7 +90,7 @@ namespace syreren.Repositories.Emails
                                     tRes.EmailProvider = message.Email.EmailServiceProvider;
                                     tRes.IsDraft = item.IsDraft;
                                     tRes.HasAttachment = item.HasAttachment;
-                                    tRes.IsIncoming = userEmail == item.FromEmailAddress;
+                                    tRes.IsIncoming = userEmail != item.FromEmailAddress;
                                     // Inserting each reply at the front reverses the order in
                                     // which the thread call returns them, so the last one returned
                                     // ends up first in Threads.
