@@ -142,9 +142,9 @@ public partial class ContactRepo : IContactRepo
                 .OrderBy(x => x.Name)
                 .ToListAsync();
             deals.ConvertDatesToLocalTime(_timezoneHelper, userTimezone, userDateFormat, userTimeFormat);
-            // ClosingDate is cut to midnight before conversion, and only its date part is
+            // ClosingDate is converted first and then cut to midnight, and only its date part is
             // formatted below.
-            deals.ForEach(x => x.ClosingDate = _timezoneHelper.ConvertToLocalTime(x.ClosingDate.Date, userTimezone));
+            deals.ForEach(x => x.ClosingDate = _timezoneHelper.ConvertToLocalTime(x.ClosingDate, userTimezone).Date);
             var result = deals.Select(x => new ViewDealsInContactDto
             {
                 Id = x.Id,
