@@ -82,8 +82,8 @@ namespace syreren.Repositories.GlobalModulesRepo.ListRepo
                     Id = a.Id,
                     AssignedTo = a.User.Name,
                     Name = a.Name,
-                    StartTime = a.StartTime == null ? "" : TimeOnly.FromDateTime(_timezoneHelper.ConvertToLocalTime(DateTime.Parse(a.StartTime.ToString()), userTimezone)).ToString(userTimeFormat),
-                    EndTime = a.EndTime == null ? "" : TimeOnly.FromDateTime(_timezoneHelper.ConvertToLocalTime(DateTime.Parse(a.EndTime.ToString()), userTimezone)).ToString(userTimeFormat),
+                    StartTime = a.StartTime == null ? "" : a.StartTime.Value.ToString(userTimeFormat),
+                    EndTime = a.EndTime == null ? "" : a.EndTime.Value.ToString(userTimeFormat),
                     ExpectedOutcome = a.ExpectedOutcome,
                     ActualOutcome = a.ActualOutcome,
                     Description = a.Description,
@@ -103,7 +103,7 @@ namespace syreren.Repositories.GlobalModulesRepo.ListRepo
                     },
                     AssignedTeams = a.ActivityTeams.Select(at => new ActivityUserTeamDto { Id = at.Team.Id, Name = at.Team.Name }).ToList(),
                     Priority = $"{a.Priority}",
-                    Date = _timezoneHelper.ConvertToLocalTime(a.Date, userTimezone).ToString(userDateFormat),
+                    Date = a.Date.ToString(userDateFormat),
                     Notes = a.Description,
                     CreatedAt = _timezoneHelper.ConvertToLocalTime(a.CreatedAt, userTimezone).ToString($"{userDateFormat} - {userTimeFormat}"),
                     UpdatedAt = _timezoneHelper.ConvertToLocalTime(a.UpdatedAt, userTimezone).ToString($"{userDateFormat} - {userTimeFormat}"),
@@ -111,9 +111,9 @@ namespace syreren.Repositories.GlobalModulesRepo.ListRepo
                     Status = a.ActivityStatus == null ? new StatusDto { Id = Guid.Empty, Name = "Without Status", Color = "#949CAF", Type = "None" } : new StatusDto { Id = a.ActivityStatus.Id, Name = a.ActivityStatus.Name, Color = a.ActivityStatus.Color, Type = a.ActivityStatus.StatusType.ToString() },
                     Tasks = a.ActivityTasks.Select(x => new TaskDto { Id = x.Id, Name = x.Name, IsChecked = x.IsChecked }).ToList(),
                     RepeatType = a.RepeatType.HasValue ? a.RepeatType.ToString() : null,
-                    RepeatUntil = a.RepeatUntil.HasValue ? _timezoneHelper.ConvertToLocalTime(a.RepeatUntil.Value, userTimezone).ToString(userDateFormat) : null,
+                    RepeatUntil = a.RepeatUntil.HasValue ? a.RepeatUntil.Value.ToString(userDateFormat) : null,
                     ReminderType = a.ReminderType == null ? null : a.ReminderType,
-                    ReminderTime = a.ReminderTime.HasValue ? TimeOnly.FromDateTime(_timezoneHelper.ConvertToLocalTime(DateTime.Parse(a.ReminderTime.ToString()), userTimezone)).ToString(userTimeFormat) : null,
+                    ReminderTime = a.ReminderTime.HasValue ? a.ReminderTime.Value.ToString(userTimeFormat) : null,
                 })
                 .ToList();
 
