@@ -85,7 +85,7 @@ public partial class ContactRepo : IContactRepo
             await _context.SaveChangesAsync();
 
             //  delete existing users and teams first
-            if (contactDto.CustomFields != null)
+            if (contact.ContactTeams != null)
             {
                 foreach (var contactTeam in contact.ContactTeams.ToList())
                     contact.ContactTeams.Remove(contactTeam);
@@ -98,7 +98,7 @@ public partial class ContactRepo : IContactRepo
 
 
             //  add team to contact
-            if (contactDto.teamIds.Any())
+            if (contactDto.teamIds != null && contactDto.teamIds.Any())
             {
                 foreach (var teamId in contactDto.teamIds)
                 {
@@ -113,7 +113,7 @@ public partial class ContactRepo : IContactRepo
             }
 
             //  add user to contact
-            if (contactDto.userIds.Any())
+            if (contactDto.userIds != null && contactDto.userIds.Any())
             {
                 foreach (var userId in contactDto.userIds)
                 {
@@ -199,7 +199,7 @@ public partial class ContactRepo : IContactRepo
             Guid authUserId = _jwt.ExtractUserId();
             var user = await _context.Users.FindAsync(authUserId);
 
-            string filePath = _configuration["FilePaths:ContactAttachments"] + "/" + dto.File.FileName;
+            string filePath = _configuration["FilePaths:ContactAttachments"] + "/" + Guid.NewGuid() + "_" + Path.GetFileName(dto.File.FileName.Replace('\\', '/'));
             dynamic uploadResult = await _storageService.UploadAsync(dto.File, filePath);
             string extension = Path.GetExtension(dto.File.FileName);
 
