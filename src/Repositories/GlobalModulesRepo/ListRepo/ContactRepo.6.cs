@@ -188,8 +188,9 @@ namespace syreren.Repositories.GlobalModulesRepo.ListRepo
                 }
                 await _context.SaveChangesAsync();
 
-                if (authUserId != parentId && !contactDto.teamIds.Any())
+                if (authUserId != parentId && (contactDto.teamIds == null || !contactDto.teamIds.Any()))
                 {
+                    contactDto.userIds ??= new List<Guid>();
                     contactDto.userIds.Add(authUserId);
                 }
 
@@ -220,7 +221,7 @@ namespace syreren.Repositories.GlobalModulesRepo.ListRepo
                     await _context.SaveChangesAsync();
                 }
 
-                await CreatContactLog(authUserId, newContact.Id, $"<div><div>Created new contact</div><div style='font-weight: 600;'>{newContact.FirstName} {newContact.LastName}</div></div>");
+                await CreatContactLog(authUserId, newContact.Id, $"<div><div>Created new contact</div><div style='font-weight: 600;'>{System.Net.WebUtility.HtmlEncode(newContact.FirstName)} {System.Net.WebUtility.HtmlEncode(newContact.LastName)}</div></div>");
                 await transaction.CommitAsync();
                 response.StatusCode = 200;
                 response.Message = "Contact created successfully";
