@@ -67,7 +67,7 @@ namespace syreren.Repositories.GlobalModulesRepo.ListRepo
                 // unchanged.
                 if (!string.IsNullOrEmpty(order) && !(string.Equals(order, "none", StringComparison.OrdinalIgnoreCase)))
                 {
-                    switch (sortBy.ToLower())
+                    switch (sortBy?.ToLower())
                     {
                         case "firstname":
                             data = order.ToLower() == "asc"
