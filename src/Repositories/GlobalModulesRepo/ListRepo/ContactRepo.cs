@@ -106,7 +106,7 @@ namespace syreren.Repositories.GlobalModulesRepo.ListRepo
 
                 _context.Contacts.Add(newContact);
 
-                if (contactDto.CustomFields.Count > 0 && contactDto.CustomFields != null) { 
+                if (contactDto.CustomFields != null && contactDto.CustomFields.Count > 0) { 
 
                     var cfIds = contactDto.CustomFields.Select(x=> x.key).ToList();
                     var customFieldContact = await _context.CustomFieldContacts.Where(x => cfIds.Contains(x.Id)).ToListAsync();
@@ -202,7 +202,7 @@ namespace syreren.Repositories.GlobalModulesRepo.ListRepo
                                         break;
 
                                     case CustomFieldType.Email:
-                                        if (customFieldDto.value != null)
+                                        if (customFieldDto.value != null && customFieldDto.value != "")
                                         {
                                             if (!IsValidEmail(customFieldDto.value))
                                             {
@@ -338,7 +338,7 @@ namespace syreren.Repositories.GlobalModulesRepo.ListRepo
                                         }
                                         break;
                                     case CustomFieldType.Time:
-                                        if(customFieldDto.value != null)
+                                        if(customFieldDto.value != null && customFieldDto.value != "")
                                         {
                                             switch (customFieldContactValue.SubType)
                                             {
@@ -405,6 +405,7 @@ namespace syreren.Repositories.GlobalModulesRepo.ListRepo
                     return errorResponse;
                 }
 
+                if (contactDto.CustomFields != null)
                 foreach (var customField in contactDto.CustomFields)
                 {
                     var navConcernsToContactTemp = new ContactCustomField();
@@ -418,8 +419,9 @@ namespace syreren.Repositories.GlobalModulesRepo.ListRepo
 
                 await _context.SaveChangesAsync();
 
-                if (authUserId != parentId && !contactDto.teamIds.Any())
+                if (authUserId != parentId && (contactDto.teamIds == null || !contactDto.teamIds.Any()))
                 {
+                    contactDto.userIds ??= new List<Guid>();
                     contactDto.userIds.Add(authUserId);
                 }
 
@@ -453,7 +455,7 @@ namespace syreren.Repositories.GlobalModulesRepo.ListRepo
                     await _context.SaveChangesAsync();
                 }
 
-                await CreatContactLog(authUserId, newContact.Id, $"<div><div>Created new contact</div><div style='font-weight: 600;'>{newContact.FirstName} {newContact.LastName}</div></div>");
+                await CreatContactLog(authUserId, newContact.Id, $"<div><div>Created new contact</div><div style='font-weight: 600;'>{System.Net.WebUtility.HtmlEncode(newContact.FirstName)} {System.Net.WebUtility.HtmlEncode(newContact.LastName)}</div></div>");
 
                 await transaction.CommitAsync();
                 response.StatusCode = 200;
