@@ -28,7 +28,7 @@ namespace syreren.Repositories.GlobalModulesRepo.ListRepo
                 Guid authUserId = _jwt.ExtractUserId();
                 var authUser = await _context.Users.FindAsync(authUserId);
 
-                string filePath = _configuration["FilePaths:OrganizationAttachments"] + "/" + dto.File.FileName;
+                string filePath = _configuration["FilePaths:OrganizationAttachments"] + "/" + Guid.NewGuid().ToString("N") + "_" + Path.GetFileName(dto.File.FileName.Replace('\\', '/'));
 
                 dynamic result = await _storageService.UploadAsync(dto.File, filePath);
                 if (result.StatusCode != 200) 
@@ -287,7 +287,7 @@ namespace syreren.Repositories.GlobalModulesRepo.ListRepo
                     CurrentRecords = filter.PageSize,
                     TotalRecords = totalRecords,
                     TotalPages = (int)Math.Ceiling((double)totalRecords / filter.PageSize),
-                    data = notesDtos.OrderByDescending(x => x.CreatedAt)
+                    data = notesDtos
                 };
 
                 return response;
