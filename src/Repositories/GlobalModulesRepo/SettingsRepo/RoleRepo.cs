@@ -275,7 +275,13 @@ namespace syreren.Repositories.GlobalModulesRepo.SettingsRepo
             var response = new ResponseType();
             try
             {
-                var roleModuleTypes = await _dbContext.Permissions.ToListAsync();
+                var loggedInUserId = _jwt.ExtractUserId();
+                var _extractParentId = new ExtractParentId(_dbContext);
+                Guid parentId = await _extractParentId.GetParentIdAsync(loggedInUserId);
+
+                var roleModuleTypes = await _dbContext.Permissions
+                    .Where(p => p.Role.UserId == parentId)
+                    .ToListAsync();
 
                 if (!roleModuleTypes.Any())
                 {
