@@ -103,7 +103,7 @@ namespace syreren.Repositories.SalesRepo.ActivitiesRepo
                     a => new GetActivityDto
                     {
                         Id = a.Id,
-                        DealId = a.DealId.Value,
+                        DealId = a.DealId.GetValueOrDefault(),
                         UserName = a.User.Name,
                         Name = a.Name,
                         AssignedTo = a.ActivityUsers.Select(au => new { id = au.UserId, name = au.User.Name}),
