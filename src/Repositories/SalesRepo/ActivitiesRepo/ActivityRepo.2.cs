@@ -10,6 +10,7 @@ using syreren.Utils.Helper.TimezoneHelpers;
 using syreren.Utils.ResponseTypes;
 using syreren.Utils.TokenClaims;
 using Microsoft.EntityFrameworkCore;
+using System.Net;
 
 namespace syreren.Repositories.SalesRepo.ActivitiesRepo
 {
@@ -78,6 +79,7 @@ namespace syreren.Repositories.SalesRepo.ActivitiesRepo
                 // added auth user to shared data if not teams
                 if (parentId != authUserId && request.TeamIds == null)
                 {
+                    request = request with { UserIds = request.UserIds ?? new List<string>() };
                     request.UserIds.Add(authUserId.ToString());
                 }
 
@@ -121,21 +123,21 @@ namespace syreren.Repositories.SalesRepo.ActivitiesRepo
                 }
 
                 // Create activityLogs
-                await _activityLogsRepo.CreateActivityLog(authUserId, newActivity.Id, $"<div><div>Created new activity</div><div style='font-weight: 600;'>{newActivity.Name}</div></div>");
+                await _activityLogsRepo.CreateActivityLog(authUserId, newActivity.Id, $"<div><div>Created new activity</div><div style='font-weight: 600;'>{WebUtility.HtmlEncode(newActivity.Name)}</div></div>");
 
                 if (request.contactId != null && newActivity.ContactId != null)
                 {
-                    await _contactRepo.CreatContactLog(authUserId, newActivity.ContactId.Value, $"<div><div>Created new contact</div><div style='font-weight: 600;'>{newActivity.Name}</div></div>");
+                    await _contactRepo.CreatContactLog(authUserId, newActivity.ContactId.Value, $"<div><div>Created new contact</div><div style='font-weight: 600;'>{WebUtility.HtmlEncode(newActivity.Name)}</div></div>");
                 }
 
                 if (request.organizationId != null && newActivity.OrganizationId != null)
                 {
-                    await _organizationRepo.CreatOrganizationtLog(authUserId, newActivity.OrganizationId.Value, $"<div><div>Created new organization</div><div style='font-weight: 600;'>{newActivity.Name}</div></div>");
+                    await _organizationRepo.CreatOrganizationtLog(authUserId, newActivity.OrganizationId.Value, $"<div><div>Created new organization</div><div style='font-weight: 600;'>{WebUtility.HtmlEncode(newActivity.Name)}</div></div>");
                 }
 
                 if (request.dealId != null && newActivity.DealId != null)
                 {
-                    await _dealLogRepo.CreatDealLog(authUserId, newActivity.DealId.Value, $"<div><div>Created new deal</div><div style='font-weight: 600;'>{newActivity.Name}</div></div>");
+                    await _dealLogRepo.CreatDealLog(authUserId, newActivity.DealId.Value, $"<div><div>Created new deal</div><div style='font-weight: 600;'>{WebUtility.HtmlEncode(newActivity.Name)}</div></div>");
                 }
 
                 await transaction.CommitAsync();
@@ -174,7 +176,7 @@ namespace syreren.Repositories.SalesRepo.ActivitiesRepo
                 ActivityTypeId = Guid.Parse(request.activityTypeId),
                 UserId = authUserId,
                 RepeatType = request.IsRepeat == true ? request.RepeatType : null,
-                RepeatUntil = request.IsRepeat == true ? _timezoneHelper.ConvertToUtc(request.RepeatUntil.Value.Date, userTimezone) : null,
+                RepeatUntil = request.IsRepeat == true && request.RepeatUntil.HasValue ? _timezoneHelper.ConvertToUtc(request.RepeatUntil.Value.Date, userTimezone) : null,
                 ReminderType = request.IsReminder == true ? request.reminderType : null,
                 ReminderTime = request.IsReminder == true ? TimeOnly.FromDateTime(_timezoneHelper.ConvertToUtc(DateTime.Parse(request.ReminderTime), userTimezone)) : null,
             };
@@ -227,6 +229,8 @@ namespace syreren.Repositories.SalesRepo.ActivitiesRepo
                     GroupId = groupId,
                     Name = latestActivity.Name, // Use the name from the original activity
                     DealId = latestActivity.DealId, // Copy DealId
+                    ContactId = latestActivity.ContactId, // Copy ContactId
+                    OrganizationId = latestActivity.OrganizationId, // Copy OrganizationId
                     Description = latestActivity.Description, // Copy Description
                     Priority = latestActivity.Priority, // Copy Priority
                     ExpectedOutcome = latestActivity.ExpectedOutcome, // Copy ExpectedOutcome
@@ -305,7 +309,7 @@ namespace syreren.Repositories.SalesRepo.ActivitiesRepo
                         await RemoveOverlappingRepeatActivities(activity.GroupId.Value, parentId, Id, activityUpdate.date);
                     }
 
-                    var repeatActivities = await UpdateRepeatActivities(activityUpdate, activity, authUserId, userTimezone);
+                    var repeatActivities = await UpdateRepeatActivities(activityUpdate, activity, parentId, userTimezone);
 
                     // Check if teams list exists and has teams
                     if (activityUpdate.TeamIds != null && activityUpdate.TeamIds.Count > 0)
@@ -376,7 +380,7 @@ namespace syreren.Repositories.SalesRepo.ActivitiesRepo
             activity.ActivityTypeId = Guid.Parse(activityUpdate.activityTypeId);
             activity.DealId = activityUpdate.DealId == null ? null : Guid.Parse(activityUpdate.DealId);
             activity.RepeatType = activityUpdate.IsRepeat == true ? activityUpdate.RepeatType : null;
-            activity.RepeatUntil = activityUpdate.IsRepeat == true ? _timezoneHelper.ConvertToUtc(activityUpdate.RepeatUntil.Value.Date, userTimezone) : null;
+            activity.RepeatUntil = activityUpdate.IsRepeat == true && activityUpdate.RepeatUntil.HasValue ? _timezoneHelper.ConvertToUtc(activityUpdate.RepeatUntil.Value.Date, userTimezone) : null;
             activity.ReminderType = activityUpdate.IsReminder == true ? activityUpdate.reminderType : null;
             activity.ReminderTime = activityUpdate.IsReminder == true ? TimeOnly.FromDateTime(_timezoneHelper.ConvertToUtc(DateTime.Parse(activityUpdate.ReminderTime), userTimezone)) : null;
             activity.Date = activityUpdate.date.Date; // Keep only the date part
@@ -418,6 +422,8 @@ namespace syreren.Repositories.SalesRepo.ActivitiesRepo
                     GroupId = originalActivity.GroupId,
                     Name = originalActivity.Name, // Use the name from the original activity
                     DealId = originalActivity.DealId ?? null, // Copy DealId
+                    ContactId = originalActivity.ContactId, // Copy ContactId
+                    OrganizationId = originalActivity.OrganizationId, // Copy OrganizationId
                     Description = originalActivity.Description, // Copy Description
                     Priority = originalActivity.Priority, // Copy Priority
                     ExpectedOutcome = originalActivity.ExpectedOutcome, // Copy ExpectedOutcome
