@@ -49,7 +49,9 @@ namespace syreren.Repositories.SalesRepo.ActivitiesRepo
            .Where(p =>
                p.UserId == parentId && p.ParentId == null &&  // Ensure correct hierarchy
                (p.PipelineTeams.Any(pt => teamIds.Contains(pt.TeamId)) ||
-                p.PipelineUsers.Any(pu => pu.UserId == userId)))
+                p.PipelineUsers.Any(pu => pu.UserId == userId) ||
+                p.Children.Any(c => c.PipelineTeams.Any(ct => teamIds.Contains(ct.TeamId)) ||
+                                    c.PipelineUsers.Any(cu => cu.UserId == userId))))
            .ToListAsync();
 
 
