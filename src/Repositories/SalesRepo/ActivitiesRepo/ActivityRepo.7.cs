@@ -81,7 +81,7 @@ namespace syreren.Repositories.SalesRepo.ActivitiesRepo
                             DealId = a.Deal.Id,
                             DealName = a.Deal.Name,
                             ClosingDate = timeZoneConvertor.ConvertToLocalTime(a.Deal.ClosingDate, userTimezone).ToString(userDateFormat),
-                            Amount = string.Format("{0} {1}", userCurrency[0], a.Deal.Amount.Value.ToString("N2")),
+                            Amount = a.Deal.Amount != null ? string.Format("{0} {1}", userCurrency[0], a.Deal.Amount.Value.ToString("N2")) : "",
                             Stage = a.Deal.Board.Name
                         } : null,
                         Teams = a.ActivityTeams.Select(at => new ActivityUserTeamDto { Id = at.Team.Id, Name = at.Team.Name }).ToList(),
