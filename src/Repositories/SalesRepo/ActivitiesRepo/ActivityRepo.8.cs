@@ -94,7 +94,7 @@ namespace syreren.Repositories.SalesRepo.ActivitiesRepo
                 var contactsResult = activitiesQueryable.Data.ToList();
 
                 // Create paginated result
-                var result = new PaginatedResult<ActivitiesStatusDto>(contactsResult, contactsResult.Count, filter.PageNumber, filter.PageSize);
+                var result = new PaginatedResult<ActivitiesStatusDto>(contactsResult, await query.CountAsync(), filter.PageNumber, filter.PageSize);
 
                 // The response is 200 even when the page holds no rows.
                 return new DynamicResponseType<PaginatedResult<ActivitiesStatusDto>>
