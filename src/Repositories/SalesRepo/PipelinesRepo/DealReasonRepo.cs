@@ -121,8 +121,8 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
 
 
                 // AddDealReason adds a new row on every call, so a deal can have several rows.
-                // Only the first one returned here is changed.
-                var dealReason = await _context.DealReasons.Where(x=>x.DealId==dto.DealId).FirstOrDefaultAsync();
+                // The latest one, which the deal views show, is changed here.
+                var dealReason = await _context.DealReasons.Where(x=>x.DealId==dto.DealId).OrderByDescending(x=>x.CreatedAt).FirstOrDefaultAsync();
 
                 if (dealReason is null)
                 {

@@ -165,7 +165,7 @@ public partial class DealRepo : IDealRepo
                     DefaultValue = dcf.CustomFieldDeal.DefaultValue,
                     IsRequired = dcf.CustomFieldDeal.IsRequired
                 }).ToList(),
-                DealReasons = deal.DealReasons != null ? deal.DealReasons.Select(x => new BoardDealReasonViewResponseDto
+                DealReasons = deal.DealReasons != null ? deal.DealReasons.OrderBy(x => x.CreatedAt).Select(x => new BoardDealReasonViewResponseDto
                 {
                     Id = x.ReasonId,
                     Name = x.Reason!.Title,

@@ -241,7 +241,7 @@ public partial class PipelineRepo : IPipelineRepo{
                 .ToList(),
             TeamsList = deal.DealTeams.Select(dt => new GetDealTeamResponseDto { Id = dt.Team.Id, Name = dt.Team.Name })
                 .ToList(),
-            DealReason = deal.DealReasons != null ? (deal.DealReasons.Select(x => new GetDealReasonDto
+            DealReason = deal.DealReasons != null ? (deal.DealReasons.OrderBy(x => x.CreatedAt).Select(x => new GetDealReasonDto
             {
                 Id = x.ReasonId,
                 Title = x.Reason.Title,
