@@ -426,12 +426,13 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                     await _lorrafenDealReasonRepo.AddDealReason(reason);
                 }
 
-                if (userId != parentId && !dealDto.teamIds!.Any())
+                if (userId != parentId && (dealDto.teamIds == null || !dealDto.teamIds.Any()))
                 {
-                    dealDto.userIds!.Add(userId);
+                    dealDto.userIds ??= new List<Guid>();
+                    dealDto.userIds.Add(userId);
                 }
 
-                if (dealDto.teamIds!.Any())
+                if (dealDto.teamIds != null && dealDto.teamIds.Any())
                 {
                     foreach (var teamId in dealDto.teamIds!)
                     {
@@ -446,7 +447,7 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                     await _lorrafenContext.SaveChangesAsync();
                 }
 
-                if (dealDto.userIds!.Any())
+                if (dealDto.userIds != null && dealDto.userIds.Any())
                 {
                     foreach (var insertUserId in dealDto.userIds!)
                     {
