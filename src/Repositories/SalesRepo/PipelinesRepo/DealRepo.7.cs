@@ -90,6 +90,17 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                                    }
                             }
 
+                            // A supplied reason and its remark are read before anything is saved,
+                            // so a request with an unreadable id leaves the deal on its old board.
+                            Guid reasonId = Guid.Empty, reasonRemarkId = Guid.Empty;
+                            if (moveToBoardDto.ReasonId != null
+                                && (!Guid.TryParse(moveToBoardDto.ReasonId, out reasonId) || !Guid.TryParse(moveToBoardDto.ReasonRemarkId, out reasonRemarkId)))
+                            {
+                                   dynamicResponseType.StatusCode = 400;
+                                   dynamicResponseType.Message = $"Please select a valid reason and remark for Stage";
+                                   return dynamicResponseType;
+                            }
+
                             // MovedFromId must be set before BoardId is overwritten; in the other
                             // order both would hold the target board.
                             dealSearch.MovedFromId = dealSearch.BoardId;
@@ -112,8 +123,8 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                                           var addDealReason = new AddDealReasonDto()
                                           {
                                                  DealId = dealSearch.Id,
-                                                 ReasonId = Guid.Parse(moveToBoardDto.ReasonId),
-                                                 ReasonRemarkId = Guid.Parse(moveToBoardDto.ReasonRemarkId)
+                                                 ReasonId = reasonId,
+                                                 ReasonRemarkId = reasonRemarkId
                                           };
                                           await _dealReasonRepo.AddDealReason(addDealReason);
                                           await _dbContext.SaveChangesAsync();
@@ -123,8 +134,8 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                                           var addDealReason = new AddDealReasonDto()
                                           {
                                                  DealId = dealSearch.Id,
-                                                 ReasonId = Guid.Parse(moveToBoardDto.ReasonId),
-                                                 ReasonRemarkId = Guid.Parse(moveToBoardDto.ReasonRemarkId)
+                                                 ReasonId = reasonId,
+                                                 ReasonRemarkId = reasonRemarkId
                                           };
                                           await _dealReasonRepo.AddDealReason(addDealReason);
                                           await _dbContext.SaveChangesAsync();
