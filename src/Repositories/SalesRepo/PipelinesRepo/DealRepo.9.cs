@@ -79,8 +79,8 @@ public partial class DealRepo : IDealRepo
                             userId: userId, 
                             dealId: dealModel.Id, 
                             recordNote: $"<div><div>Deal moves to</div>" +
-                                        $"<div><strong style='display: flex; align-items: center; gap: 10px;'><span>{dealModel.Board.Name}</span> " +
-                                        $"&#10132;<span>{boardModel.Name}</span></strong></div></div>"
+                                        $"<div><strong style='display: flex; align-items: center; gap: 10px;'><span>{System.Net.WebUtility.HtmlEncode(dealModel.Board.Name)}</span> " +
+                                        $"&#10132;<span>{System.Net.WebUtility.HtmlEncode(boardModel.Name)}</span></strong></div></div>"
                         );
                     }
                     
