@@ -240,6 +240,7 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                     .ThenInclude(d => d.Team)
                     .Include(d => d.ContactDeals)
                     .ThenInclude(dc => dc.Contact)
+                    .ThenInclude(c => c.Organization)
                     .Include(d => d.Organization)
                     .Where(deal => deal.UserId == parentId && deal.Board.PipelineId == pipelineId)
                     .ToListAsync();
