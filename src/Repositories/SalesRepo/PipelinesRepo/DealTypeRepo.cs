@@ -30,7 +30,7 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                 ExtractParentId ExtractParentId = new(_dbContext);
                 Guid parentId = await ExtractParentId.GetParentIdAsync(userId);
 
-                if (await _dbContext.DealTypes.AnyAsync(et => et.Name.ToLower() == dto.Name.ToLower()))
+                if (await _dbContext.DealTypes.AnyAsync(et => et.UserId == parentId && et.Name.ToLower() == dto.Name.ToLower()))
                 {
                     return new ResponseType { StatusCode = 409, Message = "Deal Type with this name already exist. Please choose another Name." };
                 }
@@ -60,7 +60,7 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                 ExtractParentId ExtractParentId = new(_dbContext);
                 Guid parentId = await ExtractParentId.GetParentIdAsync(userId);
 
-                if (await _dbContext.DealTypes.AnyAsync(et => et.Name.ToLower() == dto.Name.ToLower()))
+                if (await _dbContext.DealTypes.AnyAsync(et => et.UserId == parentId && et.Id != Id && et.Name.ToLower() == dto.Name.ToLower()))
                 {
                     return new ResponseType { StatusCode = 409, Message = "Deal Type with this name already exist. Please choose another Name." };
                 }
