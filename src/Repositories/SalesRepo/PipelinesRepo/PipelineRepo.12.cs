@@ -188,6 +188,8 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                 }
 
                 // If the current user is not the parent user, add it to the collection so that the pipelines will be created accordingly
+                pipelineDto.TeamIds ??= [];
+                pipelineDto.UserIds ??= [];
                 if (sub != parentId && !pipelineDto.TeamIds.Any()) pipelineDto.UserIds.Add(sub);
 
                 // For teams use AssignPipelineToTeams method
