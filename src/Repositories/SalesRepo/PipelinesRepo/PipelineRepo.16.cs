@@ -94,9 +94,8 @@ public partial class PipelineRepo : IPipelineRepo
                     response_grid = await GetGridDeals(pipelineId: pipelineId, parentId: (Guid)parentId, activityType: activityType, filter: filter);
                     break;
                 case "table":
-                    totalRecords = await _context.Deals
-                        .Where(deal => deal.UserId == parentId && deal.Board!.PipelineId == pipelineId)
-                        .CountAsync();
+                    totalRecords = baseDealsQuery
+                        .Count();
                     response_table = await GetTableDeals(
                         pipelineId: pipelineId,
                         parentId: (Guid)parentId,
