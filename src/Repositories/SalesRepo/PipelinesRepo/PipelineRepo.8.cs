@@ -72,8 +72,8 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                     {
                         Id = child.Id,
                         Name = child.Name,
-                        IsPin = pipeline.UserPipelineSettings
-                            .Where(p => p.UserId == authUserId && p.PipelineId == pipeline.Id)
+                        IsPin = child.UserPipelineSettings
+                            .Where(p => p.UserId == authUserId && p.PipelineId == child.Id)
                             .Select(p => p.IsPin).FirstOrDefault(),
                         ParentId = child.ParentId
                     }).ToList()
@@ -360,6 +360,7 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                 ?? throw new KeyNotFoundException(ErrorMessages.NotFound);
 
             var stages = await _context.Boards
+                .Where(board => board.PipelineId == pipelineId && !board.IsDeleted)
                 .Select(board => new PipelineStageDto
                 {
                     Board = new PipelineBoardResponseDto
@@ -692,7 +693,7 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                 .Where(b => (pipelineBoardDto.RemoveIds ?? new()).Contains(b.Id) && 
                   (!(pipelineBoardDto.RemoveIds!.Any(x=>x == b.Id) && b.IsDeleted == true)) &&
                 b.ClosingStagePipelines.Any(cp => !cp.IsDeleted && cp.Pipeline.Id == pipelineId))
-                .Include(b => b.ClosingStagePipelines.Where(cp => !cp.IsDeleted))
+                .Include(b => b.ClosingStagePipelines.Where(cp => !cp.IsDeleted && cp.Pipeline.Id == pipelineId))
                 .Include(x => x.ClosingStagePipelines.Where(cp => !cp.IsDeleted && cp.Pipeline.Id == pipelineId))
                 .Include(b => b.ClosingStagePipelines).ThenInclude(cp => cp.ClosingStageUsers.Where(csu => !csu.IsDeleted && csu.ClosingStagePipeline.Pipeline.Id == pipelineId))
                 .Include(x => x.ClosingStagePipelines).ThenInclude(cp => cp.ClosingStageUsers.Where(csu => !csu.IsDeleted && csu.ClosingStagePipeline.Pipeline.Id == pipelineId))
@@ -838,7 +839,7 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                     .Where(b => (pipelineBoardDto.RemoveIds ?? new()).Contains(b.Id) &&
                        (!(pipelineBoardDto.RemoveIds!.Any(a=>a == b.Id)) || b.IsDeleted == false) &&
                     b.ClosingStagePipelines.Any(cp => !cp.IsDeleted && cp.Pipeline.Id == id))
-                    .Include(b => b.ClosingStagePipelines.Where(cp => !cp.IsDeleted))
+                    .Include(b => b.ClosingStagePipelines.Where(cp => !cp.IsDeleted && cp.Pipeline.Id == id))
                     .Include(x => x.ClosingStagePipelines.Where(cp => !cp.IsDeleted && cp.Pipeline.Id == id))
                     .Include(b => b.ClosingStagePipelines).ThenInclude(cp => cp.ClosingStageUsers.Where(csu => !csu.IsDeleted && csu.ClosingStagePipeline.Pipeline.Id == id))
                     .Include(x => x.ClosingStagePipelines).ThenInclude(cp => cp.ClosingStageUsers.Where(csu => !csu.IsDeleted && csu.ClosingStagePipeline.Pipeline.Id == id))
@@ -1087,7 +1088,7 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                             exists.IsDeleted = false;
                         }
                     }
-                    var currentuserIds = pipeline.PipelineUsers.Select(pu => pu.UserId).Where(x => UserIds == null || !UserIds.Contains(x));
+                    var currentuserIds = pipeline.PipelineUsers.Where(pu => !pu.IsDeleted).Select(pu => pu.UserId).Where(x => UserIds == null || !UserIds.Contains(x));
                     foreach (var currentuserId in currentuserIds)
                     {
                         var existing = await _context.PipelineUsers
@@ -1134,6 +1135,23 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                 if (UserIds != null)
                 {
                     pipeline.PipelineTeams = [];
+                    foreach (var userId in UserIds)
+                    {
+                        var parentExists = pipeline.PipelineUsers.Where(u => u.UserId == userId).FirstOrDefault();
+                        if (parentExists == null)
+                        {
+                            PipelineUser parentPipelineUser = new()
+                            {
+                                UserId = userId,
+                                PipelineId = pipeline.Id
+                            };
+                            pipeline.PipelineUsers.Add(parentPipelineUser);
+                        }
+                        else
+                            parentExists.IsDeleted = false;
+                    }
+                    foreach (var parentUser in pipeline.PipelineUsers.Where(pu => !pu.IsDeleted && !UserIds.Contains(pu.UserId)))
+                        parentUser.IsDeleted = true;
                     foreach (var child in pipeline.Children)
                     {
                         child.PipelineTeams = [];
