@@ -176,6 +176,8 @@ namespace syreren.ServiceWorkers
                 var graphClient = Utils.Helper.GetGraphClient.Get(_configuration, email.AccessToken!);
 
                 // Look at each draft in the draft folder for any Scheduled Send Datetime Notes entry already Sent
+                try
+                {
                 var draftFolder = await graphClient.Me.MailFolders["drafts"].GetAsync();
 
                 // Draft Messages To Be Scheduled
@@ -203,7 +205,7 @@ namespace syreren.ServiceWorkers
                                 string? dateTimeString = sv.Value;
                                 // The stored value is parsed and converted to UTC before
                                 // comparison with UtcNow; a value that does not parse throws and
-                                // ends this pass for all remaining mailboxes.
+                                // skips the remaining drafts of this mailbox.
                                 DateTime dateTime = DateTime.Parse(dateTimeString!).ToUniversalTime();
                                 if (dateTime <= DateTime.UtcNow)
                                 {
@@ -217,6 +219,13 @@ namespace syreren.ServiceWorkers
                     }
                     
                 }          
+
+                }
+                catch (Exception ex)
+                {
+                    _logger.LogError("------------------------ Exception while sending scheduled messages for: {email}", email.UserEmail);
+                    _logger.LogError("------------------------ Exception Message: {exception}", ex.Message);
+                }
 
                 //Logging Information
                 if (_logger.IsEnabled(LogLevel.Information))
