@@ -50,14 +50,14 @@ public class SessionTerminationBackgroundService : IHostedService, IDisposable
         {
             var context = scope.ServiceProvider.GetRequiredService<DatabaseContext>();
             var cache = scope.ServiceProvider.GetRequiredService<InMemoryOperations>();
+            try
+            {
             var settings = await context.CompanySettings.FirstOrDefaultAsync();
             // Without settings, the reset defaults to UTC+0 at 00:00.
             var resetTimezoneOffset = settings?.resetTimezone ?? "UTC+0";
-            // Parsed outside the try, so an unparsable resetTime throws out of the callback
-            // instead of being logged.
+            // Parsed inside the try, so an unparsable resetTime is logged
+            // instead of throwing out of the callback.
             var resetDateTime = DateTime.Parse(settings?.resetTime ?? "00:00", System.Globalization.CultureInfo.InvariantCulture);
-            try
-            {
 
                 // Parse the timezone offset from the string
                 var offsetPrefix = resetTimezoneOffset.StartsWith("UTC+") ? 1 : -1;
