@@ -46,7 +46,7 @@ namespace syreren.Services.Emails
                          // entry, so it is the subject of the earliest message in the
                          // conversation.
                          requestConfiguration.QueryParameters.Orderby = new string[] { "receivedDateTime ASC" };
-                         requestConfiguration.QueryParameters.Select = new string[] { "id", "isRead", "isDraft", "conversationId", "receivedDateTime", "bodyPreview", "importance", "subject", "createdDateTime", "hasAttachments", "from" };
+                         requestConfiguration.QueryParameters.Select = new string[] { "id", "isRead", "isDraft", "conversationId", "receivedDateTime", "bodyPreview", "importance", "subject", "createdDateTime", "hasAttachments", "from", "body", "toRecipients", "ccRecipients", "bccRecipients", "conversationIndex", "isReadReceiptRequested", "isDeliveryReceiptRequested" };
                      });
 
                 // An empty result means no message in this mailbox has the given conversation id.
@@ -160,6 +160,7 @@ namespace syreren.Services.Emails
                     if (message.Deal != null || message.Organization != null || message.Contact != null)
                     {
                         message.HasAttachments = true;
+                        message.Attachments ??= new();
 
                         if (message.Deal != null)
                         {
