@@ -224,10 +224,10 @@ public partial class OutlookEmailService : IEmailService
 
             Guid parentId = await parentOrRoot.GetParentIdAsync(userId);
 
-            // An account is matched by address, provider name and owner, and the owner may be the
-            // caller or the caller's parent. This is how private rows (owned by the user) and
+            // An account is matched by address, provider name and owner: the caller, or the
+            // caller's parent for a shared row. This is how private rows (owned by the user) and
             // shared rows (owned by the parent) are both found by the same query.
-            var emailAccount = await _context.Emails.Where(query=>query.UserEmail == updateEmailConfiguration.EmailAddress && query.EmailServiceProvider == updateEmailConfiguration.Provider.ToString() && (query.UserId == userId || query.UserId == parentId)).FirstOrDefaultAsync();
+            var emailAccount = await _context.Emails.Where(query=>query.UserEmail == updateEmailConfiguration.EmailAddress && query.EmailServiceProvider == updateEmailConfiguration.Provider.ToString() && (query.UserId == userId || (query.UserId == parentId && query.AccessType == EmailAccessType.Shared))).FirstOrDefaultAsync();
 
             if(emailAccount == null){
                 response.StatusCode = 404;
@@ -306,7 +306,7 @@ public partial class OutlookEmailService : IEmailService
 
             Guid parentId = await parentOrRoot.GetParentIdAsync(userId);
 
-            var emailAccount = await _context.Emails.Where(query=>query.UserEmail == reconnectEmailDto.EmailAddress && query.EmailServiceProvider == reconnectEmailDto.Provider.ToString() && (query.UserId == userId || query.UserId == parentId)).FirstOrDefaultAsync();
+            var emailAccount = await _context.Emails.Where(query=>query.UserEmail == reconnectEmailDto.EmailAddress && query.EmailServiceProvider == reconnectEmailDto.Provider.ToString() && (query.UserId == userId || (query.UserId == parentId && query.AccessType == EmailAccessType.Shared))).FirstOrDefaultAsync();
 
             if(emailAccount == null){
                 response.StatusCode = 404;
@@ -357,8 +357,19 @@ public partial class OutlookEmailService : IEmailService
                 var updatedToken = await UpdateAccessToken(emailAccount.RefreshToken);
 
                 if(updatedToken.StatusCode == 200){
-                    // The row is read again from the context after a successful refresh call. Any
-                    // value from updatedToken.Data is not written to the row by this method.
+                    // The refreshed tokens from updatedToken.Data are written to the row, which is
+                    // then read again from the context.
+                    dynamic tokenData = updatedToken.Data;
+                    string newAccessToken = (string)tokenData.AccessToken;
+                    string newRefreshToken = (string)tokenData.RefreshToken;
+                    if(newAccessToken != null){
+                        emailAccount.AccessToken = newAccessToken;
+                        if(newRefreshToken != null){
+                            emailAccount.RefreshToken = newRefreshToken;
+                        }
+                        _context.Emails.Update(emailAccount);
+                        await _context.SaveChangesAsync();
+                    }
                     emailAccount = await _context.Emails.Where(query=>query.Id == accountId).FirstOrDefaultAsync();
                 }
 
