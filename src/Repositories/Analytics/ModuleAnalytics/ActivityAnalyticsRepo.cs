@@ -252,14 +252,13 @@ namespace syreren.Repositories.Analytics.ModuleAnalytics
                 
                 if (dto.StartDate != null && dto.EndDate != null)
                 {
-                    var now = DateTime.Now;
                     filterStartDate = new DateTime(
                         dto.StartDate.Value.Year,
                         dto.StartDate.Value.Month,
                         dto.StartDate.Value.Day,
-                        now.Hour,
-                        now.Minute,
-                        now.Second
+                        0,
+                        0,
+                        0
                     );
                     filterEndDate = dto.EndDate.Value.Date.AddDays(1).AddTicks(-1);
                 }
@@ -373,14 +372,13 @@ namespace syreren.Repositories.Analytics.ModuleAnalytics
                 
                 if (dto.StartDate != null && dto.EndDate != null)
                 {
-                    var now = DateTime.Now;
                     filterStartDate = new DateTime(
                         dto.StartDate.Value.Year,
                         dto.StartDate.Value.Month,
                         dto.StartDate.Value.Day,
-                        now.Hour,
-                        now.Minute,
-                        now.Second
+                        0,
+                        0,
+                        0
                     );
                     filterEndDate = dto.EndDate.Value.Date.AddDays(1).AddTicks(-1);
                 }
@@ -544,14 +542,13 @@ namespace syreren.Repositories.Analytics.ModuleAnalytics
                 
                 if (dto.StartDate != null && dto.EndDate != null)
                 {
-                    var now = DateTime.Now;
                     filterStartDate = new DateTime(
                         dto.StartDate.Value.Year,
                         dto.StartDate.Value.Month,
                         dto.StartDate.Value.Day,
-                        now.Hour,
-                        now.Minute,
-                        now.Second
+                        0,
+                        0,
+                        0
                     );
                     filterEndDate = dto.EndDate.Value.Date.AddDays(1).AddTicks(-1);
                 }
