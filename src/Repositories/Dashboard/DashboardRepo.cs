@@ -163,10 +163,7 @@ public partial class DashboardRepo : IDashboardRepo
             if (dto.StartDate.HasValue && dto.EndDate.HasValue)
             {
                 var startDate = dto.StartDate.Value;
-                var currentTime = DateTime.Now;
-                // The start day takes the server's current clock time, so the range starts partway
-                // through that day rather than at midnight.
-                var combinedStartDate = new DateTime(startDate.Year, startDate.Month, startDate.Day, currentTime.Hour, currentTime.Minute, currentTime.Second);
+                var combinedStartDate = new DateTime(startDate.Year, startDate.Month, startDate.Day, 0, 0, 0);
 
                 var endDate = dto.EndDate.Value;
                 var endDateOnly = endDate.Date;
@@ -206,8 +203,11 @@ public partial class DashboardRepo : IDashboardRepo
             }
             if (dto.StartDate.HasValue && dto.EndDate.HasValue)
             {
-                currentStartDate = _timezoneHelper.ConvertToLocalTime(currentStartDate, userTimezone);
-                currentEndDate = _timezoneHelper.ConvertToLocalTime(currentEndDate, userTimezone);
+                if (!dto.FilterBy.HasValue)
+                {
+                    currentStartDate = _timezoneHelper.ConvertToLocalTime(currentStartDate, userTimezone);
+                    currentEndDate = _timezoneHelper.ConvertToLocalTime(currentEndDate, userTimezone);
+                }
 
                 categories = GenerateCategoriesByDateRange(currentStartDate, currentEndDate);
                 // The span in days is passed to FormatDateForGrouping so revenue dates get labels
