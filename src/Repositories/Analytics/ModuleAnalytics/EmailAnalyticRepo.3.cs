@@ -109,14 +109,13 @@ namespace syreren.Repositories.Analytics.ModuleAnalytics
 
             foreach (var email in emails)
             {
-                // As above, only markers from emails already added in this loop are searched.
-                string emailHtml = string.Join("<br />", emailList.Select(e => e.HtmlText?.OpenOrReadedMail));
+                // The read check scans this email's own markers for the user.
+                var emailHtml = email.HtmlText;
 
                 var emailReadRes = StaticUtils.IsOpenedMailFormat(emailHtml, _authUserId.ToString());
                 var emailNotOpenRes = StaticUtils.IsOpenedMailFormat(email.HtmlText, _authUserId.ToString());
 
-                // A match among earlier markers replaces this email's result, with Opened forced
-                // to false.
+                // A read match for the user replaces the result, with Opened forced to false.
                 if (emailReadRes != null)
                 {
                     emailNotOpenRes = emailReadRes;
