@@ -87,8 +87,15 @@ namespace syreren.Repositories.Analytics.ModuleAnalytics
                     requestConfig.QueryParameters.Filter =
                         $"receivedDateTime ge {startDateTime} and receivedDateTime le {endDateTime}";
                     requestConfig.QueryParameters.Select = ["from", "toRecipients", "id", "conversationId"];
-                    requestConfig.QueryParameters.Top = 100000;
+                    requestConfig.QueryParameters.Top = 1000;
                 });
+            while (inboxMessages?.OdataNextLink != null)
+            {
+                var nextPage = await graphClient.Me.MailFolders["inbox"].Messages
+                    .WithUrl(inboxMessages.OdataNextLink).GetAsync();
+                inboxMessages.Value!.AddRange(nextPage?.Value ?? new List<Microsoft.Graph.Models.Message>());
+                inboxMessages.OdataNextLink = nextPage?.OdataNextLink;
+            }
 
             var sentMessages = await graphClient.Me.MailFolders["sentItems"].Messages
                 .GetAsync(requestConfig =>
@@ -96,7 +103,7 @@ namespace syreren.Repositories.Analytics.ModuleAnalytics
                     requestConfig.QueryParameters.Filter =
                         $"receivedDateTime ge {startDateTime} and receivedDateTime le {endDateTime}";
                     requestConfig.QueryParameters.Select = ["from", "toRecipients", "id", "conversationId"];
-                    requestConfig.QueryParameters.Top = 100000;
+                    requestConfig.QueryParameters.Top = 1000;
                     requestConfig.QueryParameters.Count = true;
                 });
 

@@ -234,6 +234,12 @@ public partial class EmailAnalyticRepo : IEmailAnalyticRepo
             requestConfiguration.QueryParameters.Select = ["from", "toRecipients", "isRead", "conversationId", "receivedDateTime"];
             requestConfiguration.QueryParameters.Top = 1000;
         });
+        while (messages?.OdataNextLink != null)
+        {
+            var nextPage = await graphClient.Me.MailFolders[folder].Messages.WithUrl(messages.OdataNextLink).GetAsync();
+            messages.Value!.AddRange(nextPage?.Value ?? new List<Message>());
+            messages.OdataNextLink = nextPage?.OdataNextLink;
+        }
         return messages?.Value ?? new List<Message>();
     }
 }
