@@ -269,7 +269,7 @@ public partial class OutlookEmailService : IEmailService
 
             Guid parentId = await parentOrRoot.GetParentIdAsync(userId);
 
-            var emailAccount = await _context.Emails.Where(query=>query.UserEmail == disconnectEmailDto.EmailAddress && query.EmailServiceProvider == disconnectEmailDto.Provider.ToString() && (query.UserId == userId || query.UserId == parentId)).FirstOrDefaultAsync();
+            var emailAccount = await _context.Emails.Where(query=>query.UserEmail == disconnectEmailDto.EmailAddress && query.EmailServiceProvider == disconnectEmailDto.Provider.ToString() && (query.UserId == userId || (query.UserId == parentId && query.AccessType == EmailAccessType.Shared))).FirstOrDefaultAsync();
 
             if(emailAccount == null){
                 response.StatusCode = 404;
