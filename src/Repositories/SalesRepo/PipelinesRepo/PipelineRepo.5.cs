@@ -41,7 +41,7 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
             foreach (var childPipeline in childPipelines)
             {
 
-                if (updatePipelineDto.TeamIds.Count == 0)
+                if (updatePipelineDto.TeamIds == null || updatePipelineDto.TeamIds.Count == 0)
                 {
                     await RemoveAssignPipelineToTeams(childPipeline);
                 }
@@ -50,7 +50,7 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                     await AssignPipelineToTeams(updatePipelineDto.TeamIds, childPipeline);
                 }
 
-                if (updatePipelineDto.UserIds.Count == 0)
+                if (updatePipelineDto.UserIds == null || updatePipelineDto.UserIds.Count == 0)
                 {
                     await RemoveAssignPipelineToUsers(childPipeline);
                 }
