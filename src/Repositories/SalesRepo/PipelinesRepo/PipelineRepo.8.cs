@@ -1191,7 +1191,7 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                                 exists.IsDeleted = false;
                             }
                         }
-                        var childIds = child.PipelineUsers.Select(pu => pu.UserId).Where(x => UserIds == null || !UserIds.Contains(x));
+                        var childIds = child.PipelineUsers.Where(pu => !pu.IsDeleted).Select(pu => pu.UserId).Where(x => UserIds == null || !UserIds.Contains(x));
                         foreach (var childId in childIds)
                         {
 
@@ -1201,7 +1201,7 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                             existing.IsDeleted = true;
                         }
 
-                        var currentuserIds = pipeline.PipelineUsers.Select(pu => pu.UserId).Where(x => UserIds == null || !UserIds.Contains(x));
+                        var currentuserIds = pipeline.PipelineUsers.Where(pu => !pu.IsDeleted).Select(pu => pu.UserId).Where(x => UserIds == null || !UserIds.Contains(x));
                         foreach (var currentuserId in currentuserIds)
                         {
 
