@@ -128,7 +128,7 @@ public partial class ContactRepo : IContactRepo
             }
 
             await transaction.CommitAsync();
-            await CreatContactLog(authUserId, contact.Id, $"<div><div>Contact updated</div><div style=\"font-weight: 600;\">{contact.FirstName} {contact.LastName}</div></div>");
+            await CreatContactLog(authUserId, contact.Id, $"<div><div>Contact updated</div><div style=\"font-weight: 600;\">{System.Net.WebUtility.HtmlEncode(contact.FirstName)} {System.Net.WebUtility.HtmlEncode(contact.LastName)}</div></div>");
             response.StatusCode = 200;
             response.Message = "Contact updated successfully";
             return response;
@@ -169,7 +169,7 @@ public partial class ContactRepo : IContactRepo
                 return response;
             }
 
-            await CreatContactLog(authUserId, contact.Id, $"<div><div>Contact deleted</div><div style=\"font-weight: 600;\">{contact.FirstName} {contact.LastName}</div></div>");
+            await CreatContactLog(authUserId, contact.Id, $"<div><div>Contact deleted</div><div style=\"font-weight: 600;\">{System.Net.WebUtility.HtmlEncode(contact.FirstName)} {System.Net.WebUtility.HtmlEncode(contact.LastName)}</div></div>");
 
             contact.IsDeleted = true;
             _context.Contacts.Update(contact);
@@ -223,7 +223,7 @@ public partial class ContactRepo : IContactRepo
 
             _context.Attachments.Add(attachment);
             await _context.SaveChangesAsync();
-            await CreatContactLog(authUserId, dto.ContactId, "<div><div>Uploaded an attachment</div><div style='font-weight: 600;'>" + dto.File.FileName + "</div></div>");
+            await CreatContactLog(authUserId, dto.ContactId, "<div><div>Uploaded an attachment</div><div style='font-weight: 600;'>" + System.Net.WebUtility.HtmlEncode(dto.File.FileName) + "</div></div>");
             await transaction.CommitAsync();
             response.StatusCode = 200;
             response.Message = "Attachment uploaded successfully.";

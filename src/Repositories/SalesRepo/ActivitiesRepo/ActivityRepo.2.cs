@@ -334,20 +334,20 @@ namespace syreren.Repositories.SalesRepo.ActivitiesRepo
                 }
 
                 // Create activityLogs
-                await _activityLogsRepo.CreateActivityLog(authUserId, activity.Id, $"<div><div>Activity updated</div><div style='font-weight: 600;'>{activity.Name}</div></div>");
+                await _activityLogsRepo.CreateActivityLog(authUserId, activity.Id, $"<div><div>Activity updated</div><div style='font-weight: 600;'>{WebUtility.HtmlEncode(activity.Name)}</div></div>");
 
                 if (updateActivity.ContactId != null)
                 {
-                    await _contactRepo.CreatContactLog(authUserId, updateActivity.ContactId.Value, $"<div><div>Contact updated</div><div style='font-weight: 600;'>{activity.Name}</div></div>");
+                    await _contactRepo.CreatContactLog(authUserId, updateActivity.ContactId.Value, $"<div><div>Contact updated</div><div style='font-weight: 600;'>{WebUtility.HtmlEncode(activity.Name)}</div></div>");
                 }
                 if (updateActivity.OrganizationId != null)
                 {
-                    await _organizationRepo.CreatOrganizationtLog(authUserId, updateActivity.OrganizationId.Value, $"<div><div>Organization updated</div><div style='font-weight: 600;'>{activity.Name}</div></div>");
+                    await _organizationRepo.CreatOrganizationtLog(authUserId, updateActivity.OrganizationId.Value, $"<div><div>Organization updated</div><div style='font-weight: 600;'>{WebUtility.HtmlEncode(activity.Name)}</div></div>");
                 }
 
                 if (updateActivity.DealId != null)
                 {
-                    await _dealLogRepo.CreatDealLog(authUserId, updateActivity.DealId.Value, $"<div><div>Deal updated</div><div style='font-weight: 600;'>{activity.Name}</div></div>");
+                    await _dealLogRepo.CreatDealLog(authUserId, updateActivity.DealId.Value, $"<div><div>Deal updated</div><div style='font-weight: 600;'>{WebUtility.HtmlEncode(activity.Name)}</div></div>");
                 }
 
                 // Save changes and commit transaction
