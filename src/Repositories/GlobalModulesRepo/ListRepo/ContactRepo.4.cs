@@ -98,7 +98,7 @@ namespace syreren.Repositories.GlobalModulesRepo.ListRepo
                         DealId = a.Deal.Id,
                         DealName = a.Deal.Name,
                         ClosingDate = _timezoneHelper.ConvertToLocalTime(a.Deal.ClosingDate, userTimezone).ToString(userDateFormat),
-                        Amount = $"{userCurrency[0]} " + a.Deal.Amount.Value.ToString("N2"),
+                        Amount = a.Deal.Amount != null ? $"{userCurrency[0]} " + a.Deal.Amount.Value.ToString("N2") : "",
                         Stage = a.Deal.Board.Name
                     },
                     AssignedTeams = a.ActivityTeams.Select(at => new ActivityUserTeamDto { Id = at.Team.Id, Name = at.Team.Name }).ToList(),
