@@ -61,7 +61,7 @@ namespace syreren.Repositories.SalesRepo.ActivitiesRepo
             try
             {
                 Guid authUserId = _jwt.ExtractUserId();
-                string filePath = _configuration["FilePaths:ActivityAttachments"] + "/" + dto.File.FileName;
+                string filePath = _configuration["FilePaths:ActivityAttachments"] + "/" + Guid.NewGuid() + "_" + Path.GetFileName(dto.File.FileName.Replace('\\', '/'));
 
                 var uploadResult = await _storageService.UploadAsync(dto.File, filePath);
                 if (uploadResult.StatusCode != 200)
