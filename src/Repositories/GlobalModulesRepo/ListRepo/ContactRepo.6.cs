@@ -72,7 +72,7 @@ namespace syreren.Repositories.GlobalModulesRepo.ListRepo
                     Items_per_page = filter.PageSize,
                     Total_records = totalRecords,
                     Total_pages = (int)Math.Ceiling((double)totalRecords / filter.PageSize),
-                    call_role = pagedData.OrderByDescending(x => x.CreatedAt),
+                    call_role = pagedData,
                 };
                 return response;
             }
