@@ -130,7 +130,7 @@ public class DealProductRepo : IDealProductRepo
 
             if (!string.IsNullOrEmpty(order) && !string.Equals(order, "none", StringComparison.OrdinalIgnoreCase))
             {
-                switch (sortBy.ToLower())
+                switch (sortBy?.ToLower())
                 {
                     case "name":
                         productList = order.ToLower() == "asc" ? productList.OrderBy(p => p.Name).ToList() : productList.OrderByDescending(p => p.Name).ToList();

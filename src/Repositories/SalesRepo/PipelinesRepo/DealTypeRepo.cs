@@ -153,7 +153,7 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
 
                 if (!string.IsNullOrEmpty(order) && !string.Equals(order, "none", StringComparison.OrdinalIgnoreCase))
                 {
-                    switch (sortBy.ToLower())
+                    switch (sortBy?.ToLower())
                     {
                         case "name":
                             Datas = order.ToLower() == "asc" ? Datas.OrderBy(dt => dt.Name).ToList() : Datas.OrderByDescending(dt => dt.Name).ToList();

@@ -256,9 +256,8 @@ public partial class PipelineRepo : IPipelineRepo{
         if (!string.IsNullOrEmpty(order) && !string.Equals(order, "none", StringComparison.OrdinalIgnoreCase))
         {
             // Sorting only reorders the current page. Any order other than "asc" sorts descending.
-            // An unknown sortBy keeps the newest-first order, and sortBy must not be null once
-            // order is set.
-            switch (sortBy.ToLower())
+            // An unknown or missing sortBy keeps the newest-first order.
+            switch (sortBy?.ToLower())
             {
                 case "name":
                     response = order.ToLower() == "asc"
