@@ -332,7 +332,7 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                                     }
                                 case CustomFieldType.Time:
                                     {
-                                        if (customFieldDto.value == null) { break; }
+                                        if (customFieldDto.value == null || customFieldDto.value == "") { break; }
                                         var subtype = customFieldDeal.SubType;
                                         if (subtype == null) { break; }
                                         switch (subtype)

@@ -378,9 +378,7 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                                     }
                                     break;
                                 case Utils.Enums.CustomFields.CustomFieldType.Time:
-                                    // Unlike the other typed fields, an empty string still reaches
-                                    // the time checks here; only null skips them.
-                                    if (customFieldDto.value != null){
+                                    if (customFieldDto.value != null && customFieldDto.value != ""){
                                         if(validateCustomFields.SubType != null){
                                             switch(validateCustomFields.SubType){
                                                 case Utils.Enums.CustomFields.SubType.Hour:
