@@ -89,11 +89,11 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                         gridResponse = await GetGridDeals(pipelineId, parentId, activityType, filter);
                         break;
                     case "table":
-                        // Counts every deal on this pipeline's boards for the organisation, before
-                        // paging is applied.
-                        totalCount = await _context.Deals.Where(deal =>
-                                        deal.UserId == parentId &&
-                                        deal.Board.PipelineId == pipelineId)
+                        // Counts the deals this user may see under the filter, before paging is
+                        // applied.
+                        totalCount = await (await ApplyDealFilterBy(
+                                        await ApplyDealVisibilityFilter(pipelineId, parentId, userId, visibilityLevel),
+                                        filter, userId, parentId))
                                     .CountAsync();
                         tableResponse = await GetTableDeals(
                                         pipelineId,
