@@ -89,6 +89,21 @@ public class ActivityTests(ApiFactory factory)
     }
 
     [Fact]
+    public async Task ARepeatWithoutEndOnADealWithoutAmountIsCreatedAndListed()
+    {
+        var client = factory.SignedClient(out var userId);
+        var s = Seed(userId, "optional");
+        factory.Use(ctx => { ctx.Deals.Find(s.DealId)!.Amount = null; return ctx.SaveChanges(); });
+        var res = await client.PostAsJsonAsync("activity", new { date = "2030-01-15", name = "Open end", activityTypeId = s.TypeId.ToString(), dealId = s.DealId.ToString(), priority = 1, isRepeat = true });
+        Assert.Equal(HttpStatusCode.OK, res.StatusCode);
+
+        var table = await client.GetAsync("activity?displayType=table");
+        Assert.Equal(HttpStatusCode.OK, table.StatusCode);
+        var row = Assert.Single(Rows((await table.Body()).GetProperty("data").GetProperty("responseTable")));
+        Assert.Equal("", row.GetProperty("relatedTo").GetProperty("amount").GetString());
+    }
+
+    [Fact]
     public async Task UpdateStatusChangesAndDeletesAreLogged()
     {
         var client = factory.SignedClient(out var userId);

@@ -36,5 +36,10 @@ public class DealTypeTests(ApiFactory factory)
         Assert.Equal(HttpStatusCode.BadRequest, (await client.PostAsJsonAsync("deal/type/add", new { Name = (string?)null })).StatusCode);
         Assert.Equal(HttpStatusCode.OK, (await client.PostAsJsonAsync("deal/type/add", new { Name = "Partner" })).StatusCode);
         Assert.Equal(HttpStatusCode.Conflict, (await client.PostAsJsonAsync("deal/type/add", new { Name = "partner" })).StatusCode);
+
+        // Names are unique within one account, and a type keeps its own name on update.
+        Assert.Equal(HttpStatusCode.OK, (await factory.SignedClient().PostAsJsonAsync("deal/type/add", new { Name = "Partner" })).StatusCode);
+        var partner = (await (await client.GetAsync("deal/type/get-types-DDL")).Body()).GetProperty("data")[0].GetProperty("id").GetGuid();
+        Assert.Equal(HttpStatusCode.OK, (await client.PutAsJsonAsync($"deal/type/update/{partner}", new { Name = "Partner" })).StatusCode);
     }
 }

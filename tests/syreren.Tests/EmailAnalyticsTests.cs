@@ -143,6 +143,8 @@ public class EmailAnalyticsTests(ApiFactory factory)
     {
         var configuration = factory.Services.GetRequiredService<IConfiguration>();
         factory.SignedClient(out var userId);
+        // Its token is dead and its refresh refused: the workers go on with the other mailboxes.
+        AddMailbox(userId, "gone@standin.local", "expired-token", "expired-refresh");
         // Not connected, so the scheduled worker leaves it alone until the refresh connects it.
         var ben = AddMailbox(userId, "ben.support@standin.local", "stale-token", "ben-refresh-1", connected: false);
         AddMailbox(userId, "ava.sales@standin.local", "ava-access-1", "ava-refresh-1");

@@ -57,6 +57,15 @@ public class PipelineTests(ApiFactory factory)
         var counts = await (await client.GetAsync($"pipelines/get-activities-count/{id}")).Body();
         Assert.Equal(1, counts.GetProperty("data").GetProperty("without").GetInt32());
         Assert.Equal(409, (await (await client.GetAsync($"pipelines/{id}?displayType=kanban")).Body()).GetProperty("statusCode").GetInt32());
+
+        // The table's total counts only the deals under the filter.
+        factory.Use(ctx => { ctx.Deals.Find(AddDeal(userId, boards[0].Id))!.ClosingDate = DateTime.Now.AddYears(1); return ctx.SaveChanges(); });
+        table = (await (await client.GetAsync($"pipelines/{id}?displayType=table&filter=ClosingThisMonth")).Body()).GetProperty("data");
+        Assert.Equal(1, table.GetProperty("paginationData").GetProperty("totalCount").GetInt32());
+
+        // Team and user lists may be left out.
+        var bare = await client.PostAsJsonAsync("pipelines", new { Name = $"Bare {Guid.NewGuid():N}", Boards = Array.Empty<object>() });
+        Assert.Equal(HttpStatusCode.OK, bare.StatusCode);
     }
 
     [Fact]
