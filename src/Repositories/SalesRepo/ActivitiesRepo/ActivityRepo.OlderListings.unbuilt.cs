@@ -1,8 +1,8 @@
 // Pieces of ActivityRepo.cs kept out of the build (README: "Out of the build"):
 // GenerateTableResponse is the table listing for another schema (Activity.IsCompleted,
-// PaginationFilter.RowPerPage, ActivityPaginationHelper); the built copy is FetchAll (ActivityRepo.7.cs).
+// PaginationFilter.RowPerPage, ActivityPaginationHelper); the built copy is FetchAll (ActivityRepo.Table.cs).
 // GetActivitiesByStatus is the status listing for another schema (about 17 missing members);
-// the built copy is GetActivities (ActivityRepo.9.cs).
+// the built copy is GetActivities (ActivityRepo.ByStatus.cs).
 
         // Generate response for the "table" display type
         private async Task<ActivityDisplayTypeResponse> GenerateTableResponse(

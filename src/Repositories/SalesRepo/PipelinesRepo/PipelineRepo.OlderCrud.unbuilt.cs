@@ -1,4 +1,4 @@
-// Out of the build (README): PipelineRepo.5.cs lines 40-185 and 263-450 of the first commit, old copies of CreatePipeline, UpdatePipeline, DeletePipeline, UpdateBoardPosition, EditpinPipeline and ClonePipeline written against another schema; the built copies are in PipelineRepo.12/19/13/18/14/11.cs.
+// Out of the build (README): PipelineRepo.ChildrenAndAssignees.cs lines 40-185 and 263-450 of the first commit, old copies of CreatePipeline, UpdatePipeline, DeletePipeline, UpdateBoardPosition, EditpinPipeline and ClonePipeline written against another schema; the built copies are in PipelineRepo.Create/Update/Delete/BoardPosition/Pin/Clone.cs.
         public async Task<ResponseType> CreatePipeline(PipelineCreateDto pipelineDto)
         {
 

@@ -1,4 +1,4 @@
-// Out of the build (README): PipelineRepo.14.cs lines 78-217 of the first commit, ViewPipelines: no caller; it needs PipelineChildDto/PipelineGrandChildDto/UserViewDto/TeamViewDto, which exist nowhere, and repeats GetPipelines (PipelineRepo.cs).
+// Out of the build (README): PipelineRepo.Pin.cs lines 78-217 of the first commit, ViewPipelines: no caller; it needs PipelineChildDto/PipelineGrandChildDto/UserViewDto/TeamViewDto, which exist nowhere, and repeats GetPipelines (PipelineRepo.cs).
     public async Task<ResponseType> ViewPipelines(Guid userId, VisibilityLevel visibility)
     {
         ResponseType _response = new ResponseType();

@@ -1,4 +1,4 @@
-// Out of the build (README): PipelineRepo.cs lines 425-1134 of the first commit, the old GetPipelineByIdOld/GetPipeline (written against another schema; the built copy is GetPipelineById in PipelineRepo.15.cs) and ValidateSortBy, which only they call.
+// Out of the build (README): PipelineRepo.cs lines 425-1134 of the first commit, the old GetPipelineByIdOld/GetPipeline (written against another schema; the built copy is GetPipelineById in PipelineRepo.ById.cs) and ValidateSortBy, which only they call.
 		/// <summary>
 		/// Follows the same flow as GetPipeline: visibility filter, owner currency, then an
 		/// activity or kanban view. It has no search on the kanban view.

@@ -1,4 +1,4 @@
-// Out of the build (README): PipelineRepo.18.cs lines 79-153 of the first commit, an older UpdatePipeline (CS0111 with PipelineRepo.19.cs, whose copy is built; this one reads board fields the DTO does not have).
+// Out of the build (README): PipelineRepo.BoardPosition.cs lines 79-153 of the first commit, an older UpdatePipeline (CS0111 with PipelineRepo.Update.cs, whose copy is built; this one reads board fields the DTO does not have).
 
         public async Task<ResponseType> UpdatePipeline (UpdatePipelineDto updatePipelineDto)
         {

@@ -1,4 +1,4 @@
-// Pieces of EmailAnalyticRepo.5.cs left out of the build, unchanged: the primary constructor and
+// Pieces of EmailAnalyticRepo.ReportList.cs left out of the build, unchanged: the primary constructor and
 // fields repeat those of EmailAnalyticRepo.cs, and GetEmailCounterReports (with its ConvertDate) needs
 // a subsystem this product has nowhere else (stored sent-mail records through RepoManager, mailbox
 // credentials on UserSetting, User.LastActive, EmailReport.ReceiverEmail, TimeService).

@@ -1,4 +1,4 @@
-// Out of the build (README): PipelineRepo.7.cs lines 313-350 of the first commit, an older CloneBoard (CS0111 with PipelineRepo.10.cs, whose copy is built).
+// Out of the build (README): PipelineRepo.Boards.cs lines 313-350 of the first commit, an older CloneBoard (CS0111 with PipelineRepo.CloneBoard.cs, whose copy is built).
     /// <summary>
     /// to clone the board
     /// </summary>
