@@ -23,7 +23,7 @@ public partial class ActivityRepo : IActivitiesRepo
     /// </summary>
     private async Task RemoveOverlappingRepeatActivities(Guid groupId, Guid parentId, Guid activityId, DateTime startDate)
 {
-    var overlappingActivities = await ehp.Activities
+    var overlappingActivities = await dbContext.Activities
         .Where(a => a.GroupId == groupId && a.Id != activityId && a.UserId == parentId)
         .ToListAsync();
 
@@ -32,11 +32,11 @@ public partial class ActivityRepo : IActivitiesRepo
         var activityIds = overlappingActivities.Select(a => a.Id).ToList();
         // Tasks are deleted and saved before their activities are removed. If the task rows
         // reference the activity, removing the activities first could fail on that reference.
-        var activityTasks = await ehp.ActivityTasks.Where(a => a.ActivityId != null && activityIds.Contains(a.ActivityId.Value)).ToListAsync();
-        ehp.ActivityTasks.RemoveRange(activityTasks);
-        await ehp.SaveChangesAsync();
-        ehp.Activities.RemoveRange(overlappingActivities);
-        await ehp.SaveChangesAsync();
+        var activityTasks = await dbContext.ActivityTasks.Where(a => a.ActivityId != null && activityIds.Contains(a.ActivityId.Value)).ToListAsync();
+        dbContext.ActivityTasks.RemoveRange(activityTasks);
+        await dbContext.SaveChangesAsync();
+        dbContext.Activities.RemoveRange(overlappingActivities);
+        await dbContext.SaveChangesAsync();
     }
 }
 
@@ -65,9 +65,9 @@ public partial class ActivityRepo : IActivitiesRepo
     /// </summary>
     private async Task AddActivityTasks(List<CreateActivityTaskDto> tasks, Guid activityId)
     {
-        var tasksFromDb = await ehp.ActivityTasks.Where(x => x.ActivityId == activityId).ToListAsync();
-        ehp.ActivityTasks.RemoveRange(tasksFromDb);
-        await ehp.SaveChangesAsync();
+        var tasksFromDb = await dbContext.ActivityTasks.Where(x => x.ActivityId == activityId).ToListAsync();
+        dbContext.ActivityTasks.RemoveRange(tasksFromDb);
+        await dbContext.SaveChangesAsync();
 
         var newTasks = new List<ActivityTask>();
 
@@ -81,8 +81,8 @@ public partial class ActivityRepo : IActivitiesRepo
             };
             newTasks.Add(newTask);
         }
-        ehp.ActivityTasks.AddRange(newTasks);
-        await ehp.SaveChangesAsync();
+        dbContext.ActivityTasks.AddRange(newTasks);
+        await dbContext.SaveChangesAsync();
     }
     
     /// <summary>
@@ -92,17 +92,17 @@ public partial class ActivityRepo : IActivitiesRepo
     /// </summary>
     private async Task AssignActivityToUsers(List<string> userIds, Guid activityId)
     {
-        var existingActivityUsers = await ehp.ActivityUsers.Where(x => x.ActivityId == activityId).ToListAsync();
-        ehp.ActivityUsers.RemoveRange(existingActivityUsers);
-        await ehp.SaveChangesAsync();
+        var existingActivityUsers = await dbContext.ActivityUsers.Where(x => x.ActivityId == activityId).ToListAsync();
+        dbContext.ActivityUsers.RemoveRange(existingActivityUsers);
+        await dbContext.SaveChangesAsync();
         var activityUsers = userIds.Select(userId => new ActivityUser
         {
             ActivityId = activityId,
             UserId = Guid.Parse(userId)
         }).ToList();
 
-        ehp.ActivityUsers.AddRange(activityUsers);
-        await ehp.SaveChangesAsync();
+        dbContext.ActivityUsers.AddRange(activityUsers);
+        await dbContext.SaveChangesAsync();
     }
     
     /// <summary>
@@ -111,17 +111,17 @@ public partial class ActivityRepo : IActivitiesRepo
     /// </summary>
     private async Task AssignActivityToTeams(List<string> teamIds, Guid activityId)
     {
-        var existingActivityTeams = await ehp.ActivityTeams.Where(x => x.ActivityId == activityId).ToListAsync();
-           ehp.ActivityTeams.RemoveRange(existingActivityTeams);
-           await ehp.SaveChangesAsync();
+        var existingActivityTeams = await dbContext.ActivityTeams.Where(x => x.ActivityId == activityId).ToListAsync();
+           dbContext.ActivityTeams.RemoveRange(existingActivityTeams);
+           await dbContext.SaveChangesAsync();
         var activityTeams = teamIds.Select(teamId => new ActivityTeam
         {
             ActivityId = activityId,
             TeamId = Guid.Parse(teamId)
         }).ToList();
 
-        ehp.ActivityTeams.AddRange(activityTeams);
-        await ehp.SaveChangesAsync();
+        dbContext.ActivityTeams.AddRange(activityTeams);
+        await dbContext.SaveChangesAsync();
     }
     
     
@@ -134,8 +134,8 @@ public partial class ActivityRepo : IActivitiesRepo
         if (activity.ActivityUsers != null)
         {
             var activityUserToRemove = activity.ActivityUsers.Where(x => x.ActivityId == activityId).ToList();
-            ehp.ActivityUsers.RemoveRange(activityUserToRemove);
-            await ehp.SaveChangesAsync();
+            dbContext.ActivityUsers.RemoveRange(activityUserToRemove);
+            await dbContext.SaveChangesAsync();
         }
     }
     /// <summary>
@@ -146,8 +146,8 @@ public partial class ActivityRepo : IActivitiesRepo
         if (activity.ActivityTeams != null)
         {
             var activityTeamToRemove = activity.ActivityTeams.Where(x => x.ActivityId == activityId).ToList();
-            ehp.ActivityTeams.RemoveRange(activityTeamToRemove);
-            await ehp.SaveChangesAsync();
+            dbContext.ActivityTeams.RemoveRange(activityTeamToRemove);
+            await dbContext.SaveChangesAsync();
         }
     }
     
@@ -158,10 +158,10 @@ public partial class ActivityRepo : IActivitiesRepo
     private async Task AssignRepeatActivitiesToUsers(List<string> userIds, List<Activity> repeatActivities)
     {
         var activityIds = repeatActivities.Select(a => a.Id).ToList();
-        var existingActivityUsers = await ehp.ActivityUsers
+        var existingActivityUsers = await dbContext.ActivityUsers
             .Where(x => activityIds.Contains(x.ActivityId)).ToListAsync();
-        ehp.ActivityUsers.RemoveRange(existingActivityUsers);
-        await ehp.SaveChangesAsync();
+        dbContext.ActivityUsers.RemoveRange(existingActivityUsers);
+        await dbContext.SaveChangesAsync();
         var activityUsers = repeatActivities.SelectMany(repeatActivity => 
             userIds.Select(userId => new ActivityUser
             {
@@ -169,8 +169,8 @@ public partial class ActivityRepo : IActivitiesRepo
                 UserId = Guid.Parse(userId)
             })).ToList();
 
-        ehp.ActivityUsers.AddRange(activityUsers);
-        await ehp.SaveChangesAsync();
+        dbContext.ActivityUsers.AddRange(activityUsers);
+        await dbContext.SaveChangesAsync();
     }
     /// <summary>
     /// Gives every activity in the series the same set of teams. The row count is the number of
@@ -179,10 +179,10 @@ public partial class ActivityRepo : IActivitiesRepo
     private async Task AssignRepeatActivitiesToTeams(List<string> teamIds, List<Activity> repeatActivities)
     {
         var activityIds = repeatActivities.Select(a => a.Id).ToList();
-        var existingActivityTeam = await ehp.ActivityTeams
+        var existingActivityTeam = await dbContext.ActivityTeams
             .Where(x => activityIds.Contains(x.ActivityId)).ToListAsync();
-        ehp.ActivityTeams.RemoveRange(existingActivityTeam);
-        await ehp.SaveChangesAsync();
+        dbContext.ActivityTeams.RemoveRange(existingActivityTeam);
+        await dbContext.SaveChangesAsync();
         var activityTeams =  repeatActivities.SelectMany(repeatActivity=>
             teamIds.Select(teamd => new ActivityTeam
             {
@@ -190,26 +190,26 @@ public partial class ActivityRepo : IActivitiesRepo
                 TeamId = Guid.Parse(teamd)
             })).ToList();
 
-        ehp.ActivityTeams.AddRange(activityTeams);
-        await ehp.SaveChangesAsync();
+        dbContext.ActivityTeams.AddRange(activityTeams);
+        await dbContext.SaveChangesAsync();
     }
     
     private async Task RemoveRepeatActivitiesUsers(List<Activity> repeatActivities)
     {
         var repeatActivityIds = repeatActivities.Select(a => a.Id).ToList();
-        var repeatActivityUsers = await ehp.ActivityUsers
+        var repeatActivityUsers = await dbContext.ActivityUsers
             .Where(au => repeatActivityIds.Contains(au.ActivityId)).ToListAsync();
-        ehp.ActivityUsers.RemoveRange(repeatActivityUsers);
-        await ehp.SaveChangesAsync();
+        dbContext.ActivityUsers.RemoveRange(repeatActivityUsers);
+        await dbContext.SaveChangesAsync();
     }
     
     private async Task RemoveRepeatActivitiesTeams(List<Activity> repeatActivities)
     {
         var repeatActivityIds = repeatActivities.Select(a => a.Id).ToList();
-        var repeatActivityTeams = await ehp.ActivityTeams
+        var repeatActivityTeams = await dbContext.ActivityTeams
             .Where(au => repeatActivityIds.Contains(au.ActivityId)).ToListAsync();
-        ehp.ActivityTeams.RemoveRange(repeatActivityTeams);
-        await ehp.SaveChangesAsync();
+        dbContext.ActivityTeams.RemoveRange(repeatActivityTeams);
+        await dbContext.SaveChangesAsync();
     }
     
     /// <summary>
@@ -221,8 +221,8 @@ public partial class ActivityRepo : IActivitiesRepo
     {
         try
         {
-            var userId = ehq.ExtractUserId();
-            var extractParentId = new ExtractParentId(ehp);
+            var userId = jwt.ExtractUserId();
+            var extractParentId = new ExtractParentId(dbContext);
             var parentId = await extractParentId.GetParentIdAsync(userId);
             // A user is treated as the parent when the parent id lookup returns the user's own id.
             var isParentUser = parentId == userId;
@@ -269,7 +269,7 @@ public partial class ActivityRepo : IActivitiesRepo
     /// </summary>
     private async Task<List<PipelineDealsDto>> FetchPipelinesForParent(Guid parentId)
     {
-       var pipelines = await ehp.Pipelines
+       var pipelines = await dbContext.Pipelines
             .AsNoTracking()
             .Include(p => p.Boards)
             .ThenInclude(p => p.Deals) 

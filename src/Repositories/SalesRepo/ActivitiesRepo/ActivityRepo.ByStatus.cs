@@ -37,16 +37,16 @@ namespace syreren.Repositories.SalesRepo.ActivitiesRepo
 
             try
             {
-                var currency = this.httpContextAccessor.ExtractCurrency();
-                var userTimezone = this.httpContextAccessor.ExtractTimezone();
-                var userDateFormat = this.httpContextAccessor.ExtractDateFormat();
-                var userTimeFormat = this.httpContextAccessor.ExtractTimeFormat();
+                var currency = this.jwt.ExtractCurrency();
+                var userTimezone = this.jwt.ExtractTimezone();
+                var userDateFormat = this.jwt.ExtractDateFormat();
+                var userTimeFormat = this.jwt.ExtractTimeFormat();
 
                 // Guid.Empty is mapped to null, so the equality filter below keeps only activities
                 // that have no status when no status is given.
                 Guid? activityStatusId = statusId != Guid.Empty ? statusId : null;
 
-                var userId = this.httpContextAccessor.ExtractUserId();
+                var userId = this.jwt.ExtractUserId();
                 var userIdParsed = Guid.Parse(userId.ToString());             
 
                 var getTeamId = new ExtractParentId(context);

@@ -17,7 +17,7 @@ namespace syreren.Repositories.SalesRepo.ActivitiesRepo
         {
             try
             {
-                var activity = await ehp.Activities
+                var activity = await dbContext.Activities
                     .Include(x => x.Attachments)
                     .Include(x => x.Notes)
                     .Include(x => x.ActivityUsers)
@@ -40,36 +40,36 @@ namespace syreren.Repositories.SalesRepo.ActivitiesRepo
                 {
                     // The rows are queried again by ActivityId instead of taken from the included
                     // collection, so every matching row is removed.
-                    var notes = await ehp.Notes.Where(a => a.ActivityId == activity.Id).ToListAsync();
-                    ehp.Notes.RemoveRange(notes);
-                    await ehp.SaveChangesAsync();
+                    var notes = await dbContext.Notes.Where(a => a.ActivityId == activity.Id).ToListAsync();
+                    dbContext.Notes.RemoveRange(notes);
+                    await dbContext.SaveChangesAsync();
                 }
                 if (activity.Attachments != null)
                 {
-                    var attachments = await ehp.Attachments.Where(a => a.ActivityId == activity.Id).ToListAsync();
-                    ehp.Attachments.RemoveRange(attachments);
-                    await ehp.SaveChangesAsync();
+                    var attachments = await dbContext.Attachments.Where(a => a.ActivityId == activity.Id).ToListAsync();
+                    dbContext.Attachments.RemoveRange(attachments);
+                    await dbContext.SaveChangesAsync();
                 }
                 if (activity.ActivityUsers != null)
                 {
-                    var users = await ehp.ActivityUsers.Where(a => a.ActivityId == activity.Id).ToListAsync();
-                    ehp.ActivityUsers.RemoveRange(users);
-                    await ehp.SaveChangesAsync();
+                    var users = await dbContext.ActivityUsers.Where(a => a.ActivityId == activity.Id).ToListAsync();
+                    dbContext.ActivityUsers.RemoveRange(users);
+                    await dbContext.SaveChangesAsync();
                 }
                 if (activity.ActivityLogs != null)
                 {
-                    var logs = await ehp.ActivityLogs.Where(a => a.ActivityId == activity.Id).ToListAsync();
-                    ehp.ActivityLogs.RemoveRange(logs);
-                    await ehp.SaveChangesAsync();
+                    var logs = await dbContext.ActivityLogs.Where(a => a.ActivityId == activity.Id).ToListAsync();
+                    dbContext.ActivityLogs.RemoveRange(logs);
+                    await dbContext.SaveChangesAsync();
                 }
                 if (activity.ActivityTasks != null)
                 {
-                    var tasks = await ehp.ActivityTasks.Where(a => a.ActivityId == activity.Id).ToListAsync();
-                    ehp.ActivityTasks.RemoveRange(tasks);
-                    await ehp.SaveChangesAsync();
+                    var tasks = await dbContext.ActivityTasks.Where(a => a.ActivityId == activity.Id).ToListAsync();
+                    dbContext.ActivityTasks.RemoveRange(tasks);
+                    await dbContext.SaveChangesAsync();
                 }
-                ehp.Activities.Remove(activity);
-                await ehp.SaveChangesAsync();
+                dbContext.Activities.Remove(activity);
+                await dbContext.SaveChangesAsync();
                 return new ResponseType()
                 {
                     StatusCode = 200,
@@ -91,7 +91,7 @@ namespace syreren.Repositories.SalesRepo.ActivitiesRepo
         {
             try
             {
-                var activityStatus = await ehp.ActivityStatuses.Include(a => a.Activities).Where(a => a.Id == Id).FirstOrDefaultAsync();
+                var activityStatus = await dbContext.ActivityStatuses.Include(a => a.Activities).Where(a => a.Id == Id).FirstOrDefaultAsync();
 
                 if(activityStatus == null)
                 {
@@ -111,13 +111,13 @@ namespace syreren.Repositories.SalesRepo.ActivitiesRepo
                     {
                         activity.ActivityStatusId = statusId;
                     }
-                    ehp.Activities.UpdateRange(activityStatus.Activities);
-                    await ehp.SaveChangesAsync();
+                    dbContext.Activities.UpdateRange(activityStatus.Activities);
+                    await dbContext.SaveChangesAsync();
                 }
                 // This runs only after the reassignment above has been saved, so no activity still
                 // points at this status when it is removed.
-                ehp.ActivityStatuses.Remove(activityStatus);
-                await ehp.SaveChangesAsync();
+                dbContext.ActivityStatuses.Remove(activityStatus);
+                await dbContext.SaveChangesAsync();
                 return new ResponseType()
                 {
                     StatusCode = 200,

@@ -13,15 +13,15 @@ namespace syreren.Repositories.SalesRepo.ActivitiesRepo
         private async Task<List<PipelineDealsDto>> FetchPipelinesForChildUser(Guid userId)
         {
             // Get the correct Parent ID for this user
-            var helper = new Utils.Helper.ExtractParentId(ehp);
+            var helper = new Utils.Helper.ExtractParentId(dbContext);
             var parentId = await helper.GetParentIdAsync(userId);
 
-            var teamIds = await ehp.UserTeams
+            var teamIds = await dbContext.UserTeams
             .Where(x => x.UserId == userId)
             .Select(x => x.TeamId)
             .ToListAsync();
 
-            var pipelines = await ehp.Pipelines
+            var pipelines = await dbContext.Pipelines
            .AsNoTracking()
            .Include(p => p.Boards)
                .ThenInclude(b => b.Deals)
@@ -108,9 +108,9 @@ namespace syreren.Repositories.SalesRepo.ActivitiesRepo
         {
             try
             {
-                Guid authUserId = ehq.ExtractUserId();
+                Guid authUserId = jwt.ExtractUserId();
 
-                Activity? activity = await ehp.Activities.FindAsync(Id);
+                Activity? activity = await dbContext.Activities.FindAsync(Id);
 
                 if (activity == null)
                 {
@@ -123,10 +123,10 @@ namespace syreren.Repositories.SalesRepo.ActivitiesRepo
 
                 activity.ActivityStatusId = statusId == Guid.Empty ? null : statusId;
 
-                ehp.Activities.Update(activity);
-                await ehp.SaveChangesAsync();
+                dbContext.Activities.Update(activity);
+                await dbContext.SaveChangesAsync();
 
-                await ehr.CreateActivityLog(authUserId, activity.Id, $"<div><div>Activity status updated</div><div style='font-weight: 600;'>{System.Net.WebUtility.HtmlEncode(activity.Name)}</div></div>");
+                await activityLogsRepo.CreateActivityLog(authUserId, activity.Id, $"<div><div>Activity status updated</div><div style='font-weight: 600;'>{System.Net.WebUtility.HtmlEncode(activity.Name)}</div></div>");
 
                 return new ResponseType
                 {

@@ -31,7 +31,7 @@ namespace syreren.Repositories.SalesRepo.ActivitiesRepo
             {
                 // Both the user id and the parent lookup sit inside the try, so a failure to
                 // resolve either one comes back as a 500 response instead of an exception.
-                Guid userId = httpContextAccessor.ExtractUserId();
+                Guid userId = jwt.ExtractUserId();
                 ExtractParentId parentType = new ExtractParentId(context);
                 Guid parentId = await parentType.GetParentIdAsync(userId);
 
@@ -82,7 +82,7 @@ namespace syreren.Repositories.SalesRepo.ActivitiesRepo
             ResponseType response = new ResponseType();
             try
             {
-                Guid userId = httpContextAccessor.ExtractUserId();
+                Guid userId = jwt.ExtractUserId();
                 ExtractParentId parentType = new ExtractParentId(context);
                 Guid parentId = await parentType.GetParentIdAsync(userId);
 

@@ -24,7 +24,7 @@ namespace syreren.Repositories.SalesRepo.ActivitiesRepo
             var response = new ResponseType();
             try
             {
-                Guid userId = _extractUserId.ExtractUserId();
+                Guid userId = jwt.ExtractUserId();
                 Guid parentId = await new ExtractParentId(_context).GetParentIdAsync(userId);
 
                 List<object> users = new List<object>();

@@ -27,17 +27,12 @@ namespace syreren.Repositories.SalesRepo.ActivitiesRepo
 
         // The other pieces reach the same dependencies under these names.
         private DatabaseContext _context => dbContext;
-        private DatabaseContext ehp => dbContext;
         private DatabaseContext context => dbContext;
         private IJwtToken _jwtToken => jwt;
-        private IJwtToken ehq => jwt;
-        private IJwtToken _extractUserId => jwt;
         private IJwtToken claimsHelper => jwt;
-        private IJwtToken httpContextAccessor => jwt;
         private ITimezoneHelper _timezoneHelper => timezoneHelper;
         private ITimezoneHelper timeZoneConvertor => timezoneHelper;
         private IActivityLogsRepo _activityLogsRepo => activityLogsRepo;
-        private IActivityLogsRepo ehr => activityLogsRepo;
         private IDealLogRepo _dealLogRepo => dealLogRepo;
         private IContactRepo _contactRepo => contactRepo;
         private IOrganizationRepo _organizationRepo => organizationRepo;

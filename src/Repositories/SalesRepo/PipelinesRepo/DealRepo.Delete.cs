@@ -34,7 +34,7 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
             try
             {
                 // --- 1. Get the parentId of the currently requesting user ---
-                var requestingUserId = this._extractUserIdFromToken.ExtractUserId();
+                var requestingUserId = this._jwtToken.ExtractUserId();
                 // The deal is matched on the parent id, not the caller's own id, so any user under
                 // the same parent can delete the parent's deals. A deal owned by another parent
                 // gives the same 404 as a deal that does not exist.

@@ -37,21 +37,21 @@ public partial class DealRepo : IDealRepo
         try
         {
 
-            var userId = egt.ExtractUserId();
+            var userId = _jwtToken.ExtractUserId();
 
             // Deals are stored under the parent account's id, so lookups use parentId rather than
             // the caller's own userId.
-            var extractParentId = new ExtractParentId(egs);
+            var extractParentId = new ExtractParentId(_db);
             var parentId = await extractParentId.GetParentIdAsync(userId);
 
-            string userTimezone = egt.ExtractTimezone();
-            string userDateFormat = egt.ExtractDateFormat();
+            string userTimezone = _jwtToken.ExtractTimezone();
+            string userDateFormat = _jwtToken.ExtractDateFormat();
 
             // The filter on both the parent account and the pipeline means a deal that exists
             // under another account or another pipeline returns 404, not the deal. AsSplitQuery
             // loads the many collection includes in separate queries instead of one joined result
             // that would multiply rows per tag, user, contact and field.
-            var deal = await egs.Deals
+            var deal = await _db.Deals
                    .AsNoTracking()
                        .Include(query => query.Board)
                             .ThenInclude(query => query.Pipeline)
@@ -95,13 +95,13 @@ public partial class DealRepo : IDealRepo
                 BoardId = deal.BoardId,
                 PipelineName = deal.Board.Pipeline.Name,
                 Amount = deal.Amount.ToString(),
-                ClosingDate = egv.ConvertToLocalTime(deal.ClosingDate, userTimezone).ToString(userDateFormat),
+                ClosingDate = _timezone.ConvertToLocalTime(deal.ClosingDate, userTimezone).ToString(userDateFormat),
                 _closingDate = deal.ClosingDate.ToString("yyyy-MM-dd"),
                 Description = deal.Description,
-                CreatedAt = egv.ConvertToLocalTime(deal.CreatedAt, userTimezone),
-                UpdatedAt = egv.ConvertToLocalTime(deal.UpdatedAt, userTimezone),
-                FormattedCreatedAt = egv.ConvertToLocalTime(deal.CreatedAt, userTimezone).ToString(userDateFormat),
-                FormattedUpdatedAt = egv.ConvertToLocalTime(deal.UpdatedAt, userTimezone).ToString(userDateFormat),
+                CreatedAt = _timezone.ConvertToLocalTime(deal.CreatedAt, userTimezone),
+                UpdatedAt = _timezone.ConvertToLocalTime(deal.UpdatedAt, userTimezone),
+                FormattedCreatedAt = _timezone.ConvertToLocalTime(deal.CreatedAt, userTimezone).ToString(userDateFormat),
+                FormattedUpdatedAt = _timezone.ConvertToLocalTime(deal.UpdatedAt, userTimezone).ToString(userDateFormat),
                 Index = deal.Index,
                 LastModifiedOn = deal.UpdatedAt.ToString(userDateFormat),
                 Board = new BoardDealViewResponseDto

@@ -28,7 +28,7 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
             // Convert all deal dates to local time
             deals.Where(d => d.ClosingDate != null).ToList().ForEach(d =>
             {
-                d.ClosingDate = egv.ConvertToLocalTime(d.ClosingDate, egt.ExtractTimezone());
+                d.ClosingDate = _timezone.ConvertToLocalTime(d.ClosingDate, _jwtToken.ExtractTimezone());
             });
 
             // Calculate date boundaries for next month and this month
@@ -64,7 +64,7 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                         }
                         else
                         {
-                            List<Guid> TeamIds = await egs.UserTeams.Where(x => x.UserId == userId).Select(x => x.TeamId).ToListAsync();
+                            List<Guid> TeamIds = await _db.UserTeams.Where(x => x.UserId == userId).Select(x => x.TeamId).ToListAsync();
                             // Filter deals with users who have the specified userId
                             deals = deals.Where(d => d.DealUsers.Any(du => du.UserId == userId) || d.DealTeams.Any(dt => TeamIds.Contains(dt.TeamId)));
 
@@ -80,7 +80,7 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                         }
                         else
                         {
-                            List<Guid> TeamIds = await egs.UserTeams.Where(x => x.UserId == userId).Select(x => x.TeamId).ToListAsync();
+                            List<Guid> TeamIds = await _db.UserTeams.Where(x => x.UserId == userId).Select(x => x.TeamId).ToListAsync();
                             // Filter deals with users who have the specified userId
                             deals = deals.Where(d => (d.DealUsers.Any(du => du.UserId == userId) || d.DealTeams.Any(dt => TeamIds.Contains(dt.TeamId))) && d.ClosingDate.Date >= nextMonthStart.Date && d.ClosingDate.Date <= nextMonthEnd.Date);
 
@@ -175,15 +175,15 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
             ResponseType response = new ResponseType();
             try
             {
-                var deal = await egs.Deals
+                var deal = await _db.Deals
                 .Where(d => d.Id == dealId)
                 .FirstOrDefaultAsync();
 
                 if (deal != null)
                 {
                     deal.ClosingDate = datetime;
-                    egs.Deals.Update(deal);
-                    await egs.SaveChangesAsync();
+                    _db.Deals.Update(deal);
+                    await _db.SaveChangesAsync();
                 }
 
                 response.StatusCode = 200;
@@ -212,7 +212,7 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                             TagId = tag.Id,
                             DealId = dealId
                         };
-                        egs.DealTags.Add(existingDealTag);
+                        _db.DealTags.Add(existingDealTag);
                     }
                     else
                     {
@@ -222,28 +222,28 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                             Name = tag.Name,
                             UserId = userId
                         };
-                        egs.Tags.Add(newTag);
+                        _db.Tags.Add(newTag);
 
                         var newDealTag = new DealTag
                         {
                             TagId = newTag.Id,
                             DealId = dealId
                         };
-                        egs.DealTags.Add(newDealTag);
+                        _db.DealTags.Add(newDealTag);
                     }
                 }
-                await egs.SaveChangesAsync();
+                await _db.SaveChangesAsync();
             }
         }
 
         private async Task UpdateTagsToDeal(IList<ListOfTags> tags, Guid dealId, Guid userId)
         {
             // Remove existing tags for the deal
-            var existingDealTags = await egs.DealTags
+            var existingDealTags = await _db.DealTags
                 .Where(x => x.DealId == dealId)
                 .ToListAsync();
-            egs.RemoveRange(existingDealTags);
-            await egs.SaveChangesAsync();
+            _db.RemoveRange(existingDealTags);
+            await _db.SaveChangesAsync();
 
             // Add new tags for the deal
             foreach (var tag in tags)
@@ -256,7 +256,7 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                         TagId = tag.Id,
                         DealId = dealId
                     };
-                    egs.DealTags.Add(existingDealTag);
+                    _db.DealTags.Add(existingDealTag);
                 }
                 else
                 {
@@ -267,7 +267,7 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                         UserId = userId,
                         UpdatedAt = DateTime.UtcNow
                     };
-                    egs.Tags.Add(newTag);
+                    _db.Tags.Add(newTag);
 
                     var newDealTag = new DealTag
                     {
@@ -275,29 +275,29 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                         DealId = dealId,
                         UpdatedAt = DateTime.UtcNow
                     };
-                    egs.DealTags.Add(newDealTag);
+                    _db.DealTags.Add(newDealTag);
                 }
             }
-            await egs.SaveChangesAsync();
+            await _db.SaveChangesAsync();
         }
 
         private async Task UpdateDealContacts(Guid dealId, IList<Guid> contactIds)
         {
             // Remove existing contacts for the deal
-            var existingContacts = await egs.ContactDeals
+            var existingContacts = await _db.ContactDeals
                 .Where(x => x.DealId == dealId)
                 .ToListAsync();
-            egs.ContactDeals.RemoveRange(existingContacts);
-            await egs.SaveChangesAsync();
+            _db.ContactDeals.RemoveRange(existingContacts);
+            await _db.SaveChangesAsync();
             // Add new contacts for the deal
             var newContacts = contactIds.Select(contactId => new ContactDeal
             {
                 DealId = dealId,
                 ContactId = contactId
             }).ToList();
-            egs.ContactDeals.AddRange(newContacts);
+            _db.ContactDeals.AddRange(newContacts);
 
-            await egs.SaveChangesAsync();
+            await _db.SaveChangesAsync();
         }
 
         private async Task UpdateDealTeamsAndUsers(Guid dealId, IList<Guid> teamIds, IList<Guid> userIds)
@@ -311,9 +311,9 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                         DealId = dealId,
                         TeamId = teamId
                     };
-                    egs.DealTeams.Add(dealTeam);
+                    _db.DealTeams.Add(dealTeam);
                 }
-                await egs.SaveChangesAsync();
+                await _db.SaveChangesAsync();
             }
             if (userIds != null && userIds.Any())
             {
@@ -324,16 +324,16 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                         DealId = dealId,
                         UserId = userId
                     };
-                    egs.DealUsers.Add(dealUser);
+                    _db.DealUsers.Add(dealUser);
                 }
-                await egs.SaveChangesAsync();
+                await _db.SaveChangesAsync();
             }
         }
 
         public async Task<ResponseType> UpdateDealDisplayFields(List<UpdateDisplayFields> dto)
         {
             var ids = dto.Select(x => x.FieldId).ToList();
-            var dealdp = await egs.DealDisplayFields.Where(x => ids.Contains(x.Id)).ToListAsync();
+            var dealdp = await _db.DealDisplayFields.Where(x => ids.Contains(x.Id)).ToListAsync();
             if (dealdp.Any())
             {
                 var dict = dto.ToDictionary(x => x.FieldId);
@@ -343,10 +343,10 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                     {
                         d.IsDisplayed = f.IsDisplayed;
                         d.Index = f.Index;
-                        egs.DealDisplayFields.Update(d);
+                        _db.DealDisplayFields.Update(d);
                     }
                 }
-                await egs.SaveChangesAsync();
+                await _db.SaveChangesAsync();
             }
             return new ResponseType()
             {

@@ -51,7 +51,7 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
             PaginationFilter? validFilter = isPaginationProvided ? filter : null;
 
             // This is the caller's id taken from the token, despite the variable name.
-            var parentId = this._extractUserIdFromToken.ExtractUserId();
+            var parentId = this._jwtToken.ExtractUserId();
 
             // effectiveUserId is the user whose data is being viewed, and scopeUserIds is the set
             // of owners whose activities count in the activity filters below.

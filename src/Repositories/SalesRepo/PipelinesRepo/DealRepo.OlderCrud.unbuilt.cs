@@ -33,44 +33,44 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
     {
         public async Task<DynamicResponseType<DeleteDealResponseType>> MoveToBoard(MoveToBoardDto moveToBoardDto)
         {
-            Guid currentUserId = egt.ExtractUserId();
+            Guid currentUserId = _jwtToken.ExtractUserId();
 
-            return await egs.Pipelines
+            return await _db.Pipelines
                 .Where(p => p.UserId == currentUserId && p.IsDefault == true)
                 .Select(p => p.Id)
                 .FirstOrDefaultAsync()
                 is Guid defaultPipelineId
-                    ? await egs.Boards
+                    ? await _db.Boards
                         .Where(b => b.Id == moveToBoardDto.BoardId && b.PipelineId == defaultPipelineId)
                         .FirstOrDefaultAsync() is Board
-                        ? await egs.Deals.Where(d => d.UserId == currentUserId && d.Id == moveToBoardDto.DealId)
+                        ? await _db.Deals.Where(d => d.UserId == currentUserId && d.Id == moveToBoardDto.DealId)
                             .Include(d => d.Pipelines).ThenInclude(p => p.Board).FirstOrDefaultAsync()
                             is Deal deal
-                            ? await egs.PipelineDeals.Where(pd => pd.DealId == deal.Id).FirstOrDefaultAsync()
+                            ? await _db.PipelineDeals.Where(pd => pd.DealId == deal.Id).FirstOrDefaultAsync()
                                 is PipelineDeal pipelineDeal
-                                ? await egs.Boards
+                                ? await _db.Boards
                                     .Where(b => b.Id == moveToBoardDto.BoardId && b.PipelineId == pipelineDeal.PipelineId)
                                     .FirstOrDefaultAsync()
                                         is Board board
-                                        ? await egs.BoardOrders
+                                        ? await _db.BoardOrders
                                             .Where(bo => bo.BoardId == board.Id && bo.DealId == moveToBoardDto.DealId)
                                             .FirstOrDefaultAsync()
                                                 is BoardOrder boardOrder
-                                                ? await egs.BoardOrders
+                                                ? await _db.BoardOrders
                                                    .Where(bo => bo.BoardId == pipelineDeal.Pipeline.Board.Id && bo.DealId == deal.Id)
                                                    .FirstOrDefaultAsync()
                                                         is BoardOrder existingBoardOrder
                                                         ? await (async Task<DynamicResponseType<DeleteDealResponseType>> () =>
                                                         {
-                                                            egs.BoardOrders.Remove(existingBoardOrder);
+                                                            _db.BoardOrders.Remove(existingBoardOrder);
 
                                                             pipelineDeal.BoardId = board.Id;
 
                                                             pipelineDeal.Status = board.Status;
 
-                                                            egs.PipelineDeals.Update(pipelineDeal);
+                                                            _db.PipelineDeals.Update(pipelineDeal);
 
-                                                            await egs.SaveChangesAsync();
+                                                            await _db.SaveChangesAsync();
 
                                                             return new DynamicResponseType<DeleteDealResponseType>
                                                             {
@@ -78,15 +78,15 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                                                                 Message = string.Format(SyreRenConstants.ItemMovedToBoard)
                                                             };
                                                         })()
-                                                        : await egs.BoardOrders
+                                                        : await _db.BoardOrders
                                                             .Where(bo => bo.BoardId == board.Id && bo.Position > moveToBoardDto.Position)
                                                             .ExecuteUpdateAsync(ub => ub.SetProperty(b => b.Position, b => b.Position + 1))
                                                             is int directNextRowsAffected
                                                             ? await (async Task<DynamicResponseType<DeleteDealResponseType>> () =>
                                                             {
-                                                                egs.BoardOrders.Remove(boardOrder);
+                                                                _db.BoardOrders.Remove(boardOrder);
 
-                                                                egs.BoardOrders.Add(new BoardOrder
+                                                                _db.BoardOrders.Add(new BoardOrder
                                                                 {
                                                                     Position = moveToBoardDto.Position,
                                                                     BoardId = board.Id,
@@ -97,9 +97,9 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
 
                                                                 pipelineDeal.Status = board.Status;
 
-                                                                egs.PipelineDeals.Update(pipelineDeal);
+                                                                _db.PipelineDeals.Update(pipelineDeal);
 
-                                                                await egs.SaveChangesAsync();
+                                                                await _db.SaveChangesAsync();
 
                                                                 return new DynamicResponseType<DeleteDealResponseType>
                                                                 {
@@ -107,15 +107,15 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                                                                     Message = string.Format(SyreRenConstants.ItemMovedToBoard)
                                                                 };
                                                             })()
-                                                            : await egs.BoardOrders
+                                                            : await _db.BoardOrders
                                                                 .Where(bo => bo.BoardId == pipelineDeal.Pipeline.Board.Id && bo.Position > boardOrder.Position)
                                                                 .ExecuteUpdateAsync(ub => ub.SetProperty(b => b.Position, b => b.Position - 1))
                                                                 is int previousNextRowsAffected
                                                                 ? await (async Task<DynamicResponseType<DeleteDealResponseType>> () =>
                                                                 {
-                                                                    egs.BoardOrders.Remove(boardOrder);
+                                                                    _db.BoardOrders.Remove(boardOrder);
 
-                                                                    egs.BoardOrders.Add(new BoardOrder
+                                                                    _db.BoardOrders.Add(new BoardOrder
                                                                     {
                                                                         Position = moveToBoardDto.Position,
                                                                         BoardId = board.Id,
@@ -126,9 +126,9 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
 
                                                                     pipelineDeal.Status = board.Status;
 
-                                                                    egs.PipelineDeals.Update(pipelineDeal);
+                                                                    _db.PipelineDeals.Update(pipelineDeal);
 
-                                                                    await egs.SaveChangesAsync();
+                                                                    await _db.SaveChangesAsync();
 
                                                                     return new DynamicResponseType<DeleteDealResponseType>
                                                                     {
@@ -151,8 +151,8 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
             {
                 #region Define ContactDeals Entity.
 
-                Guid currentUserId = egt.ExtractUserId();
-                Guid parentId = egt.ExtractParentId();
+                Guid currentUserId = _jwtToken.ExtractUserId();
+                Guid parentId = _jwtToken.ExtractParentId();
 
                 // Create the deal entity
                 var deal = new Deal
@@ -175,7 +175,7 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                             DealId = deal.Id,
                             ContactId = contactId
                         };
-                        egs.ContactDeals.Add(contactDeal);
+                        _db.ContactDeals.Add(contactDeal);
                     }
                 }
 
@@ -195,10 +195,10 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                             DealId = deal.Id,
                             TeamId = teamId
                         };
-                        egs.DealTeams.Add(dealTeam);
+                        _db.DealTeams.Add(dealTeam);
                     }
 
-                    await egs.SaveChangesAsync();
+                    await _db.SaveChangesAsync();
                 }
                 else if (dealDto.UserIds != null && dealDto.UserIds.Any())
                 {
@@ -213,9 +213,9 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                             DealId = deal.Id,
                             UserId = inputUserId
                         };
-                        egs.DealUsers.Add(dealUser);
+                        _db.DealUsers.Add(dealUser);
                     }
-                    await egs.SaveChangesAsync();
+                    await _db.SaveChangesAsync();
                 }
                 else
                 {
@@ -224,8 +224,8 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                         DealId = deal.Id,
                         UserId = currentUserId
                     };
-                    egs.DealUsers.Add(dealUser);
-                    await egs.SaveChangesAsync();
+                    _db.DealUsers.Add(dealUser);
+                    await _db.SaveChangesAsync();
                 }
                 #endregion
 
@@ -242,7 +242,7 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                     CompanyId = result.Data!.Id,
                     DealId = deal.Id
                 };
-                egs.DealCompanies.Add(dealCompany);
+                _db.DealCompanies.Add(dealCompany);
                 #endregion
 
                 #region Add TagsToDeal.
@@ -253,7 +253,7 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
 
                 #region Get BoardId, PipelineId, BoardOrder Position And Update accordingly, also add activity
                 // Get BoardId, PipelineId, BoardOrder Position And Update accordingly, also add activity
-                var data = await egs.Boards
+                var data = await _db.Boards
                     .Where(b => b.Id == dealDto.BoardId)
                     .Include(b => b.Pipeline)
                     .Select(b => new
@@ -271,7 +271,7 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
 
                 // Access the PipelineId
                 var pipelineId = data.PipelineId;
-                egs.PipelineDeals.Add(new PipelineDeal()
+                _db.PipelineDeals.Add(new PipelineDeal()
                 {
 
                     BoardId = dealDto.BoardId,
@@ -282,10 +282,10 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                 deal.Status = data.Status;
                 // update board order table
                 // check if BoardId is present or not, if present it will return max position, if not command it
-                var boardOrder = await egs.BoardOrders.Where(x => x.BoardId == dealDto.BoardId).OrderByDescending(p => p.Position).FirstOrDefaultAsync();
+                var boardOrder = await _db.BoardOrders.Where(x => x.BoardId == dealDto.BoardId).OrderByDescending(p => p.Position).FirstOrDefaultAsync();
                 if (boardOrder is not null)
                 {
-                    egs.BoardOrders.Add(new BoardOrder()
+                    _db.BoardOrders.Add(new BoardOrder()
                     {
                         BoardId = dealDto.BoardId,
                         DealId = deal.Id,
@@ -294,19 +294,19 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                 }
                 else
                 {
-                    egs.BoardOrders.Add(new BoardOrder()
+                    _db.BoardOrders.Add(new BoardOrder()
                     {
                         BoardId = dealDto.BoardId,
                         DealId = deal.Id,
                         Position = 1
                     });
                 }
-                await egs.SaveChangesAsync();
+                await _db.SaveChangesAsync();
                 #endregion
 
                 #region Calculate Deal Prediction Value
                 // Ensure Board exists
-                var board = await egs.Boards
+                var board = await _db.Boards
                     .Where(b => b.Id == dealDto.BoardId)
                     .FirstOrDefaultAsync();
 
@@ -316,7 +316,7 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                 }
 
                 // Retrieve probabilities in a single query
-                var boardProbabilities = await egs.Boards
+                var boardProbabilities = await _db.Boards
                     .Where(b => b.PipelineId == board.PipelineId)
                     .Select(b => new { b.Status, b.ProbabilityPercentage })
                     .ToDictionaryAsync(b => b.Status, b => b.ProbabilityPercentage);
@@ -344,7 +344,7 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
 
                 // Ensure monetary precision
                 var currentMonetaryTableDefinitionHelpers = new CurrentMonetaryTableDefinitionHelpers();
-                int currencyRoundupDecimal = await egs.Organizations
+                int currencyRoundupDecimal = await _db.Organizations
                     .Where(organization => organization.CreatedBy == parentId)
                     .Select(organization => organization.Currency)
                     .FirstOrDefaultAsync() is string currency ? currentMonetaryTableDefinitionHelpers.RoundUpPreference(currency) : SyreRenConstants.DefaultMonetaryAmountRoundingPrecision;
@@ -362,14 +362,14 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                     CreateAt = DateTime.UtcNow,
                     DealId = deal.Id
                 };
-                egs.Activities.Add(activity);
+                _db.Activities.Add(activity);
                 #endregion
 
                 #region Add Empty Row's
                 if (dealDto.CustomFields is null)
                 {
                     var customfieldOrganization = new List<CustomFieldsOrganizationResponseDto>();
-                    var cfo = await egs.CustomFieldDeals
+                    var cfo = await _db.CustomFieldDeals
                                         .Where(cfo => cfo.CreatedBy == parentId)
                                         .Select(cf => new { cf.FieldName, cf.Id, cf.FieldTypeId, cf.DropDownValue })
                                         .ToListAsync();
@@ -405,7 +405,7 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                     }
                     foreach (var item in customfieldOrganization)
                     {
-                        egs.DealCustomFieldValues.Add(new DealCustomFieldValue
+                        _db.DealCustomFieldValues.Add(new DealCustomFieldValue
                         {
                             DealId = deal.Id,
                             FieldId = item.FieldId,
@@ -421,13 +421,13 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
 
                     foreach (var customFieldDto in dealDto.CustomFields!)
                     {
-                        var cfo = await egs.CustomFieldDeals
+                        var cfo = await _db.CustomFieldDeals
                                     .FirstOrDefaultAsync(cfo => cfo.Id == customFieldDto.key);
                         if (cfo == null)
                         {
                             continue;
                         }
-                        egs.DealCustomFieldValues.Add(new DealCustomFieldValue
+                        _db.DealCustomFieldValues.Add(new DealCustomFieldValue
                         {
                             DealId = deal.Id,
                             FieldId = cfo.Id,
@@ -438,9 +438,9 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                 #endregion
 
                 #region Save Deal.
-                egs.Deals.Add(deal);
+                _db.Deals.Add(deal);
 
-                await egs.SaveChangesAsync();
+                await _db.SaveChangesAsync();
 
                 #endregion
 
@@ -458,12 +458,12 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
         {
             try
             {
-                Guid currentUserId = egt.ExtractUserId();
-                Guid parentId = egt.ExtractParentId();
+                Guid currentUserId = _jwtToken.ExtractUserId();
+                Guid parentId = _jwtToken.ExtractParentId();
 
                 #region Update components
                 // Update Deal Properties
-                var existingDeal = await egs.Deals.Where(p => p.Id == dealId).FirstOrDefaultAsync();
+                var existingDeal = await _db.Deals.Where(p => p.Id == dealId).FirstOrDefaultAsync();
                 if (existingDeal == null)
                 {
                     return Results.Json(new BadRequestResponseType(SyreRenConstants.Status400BadRequest, "", new() { "Given deal id is not valid." }));
@@ -496,7 +496,7 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                         CompanyId = result.Data!.Id,
                         DealId = existingDeal.Id
                     };
-                    egs.DealCompanies.Add(dealCompany);
+                    _db.DealCompanies.Add(dealCompany);
 
                 }
 
@@ -515,13 +515,13 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                 {
                     foreach (var customFieldDto in dealDto.CustomFields)
                     {
-                        var cfo = await egs.CustomFieldDeals
+                        var cfo = await _db.CustomFieldDeals
                                     .FirstOrDefaultAsync(cfo => cfo.Id == customFieldDto.key);
                         if (cfo == null)
                         {
                             continue;
                         }
-                        var existCustomField = await egs.DealCustomFieldValues
+                        var existCustomField = await _db.DealCustomFieldValues
                                         .Where(p => p.DealId == existingDeal.Id && p.FieldId == cfo.Id)
                                         .FirstOrDefaultAsync();
                         if (existCustomField == null)
@@ -529,11 +529,11 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                             continue;
                         }
                         existCustomField.FieldValue = customFieldDto.value!;
-                        egs.DealCustomFieldValues.Update(existCustomField);
+                        _db.DealCustomFieldValues.Update(existCustomField);
                     }
                 }
                 #endregion
-                await egs.SaveChangesAsync();
+                await _db.SaveChangesAsync();
                 #region Return response
                 return new
                 {
@@ -554,7 +554,7 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
         {
 
 
-            var pipelineDeals = await egs.PipelineDeals
+            var pipelineDeals = await _db.PipelineDeals
                 .Where(pd => pd.PipelineId == pipelineId &&
                              updateDealPositionRequestDto.DealIds.Contains(pd.DealId) &&
                              (pd.BoardId == updateDealPositionRequestDto.TargetBoardId ||
@@ -571,13 +571,13 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                 };
             }
 
-            var boardStatuses = await egs.Boards
+            var boardStatuses = await _db.Boards
                 .Where(b => b.PipelineId == pipelineId)
                 .Select(b => new { b.Id, b.Status })
                 .ToListAsync();
 
             var dealIds = updateDealPositionRequestDto.DealIds.ToList();
-            var deals = await egs.Deals
+            var deals = await _db.Deals
                 .Where(deal => dealIds.Contains(deal.Id))
                 .ToListAsync();
 
@@ -593,7 +593,7 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                 var updatedDealStatus = boardStatuses.FirstOrDefault(bs => bs.Id == updateDealPositionRequestDto.TargetBoardId)?.Status ?? string.Empty;
                 // updating dealStatus field in 'PipelineDeals' table
                 pipelineDeal.Status = updatedDealStatus;
-                egs.PipelineDeals.Update(pipelineDeal);
+                _db.PipelineDeals.Update(pipelineDeal);
 
                 var deal = deals.FirstOrDefault(d => d.Id == dealId);
                 if (deal == null)
@@ -603,10 +603,10 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
 
                 // updating dealStatus field in 'Deals' table
                 deal.Status = updatedDealStatus;
-                egs.Deals.Update(deal);
+                _db.Deals.Update(deal);
             }
 
-            await egs.SaveChangesAsync();
+            await _db.SaveChangesAsync();
 
             return new DynamicResponseType<UpdateDealPositionResponse>
             {
@@ -617,31 +617,31 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
 
         public async Task<DynamicResponseType<DeleteDealResponseType>> DeleteDeal(Guid dealId)
         {
-            var currentUserId = egt.ExtractUserId();
-            return await egs.Deals
+            var currentUserId = _jwtToken.ExtractUserId();
+            return await _db.Deals
                 .Where(d => d.Id == dealId && d.UserId == currentUserId)
                 .FirstOrDefaultAsync()
                 is Deal deal
-                    ? await egs.PipelineDeals
+                    ? await _db.PipelineDeals
                         .Where(pd => pd.DealId == deal.Id)
                         .FirstOrDefaultAsync()
                             is PipelineDeal pipelineDeal
-                            ? await egs.BoardOrders
+                            ? await _db.BoardOrders
                                 .Where(bo => bo.BoardId == pipelineDeal.BoardId && bo.DealId == deal.Id)
                                 .FirstOrDefaultAsync()
                                     is BoardOrder boardOrder
                                     ? await (async Task<DynamicResponseType<DeleteDealResponseType>> () =>
                                     {
-                                        egs.BoardOrders
+                                        _db.BoardOrders
                                             .Remove(boardOrder);
 
-                                        egs.PipelineDeals
+                                        _db.PipelineDeals
                                             .Remove(pipelineDeal);
 
-                                        egs.Deals
+                                        _db.Deals
                                             .Remove(deal);
 
-                                        await egs.SaveChangesAsync();
+                                        await _db.SaveChangesAsync();
 
                                         return new DynamicResponseType<DeleteDealResponseType>
                                         {
@@ -660,14 +660,14 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
             {
                 #region variable
                 // Check if the deal exists
-                var parentId = egt.ExtractParentId();
-                Guid currentUserId = egt.ExtractUserId();
-                var dealExist = await egs.Deals.FirstOrDefaultAsync(x => x.Id == tagDto.DealId);
+                var parentId = _jwtToken.ExtractParentId();
+                Guid currentUserId = _jwtToken.ExtractUserId();
+                var dealExist = await _db.Deals.FirstOrDefaultAsync(x => x.Id == tagDto.DealId);
                 if (dealExist == null)
                 {
                     return new ResponseType() { StatusCode = SyreRenConstants.Status404NotFound, Message = SyreRenConstants.DealDoesNotExist };
                 }
-                var existingTag = await egs.Tags.Where(x => x.CreatedBy == parentId).Select(x => x.Name).ToListAsync();
+                var existingTag = await _db.Tags.Where(x => x.CreatedBy == parentId).Select(x => x.Name).ToListAsync();
                 var newtags = new List<Tag>();
                 tagDto.Tags.ToList().ForEach(tag =>
                 {
@@ -678,14 +678,14 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                 });
                 if (newtags.Any())
                 {
-                    egs.Tags.AddRange(newtags);
-                    await egs.SaveChangesAsync();
+                    _db.Tags.AddRange(newtags);
+                    await _db.SaveChangesAsync();
                 }
-                var tagIds = await egs.Tags.Where(tag => tagDto.Tags.Contains(tag.Name)).Select(t => t.Id).ToListAsync();
+                var tagIds = await _db.Tags.Where(tag => tagDto.Tags.Contains(tag.Name)).Select(t => t.Id).ToListAsync();
 
 
                 // Fetch the tags that are already associated with the deal, using projection
-                var existingTagIds = await egs.DealTags
+                var existingTagIds = await _db.DealTags
                     .Where(dt => dt.DealId == tagDto.DealId && tagIds.Contains((Guid)dt.TagId!))
                     .Select(dt => dt.TagId)
                     .ToListAsync();
@@ -700,8 +700,8 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                     })
                     .ToList();
 
-                egs.DealTags.AddRange(newDealTags);
-                await egs.SaveChangesAsync();
+                _db.DealTags.AddRange(newDealTags);
+                await _db.SaveChangesAsync();
                 #endregion
 
                 #region return response

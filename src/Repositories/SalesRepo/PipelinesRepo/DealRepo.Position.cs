@@ -22,7 +22,7 @@ public partial class DealRepo : IDealRepo
         await using var transaction = await dB.Database.BeginTransactionAsync();
         try
         {
-            var userId = lazyHttp.Value.ExtractUserId();
+            var userId = _jwtToken.ExtractUserId();
             var parentId = new ExtractParentId(dB);
             var workspaceId = await parentId.GetParentIdAsync(userId);
 
@@ -75,7 +75,7 @@ public partial class DealRepo : IDealRepo
                         dealModel.MovedFromId = dealModel.BoardId;
                         dealModel.UpdatedAt = DateTime.UtcNow;
                         
-                        await lazyAction.Value.CreatDealLog(
+                        await _dealLogRepository.CreatDealLog(
                             userId: userId, 
                             dealId: dealModel.Id, 
                             recordNote: $"<div><div>Deal moves to</div>" +

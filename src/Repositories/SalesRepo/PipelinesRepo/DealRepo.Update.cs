@@ -44,7 +44,7 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
         try{
             // getUserId is the caller's own id and is kept for the log entry; the ownership check
             // and the tag update use the parent id that it resolves to.
-            var getUserId = _accessor.ExtractUserId();
+            var getUserId = _jwtToken.ExtractUserId();
             ExtractParentId helper = new ExtractParentId(_context);
             Guid userId = await helper.GetParentIdAsync(getUserId);
 
@@ -492,14 +492,14 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                         ReasonId = dealDto.reasonId.Value,
                         ReasonRemarkId = !string.IsNullOrEmpty(dealDto.ReasonRemarkId) ? Guid.Parse(dealDto.ReasonRemarkId) : Guid.Empty
                     };
-                    await _crr.UpdateDealReason(reasonInfo);
+                    await _dealReasonRepository.UpdateDealReason(reasonInfo);
                 }else{
                     var reasonInfo = new AddDealReasonDto{
                         DealId = existingDeal.Id,
                         ReasonId = dealDto.reasonId.Value,
                         ReasonRemarkId = !string.IsNullOrEmpty(dealDto.ReasonRemarkId) ? Guid.Parse(dealDto.ReasonRemarkId) : Guid.Empty
                     };
-                    await _crr.UpdateDealReason(reasonInfo);
+                    await _dealReasonRepository.UpdateDealReason(reasonInfo);
                 }
             }
 

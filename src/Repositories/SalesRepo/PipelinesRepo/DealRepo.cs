@@ -28,27 +28,19 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
         private readonly IDealReasonRepo _dealReasonRepository;
         private readonly ILogger<DealRepo> _logger;
         // The other pieces name these dependencies differently.
-        private DatabaseContext egs => _db;
         private DatabaseContext _lorrafenContext => _db;
         private DatabaseContext _context => _db;
         private DatabaseContext _dbContext => _db;
         private DatabaseContext dB => _db;
-        private IJwtToken egt => _jwtToken;
         private IJwtToken _lorrafenHelper => _jwtToken;
-        private IJwtToken _extractUserIdFromToken => _jwtToken;
         private IJwtToken _jwt => _jwtToken;
         private IJwtToken _jwtAuth => _jwtToken;
-        private IJwtToken _accessor => _jwtToken;
-        private Lazy<IJwtToken> lazyHttp => new(() => _jwtToken);
-        private ITimezoneHelper egv => _timezone;
         private ITimezoneHelper _lorrafenTimezoneHelper => _timezone;
         private IDealLogRepo _lorrafenLogService => _dealLogRepository;
         private IDealLogRepo _dealLogRepo => _dealLogRepository;
         private IDealLogRepo _logService => _dealLogRepository;
-        private Lazy<IDealLogRepo> lazyAction => new(() => _dealLogRepository);
         private IDealReasonRepo _lorrafenDealReasonRepo => _dealReasonRepository;
         private IDealReasonRepo _dealReasonRepo => _dealReasonRepository;
-        private IDealReasonRepo _crr => _dealReasonRepository;
 
         public DealRepo(ILogger<DealRepo> logger, DatabaseContext _context, IJwtToken _jwt, IDealLogRepo _dealLogRepo,
             ITimezoneHelper _timezoneHelper, IDealReasonRepo _dealReasonRepo)
