@@ -118,7 +118,7 @@ namespace syreren.Repositories.Dashboard
                     currentStartDate = _timezoneHelper.ConvertToUtc(Enddate, userTimezone);
                     currentEndDate = _timezoneHelper.ConvertToUtc(inclusiveEndDate, userTimezone);
                 }
-                var deals1 = await GetDealsByUser(currentStartDate, currentEndDate, dto.DealsUserTeamId);
+                var dealsByUser = await GetDealsByUser(currentStartDate, currentEndDate, dto.DealsUserTeamId);
                 // Dates are turned back to local time so categories line up with the user's
                 // calendar rather than UTC.
                 if (dto.FilterBy.HasValue)
@@ -145,7 +145,7 @@ namespace syreren.Repositories.Dashboard
                 {
                     // Deal dates are parsed back from strings, so the grouping key must match the
                     // format produced for the categories.
-                    var filteredDeals = deals1.Where(g => FormatDateForGrouping(DateTime.Parse(g.Date), dto.FilterBy, duration) == category);
+                    var filteredDeals = dealsByUser.Where(g => FormatDateForGrouping(DateTime.Parse(g.Date), dto.FilterBy, duration) == category);
                     assignedCounts.Add(filteredDeals.Sum(d => d.Assigned));
                     openCounts.Add(filteredDeals.Sum(d => d.Open));
                     wonCounts.Add(filteredDeals.Sum(d => d.Won));

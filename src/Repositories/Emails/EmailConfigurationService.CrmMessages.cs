@@ -51,50 +51,50 @@ namespace syreren.Repositories.Emails
                         // without any error, and the loop moves on.
                         if (thread.StatusCode == 200)
                         {
-                            dynamic message1 = thread.Data;
-                            var conversationId = message1.ConversationId;
+                            dynamic outlookMessage = thread.Data;
+                            var conversationId = outlookMessage.ConversationId;
                             dynamic threadRes = await GetOutlookMessageThreads(message.Email.AccessToken, conversationId);
-                            res.Id = message1.Id;
-                            res.To = message1.To;
-                            res.From = message1.From;
-                            res.FromEmailAddress = message1.FromEmailAddress;
-                            res.Subject = message1.Subject;
-                            res.ReceivedDate = message1.ReceivedDate;
+                            res.Id = outlookMessage.Id;
+                            res.To = outlookMessage.To;
+                            res.From = outlookMessage.From;
+                            res.FromEmailAddress = outlookMessage.FromEmailAddress;
+                            res.Subject = outlookMessage.Subject;
+                            res.ReceivedDate = outlookMessage.ReceivedDate;
                             res.EmailAccountId = message.EmailId;
                             res.EmailProvider = message.Email.EmailServiceProvider;
-                            res.IsDraft = message1.IsDraft;
-                            res.BodyContent = message1.BodyContent;
-                            res.HasAttachment = message1.HasAttachment;
-                            res.BodyPreview = message1.BodyPreview;
+                            res.IsDraft = outlookMessage.IsDraft;
+                            res.BodyContent = outlookMessage.BodyContent;
+                            res.HasAttachment = outlookMessage.HasAttachment;
+                            res.BodyPreview = outlookMessage.BodyPreview;
                             // True when the sender differs from the account's own address,
                             // compared exactly, so a difference in letter case gives true.
-                            res.IsIncoming = userEmail != message1.FromEmailAddress;
+                            res.IsIncoming = userEmail != outlookMessage.FromEmailAddress;
                             res.MyEmail = message.Email.UserEmail;
                             // Messages threads
                             if (threadRes.StatusCode == 200)
                             {
                                 foreach (var item in threadRes.Data)
                                 {
-                                    CrmMessageListResponse tRes = new();
-                                    tRes.Id = item.Id;
-                                    tRes.To = item.To;
-                                    tRes.From = item.From;
-                                    tRes.FromEmailAddress = item.FromEmailAddress;
-                                    tRes.Subject = item.Subject;
-                                    tRes.ReceivedDate = item.ReceivedDate;
-                                    tRes.BodyContent = item.BodyContent;
-                                    tRes.BodyPreview = item.BodyPreview;
+                                    CrmMessageListResponse reply = new();
+                                    reply.Id = item.Id;
+                                    reply.To = item.To;
+                                    reply.From = item.From;
+                                    reply.FromEmailAddress = item.FromEmailAddress;
+                                    reply.Subject = item.Subject;
+                                    reply.ReceivedDate = item.ReceivedDate;
+                                    reply.BodyContent = item.BodyContent;
+                                    reply.BodyPreview = item.BodyPreview;
                                     // Replies inherit the account id and provider from the stored
                                     // parent row, not from the thread data.
-                                    tRes.EmailAccountId = message.EmailId;
-                                    tRes.EmailProvider = message.Email.EmailServiceProvider;
-                                    tRes.IsDraft = item.IsDraft;
-                                    tRes.HasAttachment = item.HasAttachment;
-                                    tRes.IsIncoming = userEmail != item.FromEmailAddress;
+                                    reply.EmailAccountId = message.EmailId;
+                                    reply.EmailProvider = message.Email.EmailServiceProvider;
+                                    reply.IsDraft = item.IsDraft;
+                                    reply.HasAttachment = item.HasAttachment;
+                                    reply.IsIncoming = userEmail != item.FromEmailAddress;
                                     // Inserting each reply at the front reverses the order in
                                     // which the thread call returns them, so the last one returned
                                     // ends up first in Threads.
-                                    res.Threads.Insert(0, tRes);
+                                    res.Threads.Insert(0, reply);
                                 }
                             }
                             results.Add(res);

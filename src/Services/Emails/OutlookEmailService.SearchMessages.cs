@@ -115,7 +115,7 @@ public partial class OutlookEmailService : IEmailService
                     && !(seenConversationIds.Contains(conversationId)))
                     {
                         seenConversationIds.Add(conversationId);
-                        ListMessageResponse messages2 = new ListMessageResponse()
+                        ListMessageResponse syncedMessage = new ListMessageResponse()
                         {
                             Id = (string)msg["id"],
                             BccRecipients = (dynamic)(((bool)(msg["bccRecipients"] != null)) ? msg["bccRecipients"].ToObject<List<Recipient>>() : new List<Recipient>()),
@@ -138,7 +138,7 @@ public partial class OutlookEmailService : IEmailService
                             IsFlag = false,
                             Threads = new List<ListMessageResponse>()
                         };
-                        syncedMessages.Add(messages2);
+                        syncedMessages.Add(syncedMessage);
                     }
                 }
 

@@ -49,14 +49,14 @@ public partial class OutlookEmailService : IEmailService
 
         var client = new FluentClient(_configuration["AzureAd:AUTHORITY"]!);
 
-        var _tokenReqParms = new FormUrlEncodedContent(new[]
+        var tokenRequest = new FormUrlEncodedContent(new[]
         {
             new KeyValuePair<string, string>("client_id", _clientId),
             new KeyValuePair<string, string>("client_secret", _clientSecret),
             new KeyValuePair<string, string>("refresh_token", refreshToken),
             new KeyValuePair<string, string>("grant_type", "refresh_token")
         });
-        var result = await client.PostAsync("oauth2/v2.0/token", _tokenReqParms).AsString();
+        var result = await client.PostAsync("oauth2/v2.0/token", tokenRequest).AsString();
             // The reply is parsed as dynamic JSON, so a missing field reads as null instead of
             // throwing.
             var tokenResponse = JsonConvert.DeserializeObject<dynamic>(result);
@@ -91,7 +91,7 @@ public partial class OutlookEmailService : IEmailService
         // issued, or the endpoint rejects the code.
         var client = new FluentClient(_configuration["AzureAd:AUTHORITY"]!);
 
-        var __tokenReqParms = new FormUrlEncodedContent(new[]
+        var tokenRequest = new FormUrlEncodedContent(new[]
         {
             new KeyValuePair<string, string>("client_id", _clientId),
             new KeyValuePair<string, string>("code", generateAccessTokenDto.AuthorizationCode),
@@ -99,8 +99,8 @@ public partial class OutlookEmailService : IEmailService
             new KeyValuePair<string, string>("redirect_uri", _redirectUri),
             new KeyValuePair<string, string>("grant_type", "authorization_code")
         });
-        var result2 = await client.PostAsync("oauth2/v2.0/token", __tokenReqParms).AsString();
-            var tokenResponse = JsonConvert.DeserializeObject<dynamic>(result2);
+        var result = await client.PostAsync("oauth2/v2.0/token", tokenRequest).AsString();
+            var tokenResponse = JsonConvert.DeserializeObject<dynamic>(result);
             
             response.StatusCode = 200;
             response.Message = "Access token generated successfully!";

@@ -129,9 +129,9 @@ namespace syreren.Repositories.Analytics.ModuleAnalytics
             // The open and closed counts come from the same period and filter as this request,
             // scoped to this mailbox's id.
             var metrics = GetOpenedClosedGraphDataAsync(counterDto);
-            dynamic data1 = metrics?.Result?.Data;
+            dynamic openedClosed = metrics?.Result?.Data;
 
-            if (data1 is null || data1.series is null)
+            if (openedClosed is null || openedClosed.series is null)
             {
                 email.ClosedEmailCount = "0";
                 email.OpenEmailCount = "0";
@@ -140,8 +140,8 @@ namespace syreren.Repositories.Analytics.ModuleAnalytics
             {
                 // Series index 0 holds the closed count and index 1 the open count; the order must
                 // match what GetOpenClosedAnalyticsAsync produces.
-                email.ClosedEmailCount = ((int)data1.series[0]).ToString();
-                email.OpenEmailCount = ((int)data1.series[1]).ToString();
+                email.ClosedEmailCount = ((int)openedClosed.series[0]).ToString();
+                email.OpenEmailCount = ((int)openedClosed.series[1]).ToString();
             }
 
             // Calculate average response time

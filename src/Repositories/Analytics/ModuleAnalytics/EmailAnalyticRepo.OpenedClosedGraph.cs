@@ -118,12 +118,12 @@ public partial class EmailAnalyticRepo : IEmailAnalyticRepo
                             thread.OrderBy(msg => msg.ReceivedDateTime).ToList()))
                         .ToList();
                     // Iterate
-                    foreach (var current1 in groupedMessages!)
+                    foreach (var conversationThread in groupedMessages!)
                     {
                         // Only the earliest message (by received time) that carries extended
                         // properties decides the thread; later marks in the same conversation are
                         // ignored.
-                        var results = current1.Messages.Where(query => query.SingleValueExtendedProperties != null)
+                        var results = conversationThread.Messages.Where(query => query.SingleValueExtendedProperties != null)
                             .FirstOrDefault();
                         // A thread with no message carrying the expanded property is counted as
                         // opened, so unmarked conversations default to opened.

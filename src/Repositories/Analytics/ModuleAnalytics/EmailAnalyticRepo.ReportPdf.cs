@@ -31,8 +31,8 @@ public partial class EmailAnalyticRepo : IEmailAnalyticRepo
         {
             var userTimezone = _jwtToken.ExtractTimezone();
             var authUserId = _jwtToken.ExtractUserId();
-            var tokenDecodingPerson = new ExtractParentId(_dbContext);
-            var parentId = await tokenDecodingPerson.GetParentIdAsync(authUserId);
+            var extractParentId = new ExtractParentId(_dbContext);
+            var parentId = await extractParentId.GetParentIdAsync(authUserId);
 
             var generatedReport = await _dbContext.RequestedReports
                 .AsNoTracking()

@@ -56,10 +56,10 @@ namespace syreren.Repositories.Analytics.ModuleAnalytics
                 var extractParentId = new ExtractParentId(_dbContext);
                 var parentId = await extractParentId.GetParentIdAsync(authUserId);
 
-                var getPermission = new GetVisibilityLevel(_dbContext);
+                var getVisibilityLevel = new GetVisibilityLevel(_dbContext);
                 // The module name must match the stored permission entry exactly for the
                 // visibility lookup to apply.
-                var visibilityLevel = await getPermission.GetVisibilityAsync(authUserId, "Module Based Analytics");
+                var visibilityLevel = await getVisibilityLevel.GetVisibilityAsync(authUserId, "Module Based Analytics");
 
                 var personalAccounts = new List<EmailAnalyticAccountListResponse>();
                 var sharedAccounts = new List<EmailAnalyticAccountListResponse>();

@@ -231,7 +231,7 @@ namespace syreren.Repositories.GlobalModulesRepo.ListRepo
                                                 switch (customFieldContactValue.SubType)
                                                 {
                                                     case SubType.Number:
-                                                        bool isNumber = int.TryParse(customFieldDto.value, out int dummyVariable1);
+                                                        bool isNumber = int.TryParse(customFieldDto.value, out _);
                                                         if (!isNumber)
                                                         {
                                                             if (errorList.ContainsKey(fieldName))
@@ -245,7 +245,7 @@ namespace syreren.Repositories.GlobalModulesRepo.ListRepo
                                                         }
                                                         break;
                                                     case SubType.LongNumber:
-                                                        bool isLongNumber = long.TryParse(customFieldDto.value, out long dummyVariable2);
+                                                        bool isLongNumber = long.TryParse(customFieldDto.value, out _);
                                                         if (!isLongNumber)
                                                         {
                                                             if (errorList.ContainsKey(fieldName))
@@ -259,7 +259,7 @@ namespace syreren.Repositories.GlobalModulesRepo.ListRepo
                                                         }
                                                         break;
                                                     case SubType.Decimal:
-                                                        bool isDecimal = decimal.TryParse(customFieldDto.value, out decimal dummyVariable3);
+                                                        bool isDecimal = decimal.TryParse(customFieldDto.value, out _);
                                                         if (!isDecimal)
                                                         {
                                                             if (errorList.ContainsKey(fieldName))
@@ -309,9 +309,9 @@ namespace syreren.Repositories.GlobalModulesRepo.ListRepo
                                     case CustomFieldType.Tel:
                                         if (customFieldDto.value != null && customFieldDto.value != "")
                                         {
-                                            if (long.TryParse(customFieldDto.value.ToString(), out long dummyVariable))
+                                            if (long.TryParse(customFieldDto.value.ToString(), out long longNumber))
                                             {
-                                                var length = $"{dummyVariable}".Length;
+                                                var length = $"{longNumber}".Length;
                                                 if (length > customFieldContactValue.PhoneCharacterLength)
                                                 {
                                                     if (errorList.ContainsKey(fieldName))
@@ -408,13 +408,13 @@ namespace syreren.Repositories.GlobalModulesRepo.ListRepo
                 if (contactDto.CustomFields != null)
                 foreach (var customField in contactDto.CustomFields)
                 {
-                    var navConcernsToContactTemp = new ContactCustomField();
+                    var contactCustomField = new ContactCustomField();
 
-                    navConcernsToContactTemp.ContactId = newContact.Id;
-                    navConcernsToContactTemp.CustomFieldContactId = customField.key;
-                    navConcernsToContactTemp.FieldValue = customField.value;
+                    contactCustomField.ContactId = newContact.Id;
+                    contactCustomField.CustomFieldContactId = customField.key;
+                    contactCustomField.FieldValue = customField.value;
 
-                    _context.ContactCustomFields.Add(navConcernsToContactTemp);
+                    _context.ContactCustomFields.Add(contactCustomField);
                 }
 
                 await _context.SaveChangesAsync();

@@ -184,10 +184,10 @@ public partial class ActivityRepo : IActivitiesRepo
         dbContext.ActivityTeams.RemoveRange(existingActivityTeam);
         await dbContext.SaveChangesAsync();
         var activityTeams =  repeatActivities.SelectMany(repeatActivity=>
-            teamIds.Select(teamd => new ActivityTeam
+            teamIds.Select(teamId => new ActivityTeam
             {
                 ActivityId = repeatActivity.Id,
-                TeamId = Guid.Parse(teamd)
+                TeamId = Guid.Parse(teamId)
             })).ToList();
 
         dbContext.ActivityTeams.AddRange(activityTeams);

@@ -49,8 +49,8 @@ namespace syreren.Repositories.SalesRepo.ActivitiesRepo
                 var userId = this.jwt.ExtractUserId();
                 var userIdParsed = Guid.Parse(userId.ToString());             
 
-                var getTeamId = new ExtractParentId(context);
-                var parentId = await getTeamId.GetParentIdAsync(userIdParsed);
+                var extractParentId = new ExtractParentId(context);
+                var parentId = await extractParentId.GetParentIdAsync(userIdParsed);
 
                 var getUserVisibility = new GetVisibilityLevel(this.context);
                 var userVisibility = await getUserVisibility.GetVisibilityAsync(userIdParsed, "Activities");

@@ -196,7 +196,7 @@ public partial class DealRepo : IDealRepo
     /// Returns display text with a sort priority: 1 for no open activity, 2 for overdue, 3 for
     /// today, tomorrow or later. d.Activities must be loaded, since its Count is read directly.
     /// </summary>
-    public static (string statusText1, int priority) GetLastActivityStatusText(Deal d, ITimezoneHelper timezoneHelper, string userTimeZone)
+    public static (string statusText, int priority) GetLastActivityStatusText(Deal d, ITimezoneHelper timezoneHelper, string userTimeZone)
     {
         // String Contents
         const string noActivity = "No Activity";

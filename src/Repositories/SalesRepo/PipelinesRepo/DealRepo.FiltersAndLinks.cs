@@ -333,11 +333,11 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
         public async Task<ResponseType> UpdateDealDisplayFields(List<UpdateDisplayFields> dto)
         {
             var ids = dto.Select(x => x.FieldId).ToList();
-            var dealdp = await _db.DealDisplayFields.Where(x => ids.Contains(x.Id)).ToListAsync();
-            if (dealdp.Any())
+            var displayFields = await _db.DealDisplayFields.Where(x => ids.Contains(x.Id)).ToListAsync();
+            if (displayFields.Any())
             {
                 var dict = dto.ToDictionary(x => x.FieldId);
-                foreach (var d in dealdp)
+                foreach (var d in displayFields)
                 {
                     if (dict.TryGetValue(d.Id, out var f))
                     {

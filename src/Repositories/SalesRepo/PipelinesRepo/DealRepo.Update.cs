@@ -241,8 +241,8 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                                                     // and 2147483647; anything larger, such as
                                                     // 3000000000, is reported as invalid and needs the
                                                     // LongNumber subtype.
-                                                    var isN = int.TryParse(customFieldDto.value.ToString(), out int number);
-                                                    if(!isN){
+                                                    var isNumber = int.TryParse(customFieldDto.value.ToString(), out int number);
+                                                    if(!isNumber){
                                                         if (errors.ContainsKey(cfKey))
                                                         {
                                                             // If key exists, add the value to the existing list
@@ -256,8 +256,8 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                                                     }
                                                     break;
                                                 case Utils.Enums.CustomFields.SubType.LongNumber:
-                                                    var isLN = long.TryParse(customFieldDto.value.ToString(), out long longNumber);
-                                                    if(!isLN){
+                                                    var isLongNumber = long.TryParse(customFieldDto.value.ToString(), out long longNumber);
+                                                    if(!isLongNumber){
                                                         if (errors.ContainsKey(cfKey))
                                                         {
                                                             // If key exists, add the value to the existing list
@@ -274,8 +274,8 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                                                     // decimal.TryParse uses the current culture, so the
                                                     // accepted decimal separator depends on the server's
                                                     // culture settings.
-                                                    var isD = decimal.TryParse(customFieldDto.value.ToString(), out decimal decimalN);
-                                                    if(!isD){
+                                                    var isDecimal = decimal.TryParse(customFieldDto.value.ToString(), out decimal decimalN);
+                                                    if(!isDecimal){
                                                         if (errors.ContainsKey(cfKey))
                                                         {
                                                             // If key exists, add the value to the existing list
@@ -289,8 +289,8 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                                                     }
                                                     break;
                                                 case Utils.Enums.CustomFields.SubType.Percent:
-                                                    var isP = IsPercentage(customFieldDto.value);
-                                                    if(!isP){
+                                                    var isPercentage = IsPercentage(customFieldDto.value);
+                                                    if(!isPercentage){
                                                         if (errors.ContainsKey(cfKey))
                                                         {
                                                             // If key exists, add the value to the existing list

@@ -414,17 +414,17 @@ public partial class PipelineRepo : IPipelineRepo
         ResponseType response = new ResponseType();
         try
         {
-            var Guid_authUserId = Guid.Parse(_jwt.ExtractUserId().ToString());
+            var authUserId = Guid.Parse(_jwt.ExtractUserId().ToString());
 
             var extractParentId = new ExtractParentId(_context);
-            var Guid_parentId = await extractParentId.GetParentIdAsync(Guid_authUserId);
+            var parentId = await extractParentId.GetParentIdAsync(authUserId);
 
 
             var teamData = await (from pt in _context.PipelineTeams
                                   join user in _context.UserTeams
                                   on pt.TeamId equals user.TeamId
                                   where pt.PipelineId == pipelineId &&
-                                  (user.UserId == Guid_authUserId ? true : user.User.ParentId == Guid_parentId)
+                                  (user.UserId == authUserId ? true : user.User.ParentId == parentId)
                                   group new { user, pt } by new { pt.TeamId, pt.Team.Name } into groupedTeams
                                   select new PipelineTeamDropDown()
                                   {

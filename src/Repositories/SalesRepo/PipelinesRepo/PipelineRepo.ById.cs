@@ -54,8 +54,8 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                 }
 
                 var userId = _jwt.ExtractUserId();
-                var tmpParentId = new ExtractParentId(_context);
-                Guid parentId = await tmpParentId.GetParentIdAsync(userId);
+                var extractParentId = new ExtractParentId(_context);
+                Guid parentId = await extractParentId.GetParentIdAsync(userId);
 
                 VisibilityLevel visibilityLevel =
                     await new GetVisibilityLevel(_context).GetVisibilityAsync(userId, "Deals");
