@@ -154,7 +154,7 @@ namespace syreren.Controllers.Sales.Pipelines
         /// from the request body alone.
         /// </summary>
         [HttpPut("{id}")]
-        public async Task<IActionResult> UpdatePipeline2(
+        public async Task<IActionResult> UpdatePipeline(
             UpdatePipelineDto updatePipelineDto
         )
         {
