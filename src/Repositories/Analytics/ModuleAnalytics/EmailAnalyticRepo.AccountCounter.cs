@@ -9,6 +9,7 @@ using Pathoschild.Http.Client;
 using System.Net.Mail;
 using System.IO.Compression;
 using System;
+using syreren.Utils.Enums;
 using syreren.Utils.Helper;
 
 namespace syreren.Repositories.Analytics.ModuleAnalytics
@@ -47,13 +48,12 @@ namespace syreren.Repositories.Analytics.ModuleAnalytics
                         : new DateTimeOffset(endDate).ToString("o");
 
 
-                // Only connected Outlook rows with a non-empty access token count. AccessType 0
-                // rows must belong to the caller, and AccessType 1 rows must belong to the parent
-                // account. Any other AccessType never matches.
+                // Only connected Outlook rows with a non-empty access token count. Personal rows must
+                // belong to the caller, and Shared rows must belong to the parent account. Any other AccessType never matches.
                 var count = await _dbContext.Emails.AsNoTracking()
                 .Where(query => query.EmailServiceProvider.ToLower() == "outlook" && query.IsConnected == true
                 && query.AccessToken != "" &&
-                ((query.AccessType == 0 && query.UserId == authUserId) || ((int)query.AccessType == 1 && query.UserId == parentId)))
+                ((query.AccessType == EmailAccessType.Personal && query.UserId == authUserId) || (query.AccessType == EmailAccessType.Shared && query.UserId == parentId)))
                 .Select(query => new
                 {
                     Id = query.Id,

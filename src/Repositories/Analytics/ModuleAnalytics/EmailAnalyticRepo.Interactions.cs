@@ -4,6 +4,7 @@ using syreren.DTO.Analytics.ModuleAnalytics.Email;
 using syreren.Models;
 using syreren.Responses.emails;
 using syreren.Utils.Config;
+using syreren.Utils.Enums;
 using syreren.Utils.Helper;
 using syreren.Utils.ResponseTypes;
 using Microsoft.EntityFrameworkCore;
@@ -23,14 +24,14 @@ namespace syreren.Repositories.Analytics.ModuleAnalytics
         var parentIdService = new ExtractParentId(_dbContext);
         var parentId = await parentIdService.GetParentIdAsync(authUserId);
 
-        // AccessType 0 is a mailbox owned by the caller, and AccessType 1 is one owned by the
-        // caller's parent account. Only connected Outlook mailboxes with a non-empty token are
+        // A Personal mailbox is owned by the caller, and a Shared one by the caller's parent
+        // account. Only connected Outlook mailboxes with a non-empty token are
         // taken.
         var data = await _dbContext.Emails
             .Where(query =>
                 (query.EmailServiceProvider.ToLower() == "outlook" && query.IsConnected == true && query.AccessToken != "") &&
-                ((query.AccessType == 0 && query.UserId == authUserId) ||
-                 ((int)query.AccessType == 1 && query.UserId == parentId)))
+                ((query.AccessType == EmailAccessType.Personal && query.UserId == authUserId) ||
+                 (query.AccessType == EmailAccessType.Shared && query.UserId == parentId)))
             .ToListAsync();
 
         // If the caller has no usable mailbox, the method returns 404 before any Graph call is

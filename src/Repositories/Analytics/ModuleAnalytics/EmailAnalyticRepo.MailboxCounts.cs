@@ -3,6 +3,7 @@ using Microsoft.Graph;
 using syreren.DTO.Analytics.ModuleAnalytics.Email;
 using syreren.Models;
 using syreren.Utils.DataStrucUtils.CollectionsHelper.Tuples;
+using syreren.Utils.Enums;
 using syreren.Utils.Helper;
 using syreren.Utils.ResponseTypes;
 using Message = Microsoft.Graph.Models.Message;
@@ -179,7 +180,7 @@ public partial class EmailAnalyticRepo : IEmailAnalyticRepo
 
         var mailboxes = await _dbContext.Emails
             .Where(query => query.EmailServiceProvider.ToLower() == "outlook" && query.IsConnected == true && query.AccessToken != "" &&
-                (((int)query.AccessType == 0 && query.UserId == authUserId) || ((int)query.AccessType == 1 && query.UserId == parentId)) &&
+                ((query.AccessType == EmailAccessType.Personal && query.UserId == authUserId) || (query.AccessType == EmailAccessType.Shared && query.UserId == parentId)) &&
                 (accountId == null || query.Id == accountId))
             .ToListAsync();
 

@@ -3,6 +3,7 @@ using syreren.DTO.Analytics.ModuleAnalytics.Email;
 using syreren.Models;
 using syreren.Utils.Config;
 using syreren.Utils.DataStrucUtils.CollectionsHelper.Tuples;
+using syreren.Utils.Enums;
 using syreren.Utils.Helper;
 using syreren.Utils.ResponseTypes;
 using MailKit;
@@ -41,8 +42,8 @@ public partial class EmailAnalyticRepo : IEmailAnalyticRepo
                 query.EmailServiceProvider.ToLower() == "outlook" &&
                 query.IsConnected == true &&
                 query.AccessToken != "" &&
-                (((int)query.AccessType == 0 && query.UserId == authUserId) ||
-                 ((int)query.AccessType == 1 && query.UserId == parentId)));
+                ((query.AccessType == EmailAccessType.Personal && query.UserId == authUserId) ||
+                 (query.AccessType == EmailAccessType.Shared && query.UserId == parentId)));
             // With account id
             if (dto.AccountId.HasValue)
             {
