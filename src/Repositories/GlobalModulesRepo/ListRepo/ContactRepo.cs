@@ -74,7 +74,7 @@ namespace syreren.Repositories.GlobalModulesRepo.ListRepo
                     var isEmailExist = _context.Contacts.Where(x => x.Email.ToLower() == contactDto.email.ToLower() && x.UserId == parentId).Any();
                     if (isEmailExist)
                     {
-                        response.StatusCode = 409;
+                        response.StatusCode = StatusCodes.Status409Conflict;
                         response.Message = "Contact already exist with the same email.";
                         return response;
                     }
@@ -85,7 +85,7 @@ namespace syreren.Repositories.GlobalModulesRepo.ListRepo
                     var isPhoneExist = _context.Contacts.Where(x => x.Phone == contactDto.phone && x.UserId == parentId).Any();
                     if (isPhoneExist)
                     {
-                        response.StatusCode = 409;
+                        response.StatusCode = StatusCodes.Status409Conflict;
                         response.Message = "Contact already exist with the same phone number.";
                         return response;
                     }

@@ -186,7 +186,7 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                     await _db.SaveChangesAsync();
                 }
 
-                response.StatusCode = 200;
+                response.StatusCode = SyreRenConstants.Status200Success;
                 response.Message = "Deal updated successfully.";
             }
             catch (Exception e)
