@@ -24,8 +24,7 @@ namespace syreren.Repositories.GlobalModulesRepo.ListRepo
 
                 // step 2: extract the organization id to get the root user id
                 var organizationIdHelper = new ExtractParentId(_context);
-                // A user id that is not a GUID makes Parse throw, which ends in the 500 branch.
-                Guid parentId = Guid.Parse((user_id.ToString()));
+                Guid parentId = user_id;
                 parentId = await organizationIdHelper.GetParentIdAsync(parentId);
 
 

@@ -29,7 +29,7 @@ namespace syreren.Repositories.GlobalModulesRepo.ListRepo
                 var validFilter = new PaginationFilter(paginationFilter.PageNumber, paginationFilter.PageSize);
 
                 var userGuidId = _jwt.ExtractUserId();
-                var UserId = Guid.Parse(userGuidId.ToString());
+                var UserId = userGuidId;
 
                 var extractParentId = new ExtractParentId(_context);
                 var parentId = await extractParentId.GetParentIdAsync(UserId);

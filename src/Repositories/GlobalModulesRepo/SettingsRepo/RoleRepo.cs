@@ -361,7 +361,7 @@ namespace syreren.Repositories.GlobalModulesRepo.SettingsRepo
 
                     var userId = _jwt.ExtractUserId();
 
-                    Guid parentId = Guid.Parse(userId.ToString());
+                    Guid parentId = userId;
 
                     var _extractParentId = new ExtractParentId(_dbContext);
                     parentId = await _extractParentId.GetParentIdAsync(parentId);
@@ -381,7 +381,7 @@ namespace syreren.Repositories.GlobalModulesRepo.SettingsRepo
                     var role = new Role
                     {
                         Name = roleDto.Name,
-                        UserId = Guid.Parse(parentId.ToString()),
+                        UserId = parentId,
                         CreatedAt = DateTime.UtcNow,
                         UpdatedAt = DateTime.UtcNow
                     };

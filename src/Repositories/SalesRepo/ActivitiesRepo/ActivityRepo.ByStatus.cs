@@ -47,7 +47,7 @@ namespace syreren.Repositories.SalesRepo.ActivitiesRepo
                 Guid? activityStatusId = statusId != Guid.Empty ? statusId : null;
 
                 var userId = this.jwt.ExtractUserId();
-                var userIdParsed = Guid.Parse(userId.ToString());             
+                var userIdParsed = userId;             
 
                 var extractParentId = new ExtractParentId(context);
                 var parentId = await extractParentId.GetParentIdAsync(userIdParsed);

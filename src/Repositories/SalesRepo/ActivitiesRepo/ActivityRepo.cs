@@ -69,7 +69,7 @@ namespace syreren.Repositories.SalesRepo.ActivitiesRepo
                 string dateFormat = jwt.ExtractDateFormat();
                 string timeFormat = jwt.ExtractTimeFormat();
 
-                Guid userId = Guid.Parse(jwt.ExtractUserId().ToString());
+                Guid userId = jwt.ExtractUserId();
 
                 var parentIdExtractor = new ExtractParentId(dbContext);
                 var parentId = await parentIdExtractor.GetParentIdAsync(userId);
@@ -144,7 +144,7 @@ namespace syreren.Repositories.SalesRepo.ActivitiesRepo
                     return response;
                 }
 
-                Guid userId = Guid.Parse(jwt.ExtractUserId().ToString());
+                Guid userId = jwt.ExtractUserId();
 
                 // dynamically get parentId
                 var parentIdExtractor = new ExtractParentId(dbContext);

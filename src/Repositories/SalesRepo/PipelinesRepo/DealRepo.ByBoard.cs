@@ -33,7 +33,7 @@ public partial class DealRepo : IDealRepo
             var userTimeFormat = _jwt.ExtractTimeFormat();
             // Guid.Parse throws on a malformed user id claim. That exception reaches the catch
             // below and becomes a 500.
-            var authUserId = Guid.Parse(_jwt.ExtractUserId().ToString());
+            var authUserId = _jwt.ExtractUserId();
             var parentId = await new ExtractParentId(_context).GetParentIdAsync(authUserId);
             var visibilityLevel =
                 await new GetVisibilityLevel(_context).GetVisibilityAsync(authUserId, "Deals");

@@ -114,7 +114,7 @@ public partial class PipelineRepo : IPipelineRepo
 
     private async Task<string> GetPipelineCloneName(string pipelineName)
     {
-        Guid authUserId = Guid.Parse(_jwt.ExtractUserId().ToString());
+        Guid authUserId = _jwt.ExtractUserId();
 
         var extractParentId = new ExtractParentId(_context);
         Guid parentId = await extractParentId.GetParentIdAsync(authUserId);
@@ -414,7 +414,7 @@ public partial class PipelineRepo : IPipelineRepo
         ResponseType response = new ResponseType();
         try
         {
-            var authUserId = Guid.Parse(_jwt.ExtractUserId().ToString());
+            var authUserId = _jwt.ExtractUserId();
 
             var extractParentId = new ExtractParentId(_context);
             var parentId = await extractParentId.GetParentIdAsync(authUserId);
@@ -450,7 +450,7 @@ public partial class PipelineRepo : IPipelineRepo
         ResponseType response = new ResponseType();
         try
         {
-            Guid authUserId = Guid.Parse(_jwt.ExtractUserId().ToString());
+            Guid authUserId = _jwt.ExtractUserId();
 
             var extractParentId = new ExtractParentId(_context);
             Guid parentId = await extractParentId.GetParentIdAsync(authUserId);

@@ -20,7 +20,7 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
             try
             {
                 var userId = _jwt.ExtractUserId();
-                var loggedInUser = Guid.Parse(userId.ToString());
+                var loggedInUser = userId;
 
                 var parentIdHelper = new ExtractParentId(_context);
                 // Pipelines are stored under the account owner's id rather than the signed-in

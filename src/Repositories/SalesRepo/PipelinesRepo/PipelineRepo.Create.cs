@@ -55,8 +55,7 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
 
                 // Extract the user id from the token
                 var userId = _jwt.ExtractUserId();
-                // A token value that isn't a Guid throws here and ends up as a 500.
-                var sub = Guid.Parse(userId.ToString());
+                var sub = userId;
                 // Extract the parent user id
                 var extractParentId = new ExtractParentId(_context);
                 // The pipeline belongs to the parent account, and duplicate names are checked

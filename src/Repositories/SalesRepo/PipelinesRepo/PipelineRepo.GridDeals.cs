@@ -21,7 +21,7 @@ public partial class PipelineRepo : IPipelineRepo
     {
         var pipelineResponse = new PipelineDetailResponse();
 
-        var authUserId = Guid.Parse(_jwt.ExtractUserId().ToString());
+        var authUserId = _jwt.ExtractUserId();
         var visibility = await new GetVisibilityLevel(_context).GetVisibilityAsync(authUserId, "Deals");
 
         // Fetch pipeline data

@@ -14,9 +14,7 @@ public partial class PipelineRepo : IPipelineRepo
     public async Task<ResponseType> PinUnpinPipeline(pinDto pinDto)
     {
         ResponseType _response = new ResponseType();
-        // A user id that is not a GUID throws here, before the try, so it is not turned into a 500
-        // response.
-        var authUserId = Guid.Parse(_jwt.ExtractUserId().ToString()!);
+        var authUserId = _jwt.ExtractUserId();
         try
         {
             // The filtered Include loads only the caller's setting row for this pipeline, so the

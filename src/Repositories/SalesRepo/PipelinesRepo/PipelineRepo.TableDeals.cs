@@ -24,7 +24,7 @@ public partial class PipelineRepo : IPipelineRepo{
         string? userTimezone = _jwt.ExtractTimezone();
         string? userDateFormat = _jwt.ExtractDateFormat();
         string? userTimeFormat = _jwt.ExtractTimeFormat();
-        var authUserId = Guid.Parse(_jwt.ExtractUserId().ToString()!);
+        var authUserId = _jwt.ExtractUserId();
         // 1️⃣ Get visibility of the auth user
         var visibility = await new GetVisibilityLevel(_context).GetVisibilityAsync(authUserId, "Deals");
 

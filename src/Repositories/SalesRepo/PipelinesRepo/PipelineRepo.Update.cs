@@ -12,7 +12,7 @@ public partial class PipelineRepo : IPipelineRepo
     {
         var userId = _jwt.ExtractUserId();
 
-        var parentId = await new ExtractParentId(_context).GetParentIdAsync(Guid.Parse(userId.ToString()));
+        var parentId = await new ExtractParentId(_context).GetParentIdAsync(userId);
         var pipelineResult = new ResponseType();
         
         // A request naming both teams and users is refused before any transaction opens. Either

@@ -2,7 +2,7 @@
     public async Task<ResponseType> ViewPipelines(Guid userId, VisibilityLevel visibility)
     {
         ResponseType _response = new ResponseType();
-        var authUserId = Guid.Parse(_jwt.ExtractUserId().ToString()!);
+        var authUserId = _jwt.ExtractUserId();
         var pipelines = new List<Pipeline>();
         var _viewPipelines = new List<ViewPipelineDto>();
 

@@ -169,7 +169,7 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
             {
                 // The identity and visibility lookups run inside the try, so a malformed user id
                 // ends as a 500 response.
-                Guid authUserId = Guid.Parse(_jwt.ExtractUserId().ToString());
+                Guid authUserId = _jwt.ExtractUserId();
                 var extractService = new ExtractParentId(_context);
                 var parentId = await extractService.GetParentIdAsync(authUserId);
                 var getVisibilityLevel = new GetVisibilityLevel(_context);
@@ -202,7 +202,7 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
             var response = new ResponseType();
             try
             {
-                Guid authUserId = Guid.Parse(_jwt.ExtractUserId().ToString());
+                Guid authUserId = _jwt.ExtractUserId();
                 var extractService = new ExtractParentId(_context);
                 var data = await _context.Pipelines
                     .AsSplitQuery()
