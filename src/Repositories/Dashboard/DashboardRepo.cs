@@ -187,8 +187,8 @@ public partial class DashboardRepo : IDashboardRepo
             var previousFilteredRevenue = await GetRevenueByUsers(previousStartDate, previousEndDate, dto.RevenueUserTeamId);
             // Calculate percentage change between filtered and previous period revenue
             var indicator = CalculatePercentageChange(
-                currentRevenue.Sum(r => (double)r.TotalAmount),
-                previousFilteredRevenue.Sum(r => (double)r.TotalAmount));
+                currentRevenue.Sum(r => r.TotalAmount),
+                previousFilteredRevenue.Sum(r => r.TotalAmount));
 
 
 

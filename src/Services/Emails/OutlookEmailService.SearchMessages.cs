@@ -118,10 +118,10 @@ public partial class OutlookEmailService : IEmailService
                         ListMessageResponse syncedMessage = new ListMessageResponse()
                         {
                             Id = (string)msg["id"],
-                            BccRecipients = (dynamic)(((bool)(msg["bccRecipients"] != null)) ? msg["bccRecipients"].ToObject<List<Recipient>>() : new List<Recipient>()),
-                            CcRecipients = (dynamic)(((bool)(msg["ccRecipients"] != null)) ? msg["ccRecipients"].ToObject<List<Recipient>>() : new List<Recipient>()),
-                            ToRecipients = (dynamic)(((bool)(msg["toRecipients"] != null)) ? msg["toRecipients"].ToObject<List<Recipient>>() : new List<Recipient>()),
-                            SingleValueExtendedProperties = (dynamic)(((bool)(msg["singleValueExtendedProperties"] != null)) ? msg["singleValueExtendedProperties"].ToObject<List<ExtendedProperties>>() : new List<ExtendedProperties>()),
+                            BccRecipients = msg["bccRecipients"] != null ? msg["bccRecipients"].ToObject<List<Recipient>>() : new List<Recipient>(),
+                            CcRecipients = msg["ccRecipients"] != null ? msg["ccRecipients"].ToObject<List<Recipient>>() : new List<Recipient>(),
+                            ToRecipients = msg["toRecipients"] != null ? msg["toRecipients"].ToObject<List<Recipient>>() : new List<Recipient>(),
+                            SingleValueExtendedProperties = msg["singleValueExtendedProperties"] != null ? msg["singleValueExtendedProperties"].ToObject<List<ExtendedProperties>>() : new List<ExtendedProperties>(),
                             From = msg["from"]?["emailAddress"]?.ToObject<EmailAddress>(),
                             Body = msg["body"]?.ToObject<ItemBody>(),
                             Importance = (string)msg["importance"],

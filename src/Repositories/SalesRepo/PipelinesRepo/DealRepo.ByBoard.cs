@@ -288,7 +288,7 @@ public partial class DealRepo : IDealRepo
                                 : new LatestActivityDto
                                 {
                                     Name = x.Activity.Name,
-                                    StartDate = (DateTime?)x.Activity.Date,
+                                    StartDate = x.Activity.Date,
                                     StartTime = x.Activity.StartTime,
                                     Status = x.Activity.ActivityStatus.Name,
                                     TimeRemaining =

@@ -170,7 +170,7 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                 bool nextPage = filter.PageNumber * filter.PageSize < totalRecords;
                 bool previousPage = filter.PageNumber > 1;
 
-                double _pageCount = (double)totalRecords / (double)filter.PageSize;
+                double _pageCount = (double)totalRecords / filter.PageSize;
                 int pageCount = Convert.ToInt32(Math.Ceiling(_pageCount));
 
                 return new ResponseType
