@@ -1,7 +1,7 @@
 namespace syreren.Constants
 {
     /// <summary>
-    /// Status codes the deal pieces name.
+    /// Status codes that DealRepo names.
     /// </summary>
     public static class SyreRenConstants
     {

@@ -18,7 +18,7 @@ public partial class PipelineRepo : IPipelineRepo
         try
         {
             var UserId = _jwt.ExtractUserId();
-            Guid userId = Guid.Parse(UserId.ToString());
+            Guid userId = UserId;
             ExtractParentId extractParentId = new ExtractParentId(_context);
             Guid parentId = await extractParentId.GetParentIdAsync(userId);
 
