@@ -152,5 +152,14 @@ public class DealTests(ApiFactory factory)
         Assert.Equal(HttpStatusCode.NotFound, (await client.DeleteAsync($"deal/product/delete-product-in-deal/{line}?DealId={Guid.NewGuid()}")).StatusCode);
         Assert.Equal(HttpStatusCode.NotFound, (await factory.SignedClient().DeleteAsync($"deal/product/delete-product-in-deal/{line}?DealId={dealId}")).StatusCode);
         Assert.True(factory.Use(ctx => ctx.DealProducts.Any(dp => dp.Id == line)));
+
+        // Another account's deal and pipeline take no product, new or existing.
+        var other = factory.SignedClient(out var otherId);
+        var (otherPipeline, otherDeal) = NewDeal(otherId);
+        var productId = factory.Use(ctx => ctx.Products.Single(p => p.ProductId == "C-1").Id);
+        Assert.Equal(HttpStatusCode.NotFound, (await client.PostAsJsonAsync("deal/product/create-product-in-deal", create with { price = 1m, productCode = "C-3", pipelineId = otherPipeline, dealId = otherDeal })).StatusCode);
+        Assert.Equal(HttpStatusCode.NotFound, (await client.PostAsJsonAsync("deal/product/add-product-in-deal", new { id = productId, pipelineId = otherPipeline, dealId = otherDeal, price = 1m, Discount = 0m, quantity = 1 })).StatusCode);
+        Assert.Equal(HttpStatusCode.NotFound, (await client.PostAsJsonAsync("deal/product/add-product-in-deal", new { id = productId, pipelineId, dealId = otherDeal, price = 1m, Discount = 0m, quantity = 1 })).StatusCode);
+        Assert.False(factory.Use(ctx => ctx.DealProducts.Any(dp => dp.DealId == otherDeal)));
     }
 }

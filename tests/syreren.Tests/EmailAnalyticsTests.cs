@@ -130,6 +130,7 @@ public class EmailAnalyticsTests(ApiFactory factory)
         var listed = await Data(await client.GetAsync("email-analytics/get-generated-reports"));
         Assert.Contains(listed.EnumerateArray(), r => r.GetProperty("id").GetGuid() == id);
 
+        Assert.Equal(HttpStatusCode.NotFound, (await factory.SignedClient().GetAsync($"email-analytics/download-generated-reports/{id}")).StatusCode);
         var url = (await Data(await client.GetAsync($"email-analytics/download-generated-reports/{id}"))).GetString();
         var pdf = await new HttpClient().GetByteArrayAsync(url);
         Assert.StartsWith("%PDF", System.Text.Encoding.ASCII.GetString(pdf, 0, 4));

@@ -37,7 +37,7 @@ public partial class EmailAnalyticRepo : IEmailAnalyticRepo
             var generatedReport = await _dbContext.RequestedReports
                 .AsNoTracking()
                 .Include(query => query.Reports)
-                .Where(query => query.Id == id)
+                .Where(query => query.Id == id && (query.UserId == parentId || query.User!.ParentId == parentId))
                 .FirstOrDefaultAsync();
 
             if (generatedReport == null || generatedReport?.Reports?.Count == 0)

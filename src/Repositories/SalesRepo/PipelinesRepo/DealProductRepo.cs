@@ -201,7 +201,7 @@ public class DealProductRepo : IDealProductRepo
             }
             Guid? parentId = user.ParentId ?? user.Id;
 
-            var isPipeline = await _context.Pipelines.AnyAsync(pipe => pipe.Id == dto.pipelineId);
+            var isPipeline = await _context.Pipelines.AnyAsync(pipe => pipe.Id == dto.pipelineId && pipe.UserId == parentId);
             if (!isPipeline)
             {
                 response.StatusCode = 404;
@@ -209,7 +209,7 @@ public class DealProductRepo : IDealProductRepo
                 return response;
             }
 
-            var isDeal = await _context.Deals.FirstOrDefaultAsync(deal => deal.Id == dto.dealId);
+            var isDeal = await _context.Deals.FirstOrDefaultAsync(deal => deal.Id == dto.dealId && deal.UserId == parentId);
             if (isDeal == null)
             {
                 response.StatusCode = 404;
@@ -275,7 +275,7 @@ public class DealProductRepo : IDealProductRepo
 
             Guid? parentId = user.ParentId ?? user.Id;
 
-            var isPipeline = await _context.Pipelines.AnyAsync(pipe => pipe.Id == dto.pipelineId);
+            var isPipeline = await _context.Pipelines.AnyAsync(pipe => pipe.Id == dto.pipelineId && pipe.UserId == parentId);
             if (!isPipeline)
             {
                 response.StatusCode = 404;
@@ -283,7 +283,7 @@ public class DealProductRepo : IDealProductRepo
                 return response;
             }
 
-            var isDeal = await _context.Deals.FirstOrDefaultAsync(deal => deal.Id == dto.dealId);
+            var isDeal = await _context.Deals.FirstOrDefaultAsync(deal => deal.Id == dto.dealId && deal.UserId == parentId);
             if (isDeal == null)
             {
                 response.StatusCode = 404;

@@ -27,7 +27,7 @@ public partial class DealRepo : IDealRepo
             var workspaceId = await parentId.GetParentIdAsync(userId);
 
 
-            var pipeline = await dB.Pipelines.FindAsync(pipelineId);
+            var pipeline = await dB.Pipelines.FirstOrDefaultAsync(p => p.Id == pipelineId && p.UserId == workspaceId);
             if (pipeline == null)
             {
                 responseType.StatusCode = 404;
@@ -39,7 +39,7 @@ public partial class DealRepo : IDealRepo
             int boardCounter = 0;
             foreach (var board in updateDealPositionRequestDto.Boards)
             {
-                var boardModel = await dB.Boards.FindAsync(board.BoardId);
+                var boardModel = await dB.Boards.FirstOrDefaultAsync(b => b.Id == board.BoardId && b.PipelineId == pipelineId);
 
                 if (boardModel == null)
                     continue;
@@ -55,7 +55,7 @@ public partial class DealRepo : IDealRepo
                 {
                     var dealModel = await dB.Deals
                         .Include(d => d.Board)
-                        .Where(d => d.Id == deal.DealId)
+                        .Where(d => d.Id == deal.DealId && d.UserId == workspaceId && d.Board.PipelineId == pipelineId)
                         .FirstOrDefaultAsync();
 
                     if (dealModel == null)

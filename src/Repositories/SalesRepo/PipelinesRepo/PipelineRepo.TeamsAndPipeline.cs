@@ -24,7 +24,7 @@ public partial class PipelineRepo : IPipelineRepo
 
             var Data = await _context.PipelineTeams
                                         .Include(x => x.Team)
-                                        .Where(x => x.PipelineId == pipelineId)
+                                        .Where(x => x.PipelineId == pipelineId && x.Pipeline.UserId == parentId)
                                         .Select(x => new Joy<Guid,string>(
                                             x.TeamId,
                                             x.Team.Name
