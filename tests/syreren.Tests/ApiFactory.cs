@@ -39,7 +39,7 @@ public class ApiFactory : WebApplicationFactory<Program>
     /// <summary>
     /// A client signed in as a new account owner, with a token from the program's own JwtToken.
     /// </summary>
-    public HttpClient SignedClient(out Guid userId)
+    public HttpClient SignedClient(out Guid userId, string timeZone = "UTC")
     {
         using var scope = Services.CreateScope();
         var context = scope.ServiceProvider.GetRequiredService<DatabaseContext>();
@@ -48,7 +48,7 @@ public class ApiFactory : WebApplicationFactory<Program>
             Name = "Test User",
             Email = $"{Guid.NewGuid():N}@test.local",
             Status = "Active",
-            Setting = new UserSetting { TimeZone = "UTC", DateFormat = "yyyy-MM-dd", TimeFormat = "HH:mm", Currency = "USD" }
+            Setting = new UserSetting { TimeZone = timeZone, DateFormat = "yyyy-MM-dd", TimeFormat = "HH:mm", Currency = "USD" }
         };
         context.Users.Add(user);
         context.SaveChanges();

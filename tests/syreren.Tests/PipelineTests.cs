@@ -57,6 +57,14 @@ public class PipelineTests(ApiFactory factory)
         var counts = await (await client.GetAsync($"pipelines/get-activities-count/{id}")).Body();
         Assert.Equal(1, counts.GetProperty("data").GetProperty("without").GetInt32());
         Assert.Equal(409, (await (await client.GetAsync($"pipelines/{id}?displayType=kanban")).Body()).GetProperty("statusCode").GetInt32());
+        Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync($"pipelines/{Guid.NewGuid()}")).StatusCode);
+
+        // The closing date is shown in the user's zone once: 15:00 UTC is 20:00 the same day in Karachi.
+        var karachi = factory.SignedClient(out var karachiId, "Asia/Karachi");
+        var karachiPipeline = await Create(karachi, $"Karachi {Guid.NewGuid():N}");
+        factory.Use(ctx => { ctx.Deals.Find(AddDeal(karachiId, Boards(karachiPipeline)[0].Id))!.ClosingDate = new DateTime(2024, 1, 2, 15, 0, 0); return ctx.SaveChanges(); });
+        var karachiRow = (await (await karachi.GetAsync($"pipelines/{karachiPipeline}?displayType=table")).Body()).GetProperty("data").GetProperty("responseTable")[0];
+        Assert.Equal("2024-01-02", karachiRow.GetProperty("closingDate").GetString());
 
         // The table's total counts only the deals under the filter.
         factory.Use(ctx => { ctx.Deals.Find(AddDeal(userId, boards[0].Id))!.ClosingDate = DateTime.Now.AddYears(1); return ctx.SaveChanges(); });
@@ -127,6 +135,7 @@ public class PipelineTests(ApiFactory factory)
         Assert.Equal(3, copy.Index);
         Assert.Equal(1, factory.Use(ctx => ctx.Deals.Count(d => d.BoardId == copy.Id)));
 
+        factory.Use(ctx => { ctx.Deals.Find(AddDeal(userId, won))!.MovedFromId = fresh; return ctx.SaveChanges(); });
         var reasonId = factory.Use(ctx => { var r = new Reason { Title = "Lost", Remarks = "", UserId = userId }; ctx.Add(r); ctx.SaveChanges(); return r.Id; });
         Assert.Equal(HttpStatusCode.OK, (await client.DeleteAsync($"pipelines/board-delete?deleteBoardId={fresh}&moveToBoardId={won}&ReasonId={reasonId}")).StatusCode);
         Assert.Equal(new[] { won, copy.Id }, Boards(id).Select(b => b.Id));

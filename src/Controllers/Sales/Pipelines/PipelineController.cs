@@ -85,7 +85,7 @@ namespace syreren.Controllers.Sales.Pipelines
         [ProducesResponseType(typeof(DynamicResponseType<>), (int)HttpStatusCode.NotFound)]
         [ProducesResponseType(typeof(DynamicResponseType<>), (int)HttpStatusCode.NotFound)]
         [ProducesResponseType(typeof(DynamicResponseType<>), (int)HttpStatusCode.NotFound)]
-        public async Task<DynamicResponseType<PiplelineDisplayTypeResponse>> GetPipeline(
+        public async Task<IActionResult> GetPipeline(
             [FromQuery] PaginationFilter paginationFilter,
             [FromRoute] Guid pipelineId,
             string displayType = "grid",
@@ -97,11 +97,8 @@ namespace syreren.Controllers.Sales.Pipelines
             string? searchQuery = ""
         )
         {
-            // Unlike the other actions, the repository response is returned directly, so its
-            // StatusCode field is not applied to the HTTP status and the reply is always 200
-            // unless an exception escapes.
             var response = await _repo.GetPipelineById(pipelineId, paginationFilter, displayType, activityType, filter, order, sortBy, searchBy, searchQuery);
-            return response;
+            return StatusCode(response.StatusCode, response);
         }
 
         /// <summary>

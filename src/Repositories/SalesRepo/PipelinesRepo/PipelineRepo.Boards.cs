@@ -274,6 +274,10 @@ public partial class PipelineRepo : IPipelineRepo
 
 
                 }
+                foreach (var movedDeal in await _context.Deals.Where(d => d.MovedFromId == dto.deleteBoardId).ToListAsync())
+                {
+                    movedDeal.MovedFromId = null;
+                }
                 _context.Deals.UpdateRange(deals);
                 await _context.SaveChangesAsync();
 

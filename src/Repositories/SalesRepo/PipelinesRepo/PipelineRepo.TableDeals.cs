@@ -45,6 +45,7 @@ public partial class PipelineRepo : IPipelineRepo{
             .ThenInclude(d => d.Reason)
             .Include(d => d.DealReasons)
             .ThenInclude(d => d.ReasonRemark)
+            .AsNoTracking()
             .AsSplitQuery()
             .Where(p => p.UserId == parentId); // parentId = user selected
 
@@ -210,7 +211,7 @@ public partial class PipelineRepo : IPipelineRepo{
             Name = deal.Name,
             Amount = deal.Amount != null ? $"{userCurrency[0]} {deal.Amount}" : "",
             Description = deal.Description,
-            ClosingDate = _timezoneHelper.ConvertToLocalTime(deal.ClosingDate, userTimezone).ToString(userDateFormat),
+            ClosingDate = deal.ClosingDate.ToString(userDateFormat),
             CreatedAt = deal.CreatedAt,
             UpdatedAt = deal.UpdatedAt,
             FormattedCreatedAt = deal.FormattedCreatedAt,
