@@ -147,7 +147,10 @@ public class ImportTests(ApiFactory factory)
         // A named board takes the deals; an unreadable file ends completed with no rows.
         Assert.Equal(HttpStatusCode.OK, (await Upload(client, "deals", "DealFile", "d.xlsx", Xlsx(["Name"], [$"Won deal {tag}"]), ("PipelineId", pipeline), ("BoardId", won))).StatusCode);
         Assert.Equal(HttpStatusCode.OK, (await Upload(client, "pipelines", "PipelineFile", "p.xlsx", Encoding.UTF8.GetBytes("not a workbook"))).StatusCode);
+        // A stored activity file that is gone stops neither the worker nor the other imports.
+        var missing = factory.Use(ctx => { var r = new ActivityRecord { ParentId = userId, UserId = userId, FileUrl = $"missing/{tag}.csv", UserIds = [], TeamIds = [] }; ctx.Add(r); ctx.SaveChanges(); return r.Id; });
         await RunWorkers();
+        Assert.True(factory.Use(ctx => ctx.ActivityRecords.Single(r => r.Id == missing).IsCompleted));
 
         Assert.Equal(won, factory.Use(ctx => ctx.Deals.Single(d => d.Name == $"Won deal {tag}").BoardId));
         Assert.True(factory.Use(ctx => ctx.PipelineRecords.Where(r => r.UserId == userId).All(r => r.IsCompleted) && !ctx.Pipelines.Any(p => p.UserId == userId && p.Name != $"Rules pipeline {tag}")));

@@ -60,7 +60,15 @@ namespace syreren.ServiceWorkers.ImportServiceWorker
                 {
                     var fileUrl = await _storageService.GetAsync(record.FileUrl, 30);
 
-                    var data = await httpClient.GetStringAsync(fileUrl, stoppingToken);
+                    var data = string.Empty;
+                    try
+                    {
+                        data = await httpClient.GetStringAsync(fileUrl, stoppingToken);
+                    }
+                    catch (Exception e)
+                    {
+                        Console.WriteLine(e);
+                    }
 
                     if (record.FileExtension == DocTypeEnum.Csv)
                     {
