@@ -352,8 +352,8 @@ public partial class OutlookEmailService : IEmailService
             }
 
             // A refresh is attempted only when a refresh token exists and the access token is
-            // null.
-            if(emailAccount.RefreshToken != null && emailAccount.AccessToken == null){
+            // null or empty.
+            if(emailAccount.RefreshToken != null && string.IsNullOrEmpty(emailAccount.AccessToken)){
                 var updatedToken = await UpdateAccessToken(emailAccount.RefreshToken);
 
                 if(updatedToken.StatusCode == 200){
@@ -375,9 +375,9 @@ public partial class OutlookEmailService : IEmailService
 
             }
 
-            // Reaching here with a null access token means no token is available even after the
+            // Reaching here with a null or empty access token means no token is available even after the
             // refresh step, so the caller must sign in again.
-            if(emailAccount.AccessToken == null){
+            if(string.IsNullOrEmpty(emailAccount.AccessToken)){
                 response.StatusCode = 409;
                 response.Message = "Please authenticate your account with outlook first!";
                 return response;

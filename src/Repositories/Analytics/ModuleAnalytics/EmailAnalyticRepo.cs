@@ -231,7 +231,7 @@ namespace syreren.Repositories.Analytics.ModuleAnalytics
 
                 // A refresh is tried only when a refresh token exists and no access token is
                 // stored. A row with neither goes straight to the 409 below.
-                if (emailAccount.RefreshToken != null && emailAccount.AccessToken == null)
+                if (emailAccount.RefreshToken != null && string.IsNullOrEmpty(emailAccount.AccessToken))
                 {
                     var result = await UpdateAccessToken(emailAccount.RefreshToken);
 
@@ -255,7 +255,7 @@ namespace syreren.Repositories.Analytics.ModuleAnalytics
 
                 // Covers an account that was never connected and one where the refresh did not
                 // leave an access token on the row.
-                if (emailAccount.AccessToken == null)
+                if (string.IsNullOrEmpty(emailAccount.AccessToken))
                 {
                     response.StatusCode = StatusCodes.Status409Conflict;
                     response.Message = "Please authenticate your account with outlook first!";
