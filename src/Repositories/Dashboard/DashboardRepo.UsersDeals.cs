@@ -51,14 +51,10 @@ namespace syreren.Repositories.Dashboard
                 dealList = dealList.Where(d => d.DealUsers.Any(du => du.UserId == Guid.Parse(userTeamId)) || d.DealTeams.Any(dt => dt.TeamId == Guid.Parse(userTeamId))).ToList();
             }
 
-            // Each deal contributes once under its creation day and once under its update day;
-            // when both fall on the same day its amount is summed twice into that day's total.
+            // Each deal contributes once, under its update day when that falls in the range and
+            // under its creation day otherwise.
             var result = dealList
-                .SelectMany(d => new[]
-                {
-                    new { Date = d.CreatedAt, Deal = d },
-                    new { Date = d.UpdatedAt, Deal = d }
-                })
+                .Select(d => new { Date = TimeRange.IsWithinDateRange(d.UpdatedAt, startDate, endDate) ? d.UpdatedAt : d.CreatedAt, Deal = d })
                 .GroupBy(d => d.Date.Date)
                 .Select(g => new RevenueResponseDto
                 {

@@ -126,12 +126,12 @@ public partial class DashboardRepo : IDashboardRepo
             OpenDeals = dealsInTimeFrame.Count(od => od.Board.Name != "Won" && od.Board.Name != "Loss"),
             WonDeals = dealsInTimeFrame.Count(wd => wd.Board.Name == "Won"),
             LostDeals = dealsInTimeFrame.Count(ld => ld.Board.Name == "Loss"),
-            TotalActivities = dealsInTimeFrame.Sum(d => d.Activities.Count()),
+            TotalActivities = activitiesInTimeFrame.Count,
             DealsWithoutActivities = dealsInTimeFrame.Count(d => !d.Activities.Any()),
-            OverdueActivities = dealsInTimeFrame.Sum(d => d.Activities
-                .Count(a => a.Date.Date < DateTime.Today && (a.ActivityStatus == null || a.ActivityStatus.StatusType == ActivityStatusType.Active))),
-            CompletedActivities = dealsInTimeFrame.Sum(d => d.Activities
-                .Count(a => a.ActivityStatus != null && a.ActivityStatus.StatusType == ActivityStatusType.Closed))
+            OverdueActivities = activitiesInTimeFrame
+                .Count(a => a.Date.Date < DateTime.Today && (a.ActivityStatus == null || a.ActivityStatus.StatusType == ActivityStatusType.Active)),
+            CompletedActivities = activitiesInTimeFrame
+                .Count(a => a.ActivityStatus != null && a.ActivityStatus.StatusType == ActivityStatusType.Closed)
         };
     }
 
@@ -156,9 +156,11 @@ public partial class DashboardRepo : IDashboardRepo
 
             if (dto.FilterBy.HasValue)
             {
-                (currentStartDate, currentEndDate, _, _) = GetFilteredDates(dto.FilterBy.Value);
+                (currentStartDate, currentEndDate, previousStartDate, previousEndDate) = GetFilteredDates(dto.FilterBy.Value);
                 currentStartDate = _timezoneHelper.ConvertToUtc(currentStartDate, userTimezone);
                 currentEndDate = _timezoneHelper.ConvertToUtc(currentEndDate, userTimezone);
+                previousStartDate = _timezoneHelper.ConvertToUtc(previousStartDate, userTimezone);
+                previousEndDate = _timezoneHelper.ConvertToUtc(previousEndDate, userTimezone);
             }
             if (dto.StartDate.HasValue && dto.EndDate.HasValue)
             {
@@ -174,7 +176,7 @@ public partial class DashboardRepo : IDashboardRepo
                 currentStartDate = _timezoneHelper.ConvertToUtc(combinedStartDate, userTimezone);
                 currentEndDate = _timezoneHelper.ConvertToUtc(combinedEndDate, userTimezone);
 
-                (previousStartDate, previousEndDate) = GetPreviousPeriod(currentStartDate, currentEndDate);
+                (previousStartDate, previousEndDate) = GetPreviousPeriod(combinedStartDate, combinedEndDate);
                 previousStartDate = _timezoneHelper.ConvertToUtc(previousStartDate, userTimezone);
                 previousEndDate = _timezoneHelper.ConvertToUtc(previousEndDate, userTimezone);
             }
@@ -182,8 +184,6 @@ public partial class DashboardRepo : IDashboardRepo
 
             // Fetch revenue for the filter-based date range
             var currentRevenue = await GetRevenueByUsers(currentStartDate, currentEndDate, dto.RevenueUserTeamId);
-            // When only FilterBy is set, the previous bounds stay at DateTime.MinValue, so both
-            // lookups use that range.
             var previousFilteredRevenue = await GetRevenueByUsers(previousStartDate, previousEndDate, dto.RevenueUserTeamId);
             // Calculate percentage change between filtered and previous period revenue
             var indicator = CalculatePercentageChange(
