@@ -55,7 +55,7 @@ public class EmailAnalyticRepo(DataContext dbContext, ITokenManager jwtToken, Ap
 
 				var recentEmails = await client.Users[name].MailFolders[WellKnownMailFolderNames.SentItems].Messages.GetAsync((requestConfiguration) =>
 				{
-					requestConfiguration!.QueryParameters!.Filter = $"sentDateTime ge {dates.fromDate} and sentDateTime le {dates.toDate}";
+					requestConfiguration!.QueryParameters!.Filter = $"sentDateTime ge {dates.fromDate:o} and sentDateTime le {dates.toDate:o}";
 					requestConfiguration.QueryParameters.Top = 10;
 					requestConfiguration.QueryParameters.Count = true;
 					requestConfiguration.QueryParameters.Select = ["from", "isRead", "sentDateTime", "subject", "hasAttachments"];

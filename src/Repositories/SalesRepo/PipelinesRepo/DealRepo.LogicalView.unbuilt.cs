@@ -440,9 +440,9 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
 
                     var totalDealIds = dealsByDate?.Data;
 
-                    paginatedDeals = await query.Where(d => totalDealIds!.Contains(d.Id))
+                    paginatedDeals = (await query.Where(d => totalDealIds!.Contains(d.Id))
                          .Include(d => d.DealForecastDetails).Include(d => d.AssignBackUsers)
-                        .ThenInclude(s => s.Users).ThenInclude(s => s.Roles).ToListAsync();
+                        .ThenInclude(s => s.Users).ThenInclude(s => s.Roles).ToListAsync()).OrderBy(d => totalDealIds!.IndexOf(d.Id)).ToList();
                 }
                 catch
                 {

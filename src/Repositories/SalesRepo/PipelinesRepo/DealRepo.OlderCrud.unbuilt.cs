@@ -53,7 +53,7 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                                     .FirstOrDefaultAsync()
                                         is Board board
                                         ? await _db.BoardOrders
-                                            .Where(bo => bo.BoardId == board.Id && bo.DealId == moveToBoardDto.DealId)
+                                            .Where(bo => bo.BoardId == pipelineDeal.BoardId && bo.DealId == moveToBoardDto.DealId)
                                             .FirstOrDefaultAsync()
                                                 is BoardOrder boardOrder
                                                 ? await _db.BoardOrders
@@ -164,6 +164,7 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                     WillUseTms = dealDto.WillUseTms,
                     ProductId = dealDto.ProductId,
                 };
+                _db.Deals.Add(deal);
 
 
                 if (dealDto.ContactIds != null)
@@ -438,8 +439,6 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                 #endregion
 
                 #region Save Deal.
-                _db.Deals.Add(deal);
-
                 await _db.SaveChangesAsync();
 
                 #endregion
@@ -463,7 +462,7 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
 
                 #region Update components
                 // Update Deal Properties
-                var existingDeal = await _db.Deals.Where(p => p.Id == dealId).FirstOrDefaultAsync();
+                var existingDeal = await _db.Deals.Where(p => p.Id == dealId && (p.UserId == parentId || p.User.ParentId == parentId)).FirstOrDefaultAsync();
                 if (existingDeal == null)
                 {
                     return Results.Json(new BadRequestResponseType(SyreRenConstants.Status400BadRequest, "", new() { "Given deal id is not valid." }));

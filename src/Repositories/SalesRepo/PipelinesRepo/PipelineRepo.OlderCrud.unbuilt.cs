@@ -112,6 +112,17 @@
         {
             Pipeline? pipeline = await _context.Pipelines.Include(x => x.PipelineTeams).Include(x => x.PipelineUsers).Where(x => x.Id == updatePipelineDto.Id).FirstOrDefaultAsync();
 
+            if (pipeline == null)
+            {
+                return new ResponseType()
+                {
+                    Success = false,
+                    Message = $"Pipeline with {updatePipelineDto.Id} this id does not exist",
+                    ResponseStatusCode = ResponseStatusCodes.NotFound,
+                    Data = null
+                };
+            }
+
             pipeline.Name = updatePipelineDto.UpdatedName;
 
             if (updatePipelineDto.TeamIds.Count == 0 && pipeline.PipelineTeams.Count > 0)
@@ -226,6 +237,16 @@
             if (p is not null)
             {
                 p.IsPin = pinDto.IsPin;
+            }
+            else
+            {
+                return new ResponseType()
+                {
+                    Success = false,
+                    Message = $"Pipeline with {pinDto.Id} this id does not exist",
+                    ResponseStatusCode = ResponseStatusCodes.NotFound,
+                    Data = null
+                };
             }
             _context.Pipelines.Update(p);
 

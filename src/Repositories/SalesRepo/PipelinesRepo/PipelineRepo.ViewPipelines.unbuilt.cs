@@ -30,14 +30,24 @@
                 .ThenInclude(p => p.User)!
                 .Include(p => p.Children!)
                 .ThenInclude(c => c.PipelineTeams!)
+                .ThenInclude(t => t.Team)
                 .Include(p => p.Children!)
                 .ThenInclude(p => p.PipelineUsers!)
+                .ThenInclude(u => u.User)
+                .Include(p => p.Children!)
+                .ThenInclude(c => c.Children!)
+                .ThenInclude(c => c.PipelineTeams!)
+                .ThenInclude(t => t.Team)
+                .Include(p => p.Children!)
+                .ThenInclude(c => c.Children!)
+                .ThenInclude(c => c.PipelineUsers!)
+                .ThenInclude(u => u.User)
                 .Include(p => p.UserPipelineSettings!)
                 .OrderBy(p => p.UserPipelineSettings!.FirstOrDefault(ups => ups.UserId == authUserId && ups.PipelineId == p.Id)!.Index ?? p.Index)
                 .ToListAsync();
 
             // && binds tighter than ||, so this keeps a pipeline when (the visibility branch holds
-            // and userId is a member) or (userId is a member and one of its teams is in TeamIds).
+            // and userId is a member) or one of its teams is in TeamIds or userId is a member.
             // For Private or Organization, TeamIds is empty, so only direct membership of userId
             // counts.
             pipelines = pipelinesFromDB.Where(p => ((visibility ==
@@ -53,8 +63,8 @@
                                                || (p.PipelineTeams!.Any(u => TeamIds.Contains(u.TeamId))
                                                    ||
                                                    p.PipelineUsers!.Any(u => u.User.Id == userId))
-                                               && p.PipelineUsers!.Any(u => u.User.Id == userId)
-                                               && p.PipelineTeams!.Any(u => TeamIds.Contains(u.TeamId))
+                                               || p.PipelineUsers!.Any(u => u.User.Id == userId)
+                                               || p.PipelineTeams!.Any(u => TeamIds.Contains(u.TeamId))
                                                )
                 .ToList();
             _viewPipelines = pipelines.Select(p => new ViewPipelineDto
