@@ -136,6 +136,10 @@ public class PipelineTests(ApiFactory factory)
         Assert.Equal(1, factory.Use(ctx => ctx.Deals.Count(d => d.BoardId == copy.Id)));
 
         factory.Use(ctx => { ctx.Deals.Find(AddDeal(userId, won))!.MovedFromId = fresh; return ctx.SaveChanges(); });
+        // Another account can neither rename nor delete the board.
+        var stranger = factory.SignedClient();
+        Assert.Equal(HttpStatusCode.NotFound, (await stranger.PutAsJsonAsync("pipelines/update-board", new { Id = fresh, Name = "Taken", Color = "blue" })).StatusCode);
+        Assert.Equal(HttpStatusCode.NotFound, (await stranger.DeleteAsync($"pipelines/board-delete?deleteBoardId={fresh}&moveToBoardId={won}")).StatusCode);
         var reasonId = factory.Use(ctx => { var r = new Reason { Title = "Lost", Remarks = "", UserId = userId }; ctx.Add(r); ctx.SaveChanges(); return r.Id; });
         Assert.Equal(HttpStatusCode.OK, (await client.DeleteAsync($"pipelines/board-delete?deleteBoardId={fresh}&moveToBoardId={won}&ReasonId={reasonId}")).StatusCode);
         Assert.Equal(new[] { won, copy.Id }, Boards(id).Select(b => b.Id));

@@ -167,8 +167,9 @@ public partial class PipelineRepo : IPipelineRepo
 
         try
         {
-            //to find the board, and checks whether it is null or not
-            Board? board = await _context.Boards.FindAsync(dto.Id);
+            //to find the board of the caller's account, and checks whether it is null or not
+            Guid parentId = await new ExtractParentId(_context).GetParentIdAsync(_jwt.ExtractUserId());
+            Board? board = await _context.Boards.FirstOrDefaultAsync(x => x.Id == dto.Id && x.Pipeline.UserId == parentId);
             if (board == null)
             {
                 response.StatusCode = 404;
@@ -212,9 +213,16 @@ public partial class PipelineRepo : IPipelineRepo
         List<Board> allBoards = new List<Board>();
         try
         {
+            Guid parentId = await new ExtractParentId(_context).GetParentIdAsync(_jwt.ExtractUserId());
             var board = await _context.Boards
-                .Where(x => x.Id == dto.deleteBoardId)
+                .Where(x => x.Id == dto.deleteBoardId && x.Pipeline.UserId == parentId)
                 .FirstOrDefaultAsync();
+            if (board == null)
+            {
+                response.StatusCode = 404;
+                response.Message = "board not found.";
+                return response;
+            }
 
             var deals = await _context.Deals.Where(x => x.BoardId == dto.deleteBoardId).ToListAsync();
 
