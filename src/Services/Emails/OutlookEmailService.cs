@@ -335,7 +335,8 @@ public partial class OutlookEmailService : IEmailService
     }
 
     /// <summary>
-    /// Returns the account's access token in Data when one is available: 404 if the id is unknown,
+    /// Returns the account's access token in Data when one is available: 404 if the id is unknown
+    /// or not a mailbox of the caller (own, or shared by the parent account),
     /// 409 if there is still no access token, and 500 on an exception.
     /// </summary>
     private async Task<ResponseType> CheckEmailAccount(Guid accountId){
@@ -343,7 +344,9 @@ public partial class OutlookEmailService : IEmailService
 
         try
         {
-            var emailAccount = await _context.Emails.Where(query => query.Id == accountId).FirstOrDefaultAsync();
+            Guid userId = _jwtToken.ExtractUserId();
+            Guid parentId = await new ExtractParentId(_context).GetParentIdAsync(userId);
+            var emailAccount = await _context.Emails.Where(query => query.Id == accountId && (query.UserId == userId || (query.UserId == parentId && query.AccessType == EmailAccessType.Shared))).FirstOrDefaultAsync();
 
             if(emailAccount == null){
                 response.StatusCode = 404;
