@@ -661,7 +661,7 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                 // Check if the deal exists
                 var parentId = _jwtToken.ExtractParentId();
                 Guid currentUserId = _jwtToken.ExtractUserId();
-                var dealExist = await _db.Deals.FirstOrDefaultAsync(x => x.Id == tagDto.DealId);
+                var dealExist = await _db.Deals.FirstOrDefaultAsync(x => x.Id == tagDto.DealId && (x.UserId == parentId || x.User.ParentId == parentId));
                 if (dealExist == null)
                 {
                     return new ResponseType() { StatusCode = SyreRenConstants.Status404NotFound, Message = SyreRenConstants.DealDoesNotExist };
