@@ -154,7 +154,7 @@ public class DealTests(ApiFactory factory)
         Assert.True(factory.Use(ctx => ctx.DealProducts.Any(dp => dp.Id == line)));
 
         // Another account's deal and pipeline take no product, new or existing.
-        var other = factory.SignedClient(out var otherId);
+        factory.SignedClient(out var otherId);
         var (otherPipeline, otherDeal) = NewDeal(otherId);
         var productId = factory.Use(ctx => ctx.Products.Single(p => p.ProductId == "C-1").Id);
         Assert.Equal(HttpStatusCode.NotFound, (await client.PostAsJsonAsync("deal/product/create-product-in-deal", create with { price = 1m, productCode = "C-3", pipelineId = otherPipeline, dealId = otherDeal })).StatusCode);
