@@ -13,7 +13,7 @@ namespace syreren.Tests;
 
 /// <summary>
 /// Email analytics and the Outlook workers against the identity + Graph stand-in
-/// (stubs/outside with stubs/outside/mailboxes.json): Ava's and Ben's mailboxes hold inbox and
+/// (stubs/outside with stubs/outside/mailboxes.json): Ava's, Ben's and Cy's mailboxes hold inbox and
 /// sent messages on 2025-03-10 and 2025-03-11.
 /// </summary>
 [Collection("api")]
@@ -101,6 +101,11 @@ public class EmailAnalyticsTests(ApiFactory factory)
         Assert.Equal(("2", "2", "4"), (benRow.GetProperty("sentEmailCount").GetString(), benRow.GetProperty("receivedEmailCount").GetString(), benRow.GetProperty("totalEmailCount").GetString()));
         // Replies count within a conversation: a-c2 and b-c1 end on the owner's unanswered message.
         Assert.Equal(("21:00:00", "00:00:00"), (avaRow.GetProperty("emailResponseTime").GetString(), benRow.GetProperty("emailResponseTime").GetString()));
+
+        // An average of a day or more keeps its hours.
+        var cy = factory.SignedClient(out var cyUser);
+        AddMailbox(cyUser, "cy.accounts@standin.local", "cy-access-1");
+        Assert.Equal("26:00:00", (await Data(await cy.PostAsJsonAsync("email-analytics/interactions", Period)))[0].GetProperty("emailResponseTime").GetString());
     }
 
     [Fact]
@@ -131,6 +136,16 @@ public class EmailAnalyticsTests(ApiFactory factory)
         Assert.Contains(listed.EnumerateArray(), r => r.GetProperty("id").GetGuid() == id);
 
         Assert.Equal(HttpStatusCode.NotFound, (await factory.SignedClient().GetAsync($"email-analytics/download-generated-reports/{id}")).StatusCode);
+
+        // A team member's report is listed to the member, and its average keeps hours past a day.
+        var member = factory.SignedClient(out var memberId);
+        factory.SignedClient(out var parentId);
+        factory.Use(ctx => { ctx.Users.Find(memberId)!.ParentId = parentId; return ctx.SaveChanges(); });
+        AddMailbox(memberId, "cy.accounts@standin.local", "cy-access-1");
+        var memberReport = (await Data(await member.PostAsJsonAsync("email-analytics/generate-reports", Period))).GetGuid();
+        Assert.Equal("26:00:00", factory.Use(ctx => ctx.Set<EmailReport>().Single(r => r.RequestedReportId == memberReport).AvgResponseTime));
+        Assert.Contains((await Data(await member.GetAsync("email-analytics/get-generated-reports"))).EnumerateArray(), r => r.GetProperty("id").GetGuid() == memberReport);
+
         var url = (await Data(await client.GetAsync($"email-analytics/download-generated-reports/{id}"))).GetString();
         var pdf = await new HttpClient().GetByteArrayAsync(url);
         Assert.StartsWith("%PDF", System.Text.Encoding.ASCII.GetString(pdf, 0, 4));

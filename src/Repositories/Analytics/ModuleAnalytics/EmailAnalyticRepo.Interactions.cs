@@ -193,9 +193,8 @@ namespace syreren.Repositories.Analytics.ModuleAnalytics
                 averageResponseTime = TimeSpan.FromTicks(responseTimes.Ticks / responseCount);
             }
 
-            // The hh format wraps at 24 hours, so days are not shown: an average of 26 hours
-            // prints as 02:00:00.
-            email.EmailResponseTime = averageResponseTime.ToString(@"hh\:mm\:ss");
+            // Hours count on past 24, so an average of 26 hours prints as 26:00:00.
+            email.EmailResponseTime = $"{(int)averageResponseTime.TotalHours:00}:{averageResponseTime:mm\\:ss}";
 
             resp.Add(email);
         }

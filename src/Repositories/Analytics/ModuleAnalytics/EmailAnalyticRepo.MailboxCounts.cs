@@ -104,6 +104,7 @@ public partial class EmailAnalyticRepo : IEmailAnalyticRepo
             };
             foreach (var count in counts)
             {
+                var average = TimeSpan.FromTicks(count.Replied > 0 ? count.ReplyTime.Ticks / count.Replied : 0);
                 // Opened and closed come from the same period, as the interactions do.
                 var openClosed = (await GetOpenedClosedGraphDataAsync(new CounterEmailAnalyticDto { AccountId = count.Mailbox.Id, FilterBy = dto.FilterBy, StartDate = dto.StartDate, EndDate = dto.EndDate })).Data as EnhancedTuple<string[], int[]>;
                 requestedReport.Reports.Add(new EmailReport
@@ -120,7 +121,7 @@ public partial class EmailAnalyticRepo : IEmailAnalyticRepo
                     OpenedCount = (openClosed?.series[1] ?? 0).ToString(),
                     RespondedCount = count.Responded.ToString(),
                     NotRespondedCount = count.NotResponded.ToString(),
-                    AvgResponseTime = TimeSpan.FromTicks(count.Replied > 0 ? count.ReplyTime.Ticks / count.Replied : 0).ToString(@"hh\:mm\:ss")
+                    AvgResponseTime = $"{(int)average.TotalHours:00}:{average:mm\\:ss}"
                 });
             }
 

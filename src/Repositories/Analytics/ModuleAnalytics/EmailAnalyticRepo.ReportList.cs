@@ -32,7 +32,7 @@ public partial class EmailAnalyticRepo : IEmailAnalyticRepo
 				.Include(query => query.Reports)
 				.Include(query => query.User)
 				.AsNoTracking()
-				.Where(query => query.UserId == parentId)
+				.Where(query => query.UserId == parentId || query.User!.ParentId == parentId)
 				.Select(q => new
 				{
 					fromDate = q.FromDate,
