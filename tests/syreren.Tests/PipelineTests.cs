@@ -70,6 +70,9 @@ public class PipelineTests(ApiFactory factory)
         factory.Use(ctx => { ctx.Deals.Find(AddDeal(userId, boards[0].Id))!.ClosingDate = DateTime.Now.AddYears(1); return ctx.SaveChanges(); });
         table = (await (await client.GetAsync($"pipelines/{id}?displayType=table&filter=ClosingThisMonth")).Body()).GetProperty("data");
         Assert.Equal(1, table.GetProperty("paginationData").GetProperty("totalCount").GetInt32());
+        // And only the deals the search finds.
+        table = (await (await client.GetAsync($"pipelines/{id}?displayType=table&searchBy=name&searchQuery=no-such-deal")).Body()).GetProperty("data");
+        Assert.Equal(0, table.GetProperty("paginationData").GetProperty("totalCount").GetInt32());
 
         // Team and user lists may be left out.
         var bare = await client.PostAsJsonAsync("pipelines", new { Name = $"Bare {Guid.NewGuid():N}", Boards = Array.Empty<object>() });
@@ -112,6 +115,13 @@ public class PipelineTests(ApiFactory factory)
 
         Assert.Equal(HttpStatusCode.OK, (await client.DeleteAsync($"pipelines/{id}")).StatusCode);
         Assert.DoesNotContain(await List(client), p => p.GetProperty("id").GetGuid() == id);
+
+        // Updating twice with the same team leaves a child pipeline one link to it.
+        var parent = await Create(client, name);
+        var team = factory.Use(ctx => { var t = new Team { Name = name, UserId = userId }; ctx.Add(t); ctx.Pipelines.Add(new Pipeline { Name = name + " child", UserId = userId, ParentId = parent }); ctx.SaveChanges(); return t.Id; });
+        for (var i = 0; i < 2; i++)
+            Assert.Equal(HttpStatusCode.OK, (await client.PutAsJsonAsync($"pipelines/{parent}", new { PipelineId = parent, Name = name, Boards = Array.Empty<object>(), TeamIds = new[] { team }, UserIds = Array.Empty<Guid>() })).StatusCode);
+        Assert.Equal(1, factory.Use(ctx => ctx.PipelineTeams.Count(t => t.Pipeline!.ParentId == parent)));
     }
 
     [Fact]

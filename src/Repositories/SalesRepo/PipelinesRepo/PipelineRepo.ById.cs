@@ -89,12 +89,6 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                         gridResponse = await GetGridDeals(pipelineId, parentId, activityType, filter);
                         break;
                     case "table":
-                        // Counts the deals this user may see under the filter, before paging is
-                        // applied.
-                        totalCount = await (await ApplyDealFilterBy(
-                                        await ApplyDealVisibilityFilter(pipelineId, parentId, userId, visibilityLevel),
-                                        filter, userId, parentId))
-                                    .CountAsync();
                         tableResponse = await GetTableDeals(
                                         pipelineId,
                                         parentId,
@@ -105,6 +99,8 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                                         sortBy,
                                         searchBy,
                                         searchQuery);
+                        // The deals the table kept under every filter and search, before paging.
+                        totalCount = _tableDealsCount;
                         break;
                 }
 

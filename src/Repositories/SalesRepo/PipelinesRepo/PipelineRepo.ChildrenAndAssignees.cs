@@ -47,6 +47,7 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                 }
                 else if (updatePipelineDto.TeamIds.Count > 0)
                 {
+                    await RemoveAssignPipelineToTeams(childPipeline);
                     await AssignPipelineToTeams(updatePipelineDto.TeamIds, childPipeline);
                 }
 
@@ -56,6 +57,7 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                 }
                 else if (updatePipelineDto.UserIds.Count > 0)
                 {
+                    await RemoveAssignPipelineToUsers(childPipeline);
                     await AssignPipelineToUsers(updatePipelineDto.UserIds, childPipeline);
                 }
 

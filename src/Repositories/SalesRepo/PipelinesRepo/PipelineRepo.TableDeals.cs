@@ -14,9 +14,13 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo;
 
 
 public partial class PipelineRepo : IPipelineRepo{
+    // The number of deals the last GetTableDeals call kept before paging.
+    private int _tableDealsCount;
+
     /// <summary>
     /// Returns one page of the selected user's deals. The filters run in this order: visibility,
-    /// saved filter, search, activity type. Paging happens in memory after all of them.
+    /// saved filter, search, activity type. Paging happens in memory after all of them, and the
+    /// count before paging is kept in _tableDealsCount.
     /// </summary>
     private async Task<IEnumerable<GetDealTableResponseDto>> GetTableDeals(Guid pipelineId, Guid parentId, string activityType,PaginationFilter validFilter, DealFilterBy? filter, string order, string sortBy, string searchBy="", string searchQuery="")
     {
@@ -163,6 +167,7 @@ public partial class PipelineRepo : IPipelineRepo{
                   dealsQueryValue =  dealsQueryValue.Where(d => d.Board.PipelineId==pipelineId && d.Board.Name != "Won" && d.Board.Name != "Loss" && d.Activities.Any(a => (a.Date.Date < DateTime.Today && a.ActivityStatus==null) || (a.Date.Date < DateTime.Today && a.ActivityStatus.StatusType==ActivityStatusType.Active))).ToList();
                     break;
         }
+        _tableDealsCount = dealsQueryValue.Count;
        
         // PageNumber starts at 1. For example, page 3 with PageSize 20 skips 40 deals, newest
         // first.
