@@ -101,6 +101,13 @@ public class ActivityTests(ApiFactory factory)
         Assert.Equal(HttpStatusCode.OK, table.StatusCode);
         var row = Assert.Single(Rows((await table.Body()).GetProperty("data").GetProperty("responseTable")));
         Assert.Equal("", row.GetProperty("relatedTo").GetProperty("amount").GetString());
+
+        // A repeat made in New York lists each of its days there, the first one too.
+        var york = factory.SignedClient(out var yorkId, "America/New_York");
+        var y = Seed(yorkId, "york");
+        Assert.Equal(HttpStatusCode.OK, (await york.PostAsJsonAsync("activity", new { date = "2030-01-15", name = "Daily", activityTypeId = y.TypeId.ToString(), priority = 1, isRepeat = true, repeatType = 0, repeatUntil = "2030-01-17" })).StatusCode);
+        var days = Rows((await (await york.GetAsync("activity?displayType=table")).Body()).GetProperty("data").GetProperty("responseTable")).Select(r => r.GetProperty("closingDate").GetString()).Order();
+        Assert.Equal(["2030-01-15", "2030-01-16", "2030-01-17"], days);
     }
 
     [Fact]

@@ -29,6 +29,8 @@ public class ImportTests(ApiFactory factory)
         return stream.ToArray();
     }
 
+    private const string ActivityHeader = "ActivityName,ActivityDueDate,ActivityIsSetTimeAndDuration,ActivityIsRepeat,ActivityIsReminder,ActivityStartTime,ActivityEndTime,ActivityRepeatInterval,ActivityRepeatUntil,ActivityReminderOnDueDate,ActivityReminderOnTime,ActivityPriority,ActivityExpectedOutcome,ActivityActualOutcome,ActivityDescription";
+
     private static Task<HttpResponseMessage> Upload(HttpClient client, string kind, string field, string fileName, byte[] file, params (string Name, object Value)[] fields)
     {
         var form = new MultipartFormDataContent { { new ByteArrayContent(file), field, fileName } };
@@ -95,7 +97,7 @@ public class ImportTests(ApiFactory factory)
         using var deals = new MemoryStream();
         workbook.SaveAs(deals);
 
-        var activities = "ActivityName,ActivityDueDate,ActivityIsSetTimeAndDuration,ActivityIsRepeat,ActivityIsReminder,ActivityStartTime,ActivityEndTime,ActivityRepeatInterval,ActivityRepeatUntil,ActivityReminderOnDueDate,ActivityReminderOnTime,ActivityPriority,ActivityExpectedOutcome,ActivityActualOutcome,ActivityDescription\n"
+        var activities = ActivityHeader + "\n"
             + $"Call A {tag},2030-01-05,false,false,false,09:00,10:00,,,,,High,,,First\nCall B {tag},2030-01-06,false,false,false,,,,,,,,,,\n";
         Assert.Equal(HttpStatusCode.OK, (await Upload(client, "activities", "ActivityFile", "a.csv", Encoding.UTF8.GetBytes(activities), [("ActivityTypeId", typeId), .. share])).StatusCode);
         Assert.Equal(HttpStatusCode.OK, (await Upload(client, "deals", "DealFile", "d.xlsx", deals.ToArray(), [("PipelineId", pipeline), .. share])).StatusCode);
@@ -149,8 +151,13 @@ public class ImportTests(ApiFactory factory)
         Assert.Equal(HttpStatusCode.OK, (await Upload(client, "pipelines", "PipelineFile", "p.xlsx", Encoding.UTF8.GetBytes("not a workbook"))).StatusCode);
         // A stored activity file that is gone stops neither the worker nor the other imports.
         var missing = factory.Use(ctx => { var r = new ActivityRecord { ParentId = userId, UserId = userId, FileUrl = $"missing/{tag}.csv", UserIds = [], TeamIds = [] }; ctx.Add(r); ctx.SaveChanges(); return r.Id; });
+        // A repeat row with an empty end and a sheet's blank row stop none of the rows after them.
+        var typeId = factory.Use(ctx => { var type = new ActivityType { Name = $"Visit {tag}", UserId = userId }; ctx.Add(type); ctx.SaveChanges(); return type.Id; });
+        Assert.Equal(HttpStatusCode.OK, (await Upload(client, "activities", "ActivityFile", "a.csv", Encoding.UTF8.GetBytes($"{ActivityHeader}\nRepeat {tag},2030-01-05,false,true,false,,,Everyday,,,,,,,\nAfter {tag},2030-01-06,false,false,false,,,,,,,,,,\n"), ("ActivityTypeId", typeId))).StatusCode);
+        Assert.Equal(HttpStatusCode.OK, (await Upload(client, "activities", "ActivityFile", "a.xlsx", Xlsx(ActivityHeader.Split(','), [], [$"Sheet {tag}", "2030-01-07"]), ("ActivityTypeId", typeId))).StatusCode);
         await RunWorkers();
         Assert.True(factory.Use(ctx => ctx.ActivityRecords.Single(r => r.Id == missing).IsCompleted));
+        Assert.Equal(2, factory.Use(ctx => ctx.Activities.Count(a => a.Name == $"After {tag}" || a.Name == $"Sheet {tag}")));
 
         Assert.Equal(won, factory.Use(ctx => ctx.Deals.Single(d => d.Name == $"Won deal {tag}").BoardId));
         Assert.True(factory.Use(ctx => ctx.PipelineRecords.Where(r => r.UserId == userId).All(r => r.IsCompleted) && !ctx.Pipelines.Any(p => p.UserId == userId && p.Name != $"Rules pipeline {tag}")));

@@ -104,6 +104,7 @@ namespace syreren.ServiceWorkers.ImportServiceWorker
                                     while (reader.Read())
                                     {
                                         if (reader.Depth == 0) continue;
+                                        if (reader.GetValue(0) == null) continue;
 
                                         // Read and process the row data
                                         var repeat = false;
@@ -284,7 +285,7 @@ namespace syreren.ServiceWorkers.ImportServiceWorker
                     await AssignActivityToTeams(record.TeamIds, newActivity.Id, dbContext);
                 }
 
-                if (item.ActivityIsRepeat && item.ActivityRepeatUntil != null)
+                if (item.ActivityIsRepeat && !string.IsNullOrEmpty(item.ActivityRepeatUntil))
                 {
                     var recurringActivities = await CreateRepeatActivities(item, record, newActivity, record.ParentId, user.TimeZone!, groupId, dbContext);
 

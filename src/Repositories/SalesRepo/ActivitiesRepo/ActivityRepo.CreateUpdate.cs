@@ -164,7 +164,7 @@ namespace syreren.Repositories.SalesRepo.ActivitiesRepo
             {
                 Name = request.name,
                 GroupId = groupId,
-                Date = request.date.Date, // Keep only the date part
+                Date = _timezoneHelper.ConvertToUtc(request.date.Date, userTimezone), // Keep only the date part
                 DealId = request.dealId == null ? null : Guid.Parse(request.dealId),
                 ContactId = request.contactId == null ? null : Guid.Parse(request.contactId),
                 OrganizationId = request.organizationId == null ? null : Guid.Parse(request.organizationId),
@@ -383,7 +383,7 @@ namespace syreren.Repositories.SalesRepo.ActivitiesRepo
             activity.RepeatUntil = activityUpdate.IsRepeat == true && activityUpdate.RepeatUntil.HasValue ? _timezoneHelper.ConvertToUtc(activityUpdate.RepeatUntil.Value.Date, userTimezone) : null;
             activity.ReminderType = activityUpdate.IsReminder == true ? activityUpdate.reminderType : null;
             activity.ReminderTime = activityUpdate.IsReminder == true ? TimeOnly.FromDateTime(_timezoneHelper.ConvertToUtc(DateTime.Parse(activityUpdate.ReminderTime), userTimezone)) : null;
-            activity.Date = activityUpdate.date.Date; // Keep only the date part
+            activity.Date = _timezoneHelper.ConvertToUtc(activityUpdate.date.Date, userTimezone); // Keep only the date part
 
             if (activityUpdate.setTimeAndDuration)
             {
