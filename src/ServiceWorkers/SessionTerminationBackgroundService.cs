@@ -61,10 +61,10 @@ public class SessionTerminationBackgroundService : IHostedService, IDisposable
 
                 // Parse the timezone offset from the string
                 var offsetPrefix = resetTimezoneOffset.StartsWith("UTC+") ? 1 : -1;
-                // "UTC+5" splits to ["UTC", "5"]; TimeSpan.Parse reads "5" as 5 days, so the
-                // offset must be written as hours and minutes, e.g. "05:00".
+                // "UTC+5" splits to ["UTC", "5"]: a plain number is hours, and "05:30" is hours
+                // and minutes.
                 var offsetValue = resetTimezoneOffset.Split('+', '-')[1];
-                var offset = TimeSpan.Parse(offsetValue);
+                var offset = offsetValue.Contains(':') ? TimeSpan.Parse(offsetValue) : TimeSpan.FromHours(double.Parse(offsetValue, System.Globalization.CultureInfo.InvariantCulture));
 
                 // Calculate the current time in the specified timezone
                 var currentUtcTime = DateTime.UtcNow;

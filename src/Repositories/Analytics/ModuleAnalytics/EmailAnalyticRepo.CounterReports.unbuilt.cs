@@ -61,6 +61,12 @@ public class EmailAnalyticRepo(DataContext dbContext, ITokenManager jwtToken, Ap
 					requestConfiguration.QueryParameters.Select = ["from", "isRead", "sentDateTime", "subject", "hasAttachments"];
 					requestConfiguration.QueryParameters.Orderby = ["receivedDateTime DESC"];
 				});
+				while (recentEmails?.OdataNextLink != null)
+				{
+					var nextPage = await client.Users[name].MailFolders[WellKnownMailFolderNames.SentItems].Messages.WithUrl(recentEmails.OdataNextLink).GetAsync();
+					recentEmails.Value!.AddRange(nextPage?.Value ?? new List<Microsoft.Graph.Models.Message>());
+					recentEmails.OdataNextLink = nextPage?.OdataNextLink;
+				}
 
 				foreach (var item in recentEmails!.Value!)
 				{
@@ -93,8 +99,8 @@ public class EmailAnalyticRepo(DataContext dbContext, ITokenManager jwtToken, Ap
 
 			RequestedReport requestedReport = new()
 			{
-				FromDate = DateTime.Parse(dto.FromDate),
-				ToDate = DateTime.Parse(dto.ToDate),
+				FromDate = ConvertDate(userDateFormat, dto.FromDate, dto.ToDate, userTimezone).fromDate,
+				ToDate = ConvertDate(userDateFormat, dto.FromDate, dto.ToDate, userTimezone).toDate,
 				UserId = userId,
 			};
 
@@ -102,14 +108,14 @@ public class EmailAnalyticRepo(DataContext dbContext, ITokenManager jwtToken, Ap
 
 			foreach (var group in groupedEmails)
 			{
-				var report = new EmailReport
-				{
-					ReceiverEmail = group.Key.ReceiverEmail,
-					AccountEmail = group.Key.AccountEmail,
-				};
-
 				foreach (var email in group)
 				{
+					var report = new EmailReport
+					{
+						ReceiverEmail = group.Key.ReceiverEmail,
+						AccountEmail = group.Key.AccountEmail,
+					};
+
 					report.CreatedAt = email.CreatedAt;
 					report.RequestedReport = requestedReport;
 

@@ -75,6 +75,7 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                 .ThenInclude(s => s.PipelineBoard)
                 .ThenInclude(pb => pb.ConversionRates)
                 .Include(d => d.Contacts)
+                .ThenInclude(c => c.ContactDeals)
                 .Include(d => d.ContactDeals)
                 .Include(d => d.DealUsers)
                 .ThenInclude(du => du.Users)
@@ -181,9 +182,8 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                 // Matching ignores case, and an unknown activity type leaves the query unfiltered.
                 switch (lowerType)
                 {
-                    // Because && binds tighter than ||, when effectiveUserId is null or
-                    // isVisibilityAll is true, any single activity satisfies each Any below,
-                    // whatever its dates or status.
+                    // When effectiveUserId is null or isVisibilityAll is true, the owner check
+                    // is skipped, but each Any below still applies its dates and status.
                     case "overdue_tasks":
                         // A deal matches if it has an overdue open task that is not on hold, or a
                         // non-task activity whose start time has passed and that is neither
@@ -193,10 +193,10 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                                 activityPredicate,
                                 d =>
                                     d.Activities.Any(a =>
-                                        effectiveUserId == null ||
+                                        (effectiveUserId == null ||
                                         isVisibilityAll ||
                                         a.OwnerId != null &&
-                                        scopeUserIds.Contains((Guid)a.OwnerId)
+                                        scopeUserIds.Contains((Guid)a.OwnerId))
                                         &&
                                         a.ActivityTasks != null &&
                                         a.ActivityTasks.Any(t =>
@@ -205,9 +205,9 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                                             t.TaskStatus != "on_hold")
                                     ) ||
                                     d.Activities.Any(a =>
-                                        effectiveUserId == null ||
+                                        (effectiveUserId == null ||
                                         isVisibilityAll ||
-                                        scopeUserIds.Contains((Guid)a.OwnerId!)
+                                        scopeUserIds.Contains((Guid)a.OwnerId!))
                                         &&
                                         a.ActivityType != null &&
                                         a.ActivityType != "task" &&
@@ -227,9 +227,9 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                                 activityPredicate,
                                 d =>
                                     (d.Activities.Any(a =>
-                                        effectiveUserId == null ||
+                                        (effectiveUserId == null ||
                                         isVisibilityAll ||
-                                        scopeUserIds.Contains((Guid)a.OwnerId!)
+                                        scopeUserIds.Contains((Guid)a.OwnerId!))
                                         &&
                                         a.ActivityType != null &&
                                         a.ActivityType != "task" &&
@@ -237,9 +237,9 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                                         (a.EndTime < DateTime.UtcNow || a.IsCompleted == "true")
                                     )) ||
                                     (d.Activities.SelectMany(a => a.ActivityTasks).Any(t =>
-                                        effectiveUserId == null ||
+                                        (effectiveUserId == null ||
                                         isVisibilityAll ||
-                                        scopeUserIds.Contains((Guid)t.AssigneeUserId!)
+                                        scopeUserIds.Contains((Guid)t.AssigneeUserId!))
                                         &&
                                         t.DueDate.HasValue &&
                                         t.DueDate < DateTime.UtcNow &&
@@ -257,9 +257,9 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                                 activityPredicate,
                                 d =>
                                     d.Activities.Any(a =>
-                                        effectiveUserId == null ||
+                                        (effectiveUserId == null ||
                                         isVisibilityAll ||
-                                        scopeUserIds.Contains((Guid)a.OwnerId!)
+                                        scopeUserIds.Contains((Guid)a.OwnerId!))
                                         &&
                                         a.ActivityType != null &&
                                         a.ActivityType != "task" &&
@@ -269,9 +269,9 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                                         a.IsCompleted != "true"
                                     ) ||
                                     d.Activities.SelectMany(a => a.ActivityTasks).Any(t =>
-                                        effectiveUserId == null ||
+                                        (effectiveUserId == null ||
                                         isVisibilityAll ||
-                                        scopeUserIds.Contains((Guid)t.AssigneeUserId!)
+                                        scopeUserIds.Contains((Guid)t.AssigneeUserId!))
                                         &&
                                         t.DueDate.HasValue &&
                                         t.DueDate.Value.Date == DateTime.UtcNow.Date &&
@@ -289,9 +289,9 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                                 activityPredicate,
                                 d =>
                                     d.Activities.Any(a =>
-                                        effectiveUserId == null ||
+                                        (effectiveUserId == null ||
                                         isVisibilityAll ||
-                                        scopeUserIds.Contains((Guid)a.OwnerId!)
+                                        scopeUserIds.Contains((Guid)a.OwnerId!))
                                         &&
                                         a.ActivityType != null &&
                                         a.ActivityType != "task" &&
@@ -301,9 +301,9 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                                         a.IsCompleted != "true"
                                     ) ||
                                     d.Activities.SelectMany(a => a.ActivityTasks).Any(t =>
-                                        effectiveUserId == null ||
+                                        (effectiveUserId == null ||
                                         isVisibilityAll ||
-                                        scopeUserIds.Contains((Guid)t.AssigneeUserId!)
+                                        scopeUserIds.Contains((Guid)t.AssigneeUserId!))
                                         &&
                                         t.DueDate.HasValue &&
                                         t.DueDate.Value.Date > DateTime.UtcNow.Date &&
@@ -319,9 +319,9 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                             this._resolver.Combine(
                                 activityPredicate,
                                 d => d.Activities.Any(a =>
-                                        effectiveUserId == null ||
+                                        (effectiveUserId == null ||
                                         isVisibilityAll ||
-                                        scopeUserIds.Contains((Guid)a.OwnerId!)
+                                        scopeUserIds.Contains((Guid)a.OwnerId!))
                                         &&
                                         a.ActivityType != null &&
                                         a.ActivityType != "task" &&

@@ -46,7 +46,7 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                         ? await _db.Deals.Where(d => d.UserId == currentUserId && d.Id == moveToBoardDto.DealId)
                             .Include(d => d.Pipelines).ThenInclude(p => p.Board).FirstOrDefaultAsync()
                             is Deal deal
-                            ? await _db.PipelineDeals.Where(pd => pd.DealId == deal.Id).FirstOrDefaultAsync()
+                            ? await _db.PipelineDeals.Where(pd => pd.DealId == deal.Id).Include(pd => pd.Pipeline).ThenInclude(p => p.Board).FirstOrDefaultAsync()
                                 is PipelineDeal pipelineDeal
                                 ? await _db.Boards
                                     .Where(b => b.Id == moveToBoardDto.BoardId && b.PipelineId == pipelineDeal.PipelineId)
@@ -449,7 +449,7 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
             }
             catch (Exception ex)
             {
-                return Results.Json(new { SyreRenConstants.Status500InternalServerError, ex.Message });
+                return Results.Json(new { SyreRenConstants.Status500InternalServerError, ex.Message }, statusCode: SyreRenConstants.Status500InternalServerError);
             }
         }
 
@@ -465,7 +465,7 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                 var existingDeal = await _db.Deals.Where(p => p.Id == dealId && (p.UserId == parentId || p.User.ParentId == parentId)).FirstOrDefaultAsync();
                 if (existingDeal == null)
                 {
-                    return Results.Json(new BadRequestResponseType(SyreRenConstants.Status400BadRequest, "", new() { "Given deal id is not valid." }));
+                    return Results.Json(new BadRequestResponseType(SyreRenConstants.Status400BadRequest, "", new() { "Given deal id is not valid." }), statusCode: SyreRenConstants.Status400BadRequest);
                 }
                 // Update properties if provided in the request DTO
                 existingDeal.Title = dealDto.DealTitle ?? existingDeal.Title;
@@ -545,7 +545,7 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
             }
             catch (Exception ex)
             {
-                return Results.Json(new { SyreRenConstants.Status500InternalServerError, ex.Message });
+                return Results.Json(new { SyreRenConstants.Status500InternalServerError, ex.Message }, statusCode: SyreRenConstants.Status500InternalServerError);
             }
         }
 
@@ -680,7 +680,7 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                     _db.Tags.AddRange(newtags);
                     await _db.SaveChangesAsync();
                 }
-                var tagIds = await _db.Tags.Where(tag => tagDto.Tags.Contains(tag.Name)).Select(t => t.Id).ToListAsync();
+                var tagIds = await _db.Tags.Where(tag => tagDto.Tags.Contains(tag.Name) && (tag.CreatedBy == parentId || tag.UserId == currentUserId)).Select(t => t.Id).ToListAsync();
 
 
                 // Fetch the tags that are already associated with the deal, using projection

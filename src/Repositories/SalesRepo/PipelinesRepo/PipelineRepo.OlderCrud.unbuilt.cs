@@ -7,7 +7,7 @@
                 int numIndex = await _context.Pipelines.OrderByDescending(x => x.Index).Select(x => x.Index).FirstOrDefaultAsync();
                 Pipeline pipeline = new Pipeline()
                 {
-                    UserId = 1,
+                    UserId = await new ExtractParentId(_context).GetParentIdAsync(_jwt.ExtractUserId()),
                     Name = pipelineDto.Name,
                     ParentId = pipelineDto.ParentId,
                     Index = numIndex + 1
@@ -74,7 +74,7 @@
 
                 Pipeline pipeline = new Pipeline()
                 {
-                    UserId = 1,
+                    UserId = await new ExtractParentId(_context).GetParentIdAsync(_jwt.ExtractUserId()),
                     Name = pipelineDto.Name,
                     ParentId = pipelineDto.ParentId,
                     Index = numIndex + 1
@@ -94,7 +94,8 @@
                 }
 
 
-                await CreateChildPipeline(pipelineDto.ParentId);
+                var parentBoards = await _context.Boards.Where(b => b.PipelineId == pipelineDto.ParentId).ToListAsync();
+                _context.Boards.AddRange(parentBoards.Select(b => new Board { PipelineId = pipeline.Id, Name = b.Name, Index = b.Index, BoardType = b.BoardType, Color = b.Color }));
                 await _context.SaveChangesAsync();
 
                 return new ResponseType()
@@ -131,6 +132,7 @@
             }
             else if (updatePipelineDto.TeamIds.Count > 0)
             {
+                await RemoveAssignPipelineToTeams(pipeline);
                 await AssignPipelineToTeams(updatePipelineDto.TeamIds, pipeline);
             }
 
@@ -140,6 +142,7 @@
             }
             else if (updatePipelineDto.UserIds.Count > 0)
             {
+                await RemoveAssignPipelineToUsers(pipeline);
                 await AssignPipelineToUsers(updatePipelineDto.UserIds, pipeline);
             }
 
@@ -293,6 +296,7 @@
                         Index = b.Index,
                         IsDeleted = b.IsDeleted,
                         Color = b.Color,
+                        BoardType = b.BoardType,
                         Deals = b.Deals.Select(d => new Deal
                         {
                             Title = d.Title,

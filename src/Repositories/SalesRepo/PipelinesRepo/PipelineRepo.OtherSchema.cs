@@ -618,7 +618,7 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                     .FirstOrDefaultAsync(b => b.PipelineId == id && b.Name == ConstantValues.LostBoardName && !b.IsDeleted);
 
                     var getBparent = await _context.Boards
-                    .Where(b => b.Id == dto.Id && b.PipelineId == id && !b.IsDeleted)
+                    .Where(b => b.Id == dto.Id && b.PipelineId == dto.PipelineId && !b.IsDeleted)
                     .Include(x => x.ClosingStagePipelines)
                     .Include(x => x.AutomationRules)
                     .FirstOrDefaultAsync() ?? throw new KeyNotFoundException(ErrorMessages.NotFound);
