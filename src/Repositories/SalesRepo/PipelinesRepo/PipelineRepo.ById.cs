@@ -57,9 +57,6 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                 var extractParentId = new ExtractParentId(_context);
                 Guid parentId = await extractParentId.GetParentIdAsync(userId);
 
-                VisibilityLevel visibilityLevel =
-                    await new GetVisibilityLevel(_context).GetVisibilityAsync(userId, "Deals");
-
                 // fetch pipeline
                 var pipeline = await _context.Pipelines
                                 .AsNoTracking()
