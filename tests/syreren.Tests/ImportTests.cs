@@ -155,7 +155,12 @@ public class ImportTests(ApiFactory factory)
         var typeId = factory.Use(ctx => { var type = new ActivityType { Name = $"Visit {tag}", UserId = userId }; ctx.Add(type); ctx.SaveChanges(); return type.Id; });
         Assert.Equal(HttpStatusCode.OK, (await Upload(client, "activities", "ActivityFile", "a.csv", Encoding.UTF8.GetBytes($"{ActivityHeader}\nRepeat {tag},2030-01-05,false,true,false,,,Everyday,,,,,,,\nAfter {tag},2030-01-06,false,false,false,,,,,,,,,,\n"), ("ActivityTypeId", typeId))).StatusCode);
         Assert.Equal(HttpStatusCode.OK, (await Upload(client, "activities", "ActivityFile", "a.xlsx", Xlsx(ActivityHeader.Split(','), [], [$"Sheet {tag}", "2030-01-07"]), ("ActivityTypeId", typeId))).StatusCode);
+        // A member's import, the first of a repeat as its copies, belongs to the account.
+        var member = factory.SignedClient(out var memberId);
+        factory.Use(ctx => { ctx.Users.Find(memberId)!.ParentId = userId; return ctx.SaveChanges(); });
+        Assert.Equal(HttpStatusCode.OK, (await Upload(member, "activities", "ActivityFile", "m.csv", Encoding.UTF8.GetBytes($"{ActivityHeader}\nMember {tag},2030-01-08,false,true,false,,,Everyday,2030-01-09,,,,,,\n"), ("ActivityTypeId", typeId))).StatusCode);
         await RunWorkers();
+        Assert.Equal([userId, userId], factory.Use(ctx => ctx.Activities.Where(a => a.Name == $"Member {tag}").Select(a => a.UserId!.Value).ToList()));
         Assert.True(factory.Use(ctx => ctx.ActivityRecords.Single(r => r.Id == missing).IsCompleted));
         Assert.Equal(2, factory.Use(ctx => ctx.Activities.Count(a => a.Name == $"After {tag}" || a.Name == $"Sheet {tag}")));
 

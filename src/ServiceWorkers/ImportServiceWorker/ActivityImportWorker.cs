@@ -184,7 +184,7 @@ namespace syreren.ServiceWorkers.ImportServiceWorker
                 var newActivity = new Models.Activity
                 {
                     Name = item.ActivityName,
-                    UserId = record.UserId,
+                    UserId = record.ParentId,
                     GroupId = groupId,
                     ActivityTypeId = record.ActivityTypeId
                 };

@@ -1,4 +1,4 @@
-// Pieces of EmailAnalyticRepo.ReportList.cs left out of the build, unchanged: the primary constructor and
+// Pieces of EmailAnalyticRepo.ReportList.cs left out of the build: the primary constructor and
 // fields repeat those of EmailAnalyticRepo.cs, and GetEmailCounterReports (with its ConvertDate) needs
 // a subsystem this product has nowhere else (stored sent-mail records through RepoManager, mailbox
 // credentials on UserSetting, User.LastActive, EmailReport.ReceiverEmail, TimeService).
@@ -14,7 +14,8 @@ using syreren.Utils.Pagination;
 using syreren.Utils.ResponseTypes;
 using syreren.Utils.Token;
 
-public class EmailAnalyticRepo(DataContext dbContext, ITokenManager jwtToken, ApiResponse response, IConfiguration config) : IEmailAnalyticRepo
+namespace syreren.Repositories.Analytics.ModuleAnalytics;
+public partial class EmailAnalyticRepo(DataContext dbContext, ITokenManager jwtToken, ApiResponse response, IConfiguration config) : IEmailAnalyticRepo
 {
 	private readonly DataContext _dbContext = dbContext;
 	private readonly ITokenManager _jwtToken = jwtToken;

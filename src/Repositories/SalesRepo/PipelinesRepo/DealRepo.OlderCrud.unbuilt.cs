@@ -490,6 +490,7 @@ namespace syreren.Repositories.SalesRepo.PipelinesRepo
                         return Results.Json(result.Error, statusCode: result.Error?.StatusCode);
                     }
 
+                    _db.DealCompanies.RemoveRange(await _db.DealCompanies.Where(x => x.DealId == existingDeal.Id).ToListAsync());
                     var dealCompany = new DealCompany
                     {
                         CompanyId = result.Data!.Id,
